@@ -1,0 +1,9 @@
+namespace CituInfra.Enums
+{
+    public enum MpbrDataSource
+    {
+        Urm,
+        Regular,
+        User
+    }
+}

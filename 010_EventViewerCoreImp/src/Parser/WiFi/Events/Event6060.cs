@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using EventViewer.Core.Imp.Attributes;
+using EventViewer.Core.Imp.EventLog;
+using EventViewer.Core.Imp.Logger;
+
+namespace EventViewer.Core.Imp.Parser.WiFi.Events
+{
+    [EventType(6060)]
+    internal sealed class Event6060 : EventsBase
+    {
+        public Event6060(IEnumerable<ILogger> loggers)
+            : base(loggers)
+        {
+        }
+
+        public override void Step(LogEntry entry)
+        {
+            // Bytes 40-43 and 44-47 are little-endian 32-bit words; payloads under 48 bytes throw.
+            var payload = ((entry.Data[43] << 24) | (entry.Data[42] << 16) | (entry.Data[41] << 8) | entry.Data[40]);
+            var txStatus = ((entry.Data[47] << 24) | (entry.Data[46] << 16) | (entry.Data[45] << 8) | entry.Data[44]);
+
+            // The bit split matches event 6055: index in bits 0-7, queue in 8-15, seqCtl in 20-31.
+            var tfdIndex = payload & 0xFF;
+            var tfdQ = (payload & 0xFF00) >> 8;
+            var seqCtl = (payload >> 20) & 0xFFF;
+
+            Write($"{entry.Time,25:G} , {entry.Name} , {6060}");
+            WriteLine($" , 0x{tfdIndex:X} , 0x{tfdQ:X} , 0x{seqCtl:X}, 0x{txStatus:X}");
+
+            TableLogger?.WriteLine(entry, "<-- Unique Tag");
+        }
+
+        public override void Title()
+        {
+            WriteLine("Time , Source , Id (6060) , tfdIndex , tfdQ , seqCtl, TxStatus");
+        }
+    }
+}

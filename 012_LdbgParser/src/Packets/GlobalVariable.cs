@@ -1,0 +1,17 @@
+using LdbgParser.Printers;
+using static LdbgParser.Printers.STFormatterBase;
+using LdbgParser.Packets;
+
+namespace LdbgParser.Packets
+{
+    /// <summary>
+    /// Address range and name of one global variable.
+    /// </summary>
+    class GlobalVariable
+    {
+        internal uint LowAddress;
+        internal uint HighAddress;
+        internal string Name;
+
+    }
+}

@@ -1,0 +1,21 @@
+namespace OEMToolsCore.Enums
+{
+    /// <summary>
+    /// ResetDriver switches on the wrapper's own MacType, not on this enum.
+    /// </summary>
+    public enum MacType
+    {
+        Pulsar,
+        Thunder,
+        Quasar,
+        QnJ,
+        Solar,
+        SolarF,
+        Typhoon,
+        Sunny,
+        Magnetar,
+        Blazar,
+        Gale,
+        BnJ
+    }
+}
