@@ -1,5 +1,4 @@
 using LdbgParser.Printers;
-using static LdbgParser.Printers.STFormatterBase;
 using LdbgParser.Packets;
 
 namespace LdbgParser.Packets

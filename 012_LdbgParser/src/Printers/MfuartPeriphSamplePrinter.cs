@@ -86,7 +86,7 @@ namespace LdbgParser.Printers
 
         public string GetSubfieldsDisplay(string regName, uint val, Parsers.IParser parser)
         {
-            System.Collections.Generic.List<Parsers.PeriphRegSubfield> subsList;
+            System.Collections.Generic.List<PeriphRegSubfield> subsList;
             var stringBuilder = new StringBuilder();
             // Unknown register names give an empty display.
             if (parser.GetPeriphParser().MapNameToSubfields.TryGetValue(regName, out subsList))

@@ -3,10 +3,10 @@ namespace Artifactory.Core.API.Factory;
 using Service.Bt;
 using Service.Fseq;
 using Service.WiFi;
-using Build.Finder;
-using Connector;
+using Imp.Service.Build.Finder;
+using Imp.Service.Connector;
 using Imp.Service.Bt;
-using Http.Factory;
+using Imp.Service.Http.Factory;
 using Imp.Service.Fseq;
 using Imp.Service.WiFi;
 

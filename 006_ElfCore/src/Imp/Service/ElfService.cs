@@ -217,7 +217,7 @@ namespace Elf.Core.Imp.Service
 
             // Flags must be exactly Write|Allocatable, so sections with any extra flag are
             // excluded. Zero-size sections are also excluded, so they do not affect the span.
-            return section != null && section.Flags == (SectionFlags.Write | SectionFlags.Allocatable) && section.Size != 0;
+            return section != null && section.Flags == (SectionFlags.Writable | SectionFlags.Allocatable) && section.Size != 0;
         }
 
         /// <summary>

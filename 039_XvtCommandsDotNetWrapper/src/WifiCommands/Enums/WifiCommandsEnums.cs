@@ -14,7 +14,12 @@ namespace XvtCommandsDotNetWrapper.WifiCommands.Enums
         XvtMarginTestDirectionS2M = 6,
         XvtMarginTestDirectionS2S = 7,
         XvtMarginTestDirectionI2S = 8,
-        XvtMarginTestDirectionS2I = 9
+        XvtMarginTestDirectionS2I = 9,
+        // Names used by CituInfra for the same directions (transmit from the integrated side / from the remote side).
+        TxRx = XvtMarginTestDirectionI2R,
+        RxTx = XvtMarginTestDirectionR2I,
+        i2r_F00_r2i_00F = XvtMarginTestDirectionI2R,
+        r2i_F00_i2r_00F = XvtMarginTestDirectionR2I
     }
 
     /// <summary>
@@ -108,7 +113,10 @@ namespace XvtCommandsDotNetWrapper.WifiCommands.Enums
         XvtMarginTestTxSourceLfsr = 0,
         XvtMarginTestTxSourceMpbr = 1,
         XvtMarginTestTxSourceTgtc = 2,
-        XvtMarginTestTxSourceLfsrBiDirectional = 3
+        XvtMarginTestTxSourceLfsrBiDirectional = 3,
+        // Names used by CituInfra.
+        Lfsr = XvtMarginTestTxSourceLfsr,
+        Both = XvtMarginTestTxSourceLfsrBiDirectional
     }
 
     /// <summary>
@@ -128,6 +136,8 @@ namespace XvtCommandsDotNetWrapper.WifiCommands.Enums
     {
         XvtMarginTestParamValueDefault = 0,
         XvtMarginTestParamValueAbsolute = 1,
-        XvtMarginTestParamValueOffset = 2
+        XvtMarginTestParamValueOffset = 2,
+        // Name used by CituInfra when it sets a value outright.
+        Set = XvtMarginTestParamValueAbsolute
     }
 }

@@ -31,7 +31,7 @@ namespace Elf.Core.Imp.Service.ElfImage
             // With no symbol table, no detection is possible.
             if (symbolTableSection == null)
             {
-                return ElfImageType.Unknown;
+                return ElfImageType.NotDefined;
             }
 
             // Order matters because the first marker found decides the result. A second marker
@@ -41,56 +41,56 @@ namespace Elf.Core.Imp.Service.ElfImage
             {
                 if (ContainsName(symbolTableSection.VariablesNames, WiFiLmac2Detector))
                 {
-                    return ElfImageType.WiFiVlmacDual;
+                    return ElfImageType.Lmac2;
                 }
 
-                return ElfImageType.WiFiVlmacStub;
+                return ElfImageType.Lmac;
             }
 
             // Only checked when no LMAC marker matched.
             if (ContainsName(symbolTableSection.VariablesNames, WiFiUmacDetector))
             {
-                return ElfImageType.WifiUmac;
+                return ElfImageType.Umac;
             }
 
             if (ContainsName(symbolTableSection.VariablesNames, WiFiImlDetector))
             {
-                return ElfImageType.WiFiIml;
+                return ElfImageType.Iml;
             }
 
             if (ContainsName(symbolTableSection.VariablesNames, WiFiTcmDetector))
             {
                 if (ContainsName(symbolTableSection.VariablesNames, WiFiTcm2Detector))
                 {
-                    return ElfImageType.WiFiTcmDual;
+                    return ElfImageType.Tcm2;
                 }
 
-                return ElfImageType.WiFiTcmStub;
+                return ElfImageType.Tcm;
             }
 
             if (ContainsName(symbolTableSection.VariablesNames, WiFiRcmDetector))
             {
                 if (ContainsName(symbolTableSection.VariablesNames, WiFiRcm2Detector))
                 {
-                    return ElfImageType.WiFiRcmDual;
+                    return ElfImageType.Rcm2;
                 }
 
-                return ElfImageType.WiFiRcmStub;
+                return ElfImageType.Rcm;
             }
 
             // The OXE marker is tested before the generic Bluetooth one, so an OXE image is never
             // reported as plain Bluetooth.
             if (ContainsName(symbolTableSection.VariablesNames, BlueToothOxeDetector))
             {
-                return ElfImageType.BlueToothOxe;
+                return ElfImageType.BluetoothOxe;
             }
 
             if (ContainsName(symbolTableSection.VariablesNames, BlueToothDetector))
             {
-                return ElfImageType.BlueTooth;
+                return ElfImageType.Bluetooth;
             }
 
-            return ElfImageType.Unknown;
+            return ElfImageType.NotDefined;
         }
 
         private static bool ContainsName(IEnumerable<string> variablesNames, string name)

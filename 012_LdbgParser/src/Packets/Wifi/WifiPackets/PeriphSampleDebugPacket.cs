@@ -33,7 +33,7 @@ namespace LdbgParser.Packets.Wifi.WifiPackets
         /// <summary>
         /// Call after PerAddresses and Data are set. An index above 0 is shown as name[index].
         /// </summary>
-        protected void SetFields(Parsers.WifiParser parser)
+        protected void SetFields(Parsers.IParser parser)
         {
             PeriphData = Data.ToString("x8");
 

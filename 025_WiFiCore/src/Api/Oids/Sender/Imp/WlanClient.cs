@@ -8,7 +8,7 @@ using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using static PInvokeWlanWrapper;
+using static WiFi.Core.Api.Oids.Sender.Imp.PInvokeWlanWrapper;
 
 namespace WiFi.Core.Api.Oids.Sender.Imp
 {

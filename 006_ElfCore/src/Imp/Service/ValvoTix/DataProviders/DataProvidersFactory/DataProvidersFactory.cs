@@ -14,16 +14,16 @@ namespace Elf.Core.Imp.Service.ValvoTix.DataProviders.DataProvidersFactory
     internal static class DataProvidersFactory
     {
         /// <summary>
-        /// Maps each image type to the provider that holds its symbol names. Lmv and any unlisted
+        /// Maps each image type to the provider that holds its symbol names. NotDefined and any unlisted
         /// value get EmptyDataProvider, which always returns an offset of 0.
         /// </summary>
         public static IDataProvider CreateDataProvider(ElfImageType imageType, ISymbolTableSection symbolTableSection, IVariablesAddressMapper variablesAddressMapper)
         {
             switch (imageType)
             {
-                case ElfImageType.MacLow:
+                case ElfImageType.Lmac:
                     return new Lmac1DataProvider(symbolTableSection, variablesAddressMapper);
-                case ElfImageType.MacHigh:
+                case ElfImageType.Lmac2:
                     return new Lmac2DataProvider(symbolTableSection, variablesAddressMapper);
                 case ElfImageType.Tcm:
                     return new TcmDataProvider(symbolTableSection, variablesAddressMapper);
@@ -33,7 +33,7 @@ namespace Elf.Core.Imp.Service.ValvoTix.DataProviders.DataProvidersFactory
                     return new RcmDataProvider(symbolTableSection, variablesAddressMapper);
                 case ElfImageType.Rcm2:
                     return new Rcm2DataProvider(symbolTableSection, variablesAddressMapper);
-                case ElfImageType.Lmv:
+                case ElfImageType.NotDefined:
                 default:
                     return new EmptyDataProvider(symbolTableSection, variablesAddressMapper);
             }

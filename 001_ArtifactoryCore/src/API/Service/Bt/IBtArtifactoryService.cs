@@ -1,0 +1,7 @@
+namespace Artifactory.Core.API.Service.Bt;
+
+using Data.Bt;
+
+public interface IBtArtifactoryService : IArtifactoryService<BtArtifactoryDownLoadData>
+{
+}
