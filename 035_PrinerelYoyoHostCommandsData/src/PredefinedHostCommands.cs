@@ -12,13 +12,13 @@ namespace Prinerel.YoyoHostCommands.Data
     class PredefinedHostCommands : IPredefinedHostCommands
     {
         [JsonIgnore]
-        public IDictionary<string, IEnumerable<HostCommand.IGroup>> HwToGroups => HwToGroupsInternal;
+        public IDictionary<string, IEnumerable<HostCommandUiTypes.Api.HostCommand.IGroup>> HwToGroups => HwToGroupsInternal;
 
         [JsonIgnore]
         public IDictionary<uint, IHciCommand> OpCodeToHciCommand => OpCodeToHciCommandInternal;
 
         [JsonProperty]
-        internal IDictionary<string, IEnumerable<HostCommand.IGroup>> HwToGroupsInternal { get; set; }
+        internal IDictionary<string, IEnumerable<HostCommandUiTypes.Api.HostCommand.IGroup>> HwToGroupsInternal { get; set; }
 
         [JsonProperty]
         internal IDictionary<uint, IHciCommand> OpCodeToHciCommandInternal { get; set; }
