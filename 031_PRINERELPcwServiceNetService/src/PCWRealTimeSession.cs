@@ -11,7 +11,6 @@ using System.Linq;
 using System.Timers;
 using System.Threading;
 using PRINEREL.PcwData.Net.Data;
-using PRINEREL.PcwData.Net.impl;
 
 namespace PRINEREL.PcwService.Net.Service
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
+using WtfPlugin.Net.Api.Service;
 using WtfPlugin.Net.Api.Service.Context;
 using System.IO;
 using System.Threading;

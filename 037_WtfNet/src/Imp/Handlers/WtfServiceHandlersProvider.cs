@@ -14,7 +14,6 @@ using Wtf.Net.Imp.Native.Defs;
 using Wtf.Net.Imp.Utility;
 using WtfPlugin.Net.Api.Service;
 using WtfPlugin.Net.Api.Service.Attributes;
-using WtfPlugin.Net.Api.Service.Defs;
 using WtfPlugin.Net.Api.Service.Events.Subscriber.Attributes;
 using WtfPlugin.Net.Api.Service.Logger;
 
