@@ -93,7 +93,12 @@ namespace Elf.Core.Imp.Service
                         return (TElfSection) tuple.Instance;
                     }
 
-                    var section = this.m_Elf.GetSection(sectionName);
+                    // An image without the section gives null, as for an unregistered type
+                    // (the image detector reads a missing symbol table as NotDefined).
+                    if (!this.m_Elf.TryGetSection(sectionName, out var section))
+                    {
+                        return null;
+                    }
 
                     // The implementing type needs a constructor taking (section, sectionName),
                     // either public or non-public.
