@@ -49,41 +49,60 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.Base
         public IEnumerable<TextPacketData> GetTextPacketData(TTraceBinaryDataType traceBinaryData)
         {   
             m_ParsingContextProvider.GetParsingContext(traceBinaryData, out var parserOpaqueDataStruct);
-            var packetsTextContext = GetDebugPacketsTextFromYoyo(parserOpaqueDataStruct.parsingContext);
-            var packetList = packetsTextContext.PacketsTextList;
-            // Extraction copies everything, so the managed result stays valid after the native
-            // context is disposed below.
-            var textPackets = m_DebugPacketExtractor.GetTextPacketData(ref packetList);            
-            DisposePacketsTextContext(packetsTextContext);
-            m_ParsingContextProvider.FreeParsingContext(ref parserOpaqueDataStruct);
-            // Files that produced no text lines are dropped from the result.
-            return textPackets.Where(textData => textData.Data.Any());
+            try
+            {
+                var packetsTextContext = GetDebugPacketsTextFromYoyo(parserOpaqueDataStruct.parsingContext);
+                var packetList = packetsTextContext.PacketsTextList;
+                // Extraction copies everything, so the managed result stays valid after the native
+                // context is disposed below.
+                var textPackets = m_DebugPacketExtractor.GetTextPacketData(ref packetList);            
+                DisposePacketsTextContext(packetsTextContext);
+                // Files that produced no text lines are dropped from the result.
+                return textPackets.Where(textData => textData.Data.Any());
+            }
+            finally
+            {
+                // Also freed when the native call throws.
+                m_ParsingContextProvider.FreeParsingContext(ref parserOpaqueDataStruct);
+            }
 
         }
         
         public IEnumerable<TextPacketData> GetTextPacketDataWithOsSystime(TTraceBinaryDataType traceBinaryData, float utcOffset)
         {
             m_ParsingContextProvider.GetParsingContext(traceBinaryData, out var parserOpaqueDataStruct);
-            var packetsTextContext = GetDebugPacketsTextFromYoyoWithOsSystime(parserOpaqueDataStruct.parsingContext, utcOffset);
-            var packetList = packetsTextContext.PacketsTextList;
-            var textPackets = m_DebugPacketExtractor.GetTextPacketData(ref packetList);
-            DisposePacketsTextContext(packetsTextContext);
-            m_ParsingContextProvider.FreeParsingContext(ref parserOpaqueDataStruct);
-            // Files that produced no text lines are dropped from the result.
-            return textPackets.Where(textData => textData.Data.Any());
+            try
+            {
+                var packetsTextContext = GetDebugPacketsTextFromYoyoWithOsSystime(parserOpaqueDataStruct.parsingContext, utcOffset);
+                var packetList = packetsTextContext.PacketsTextList;
+                var textPackets = m_DebugPacketExtractor.GetTextPacketData(ref packetList);
+                DisposePacketsTextContext(packetsTextContext);
+                // Files that produced no text lines are dropped from the result.
+                return textPackets.Where(textData => textData.Data.Any());
+            }
+            finally
+            {
+                m_ParsingContextProvider.FreeParsingContext(ref parserOpaqueDataStruct);
+            }
         }
 
         /// <inheritdoc />
         public IEnumerable<IDebugPackets> GetDebugPacketData(TTraceBinaryDataType traceBinaryData)
         {
             m_ParsingContextProvider.GetParsingContext(traceBinaryData, out var parserOpaqueDataStruct);
-            var packetsContext = GetDebugPacketsFromYoyo(parserOpaqueDataStruct.parsingContext);
-            var packetList = packetsContext.PacketsTextList;
-            // The packet tree is fully copied here, before any native memory is released.
-            var debugEvents = m_DebugPacketExtractor.GetPacketData(ref packetList);
-            m_ParsingContextProvider.FreeParsingContext(ref parserOpaqueDataStruct);
-            DisposePacketsContext(packetsContext);
-            return debugEvents;
+            try
+            {
+                var packetsContext = GetDebugPacketsFromYoyo(parserOpaqueDataStruct.parsingContext);
+                var packetList = packetsContext.PacketsTextList;
+                // The packet tree is fully copied here, before any native memory is released.
+                var debugEvents = m_DebugPacketExtractor.GetPacketData(ref packetList);
+                DisposePacketsContext(packetsContext);
+                return debugEvents;
+            }
+            finally
+            {
+                m_ParsingContextProvider.FreeParsingContext(ref parserOpaqueDataStruct);
+            }
         }
 
         /// <inheritdoc />

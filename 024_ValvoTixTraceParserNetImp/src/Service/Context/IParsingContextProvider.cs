@@ -5,19 +5,18 @@ using ValvoTix.TraceParser.Net.Imp.Native.Context;
 
 namespace ValvoTix.TraceParser.Net.Imp.Service.Context
 {
-    [ExcludeFromCodeCoverage]
     internal interface IParsingContextProvider
     {
         /// <summary>
         /// Returns both the native pointer and its managed view; the pair must go back together
         /// when freed.
         /// </summary>
-        void GetParsingContext(ITraceBinaryData traceData, out (IntPtr pointer, ParsingContext parsingContext) parsingContextData);
+        void GetParsingContext(ITraceBinaryData traceData, out (IntPtr opaqueDataMemoryPtr, ParsingContext parsingContext) parsingContextData);
 
         /// <summary>
         /// Takes the pair by ref so the caller's copy can be updated once the native context is
         /// released.
         /// </summary>
-        void FreeParsingContext(ref (IntPtr pointer, ParsingContext parsingContext) parsingContextData);
+        void FreeParsingContext(ref (IntPtr opaqueDataMemoryPtr, ParsingContext parsingContext) parsingContextData);
     }
 }

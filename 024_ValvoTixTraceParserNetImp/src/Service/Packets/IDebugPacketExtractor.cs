@@ -6,7 +6,6 @@ using ValvoTix.TraceParser.Net.Api.Packet.TextPacket;
 
 namespace ValvoTix.TraceParser.Net.Imp.Service.Packets
 {
-    [ExcludeFromCodeCoverage]
     internal interface IDebugPacketExtractor
     {
         /// <summary>

@@ -63,8 +63,8 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.Top
         protected override PacketsTextContext GetDebugPacketsTextFromYoyo(ParsingContext parsingContext) => GetTopDebugPacketsTextFromYoyo(parsingContext);
         protected override PacketsTextContext GetDebugPacketsTextFromYoyoWithOsSystime(ParsingContext parsingContext, float utcOffset)
         {
-            // GetTextPacketDataWithOsSystime therefore throws for this component before any native
-            // memory is allocated.
+            // GetTextPacketDataWithOsSystime therefore throws for this component; the base class
+            // frees the parsing context it allocated.
             throw new NotSupportedException();
         }
 

@@ -9,6 +9,11 @@ namespace Artifactory.Core.Imp.Service.Connector
 {
     internal class ArtifactoryConnector : IArtifactoryConnector
     {
+        /// <summary>
+        /// When set, this base URL replaces the one in every Connection attribute.
+        /// </summary>
+        internal static readonly string UrlVariable = "ARTIFACTORY_URL";
+
         private readonly IHttpClientFactory m_HttpClientFactory;
 
         internal ArtifactoryConnector(IHttpClientFactory clientFactory)
@@ -24,9 +29,15 @@ namespace Artifactory.Core.Imp.Service.Connector
             // Failures are collected so the final exception reports why each candidate was
             // rejected.
             var exceptions = new List<Exception>();
+            var url = Environment.GetEnvironmentVariable(UrlVariable);
 
             foreach (var attribute in connectionAttributes)
             {
+                if (!string.IsNullOrEmpty(url))
+                {
+                    attribute.Url = url.TrimEnd('/');
+                }
+
                 try
                 {
                     using var client = m_HttpClientFactory.GetHttpClient(attribute);

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace ValvoTix.TraceParser.Net.Imp.Native.Packet.Enums
 {
-    [ExcludeFromCodeCoverage]
     [SuppressMessage("ReSharper", "InconsistentNaming")]
     [ComVisible(true)]
     public enum RawModeTypesEnum
