@@ -133,6 +133,7 @@ namespace LdbgParser
             {
                 ldbgParserResult.Message = "No debug packets found\nMake sure the input is valid";
                 ldbgParserResult.IsSuccessful = false;
+                return ldbgParserResult;
             }
 
             ldbgParserResult.TimeSpan = packetProvider.GetDebugPacketsTimeSpan(debugPackets);
@@ -151,6 +152,7 @@ namespace LdbgParser
             {
                 ldbgParserResult.Message = "No debug packets found\nMake sure the input is valid";
                 ldbgParserResult.IsSuccessful = false;
+                return ldbgParserResult;
             }
 
             ldbgParserResult.TimeSpan = packetProvider.GetDebugPacketsTimeSpan(debugPackets);

@@ -54,8 +54,8 @@ namespace LdbgParser.Printers
         private string PrintOneSignal(SignalAnalyzerCompressedDebugPacket.SignalChange s, SignalAnalyzerCompressedDebugPacket p, PacketStringBuilderInfo printInfo)
         {
             string result = "";
-            // A fall is shown as "v" and a rise as "^".
-            if (s.Type == SignalAnalyzerCompressedDebugPacket.SignalChangeType.SignalFall)
+            // Up is shown as "v" and every other type as "^".
+            if (s.Type == SignalAnalyzerCompressedDebugPacket.SignalChangeType.SignalRise)
             {
                 result += "v ";
             }
