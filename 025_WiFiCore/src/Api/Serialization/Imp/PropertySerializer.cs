@@ -442,8 +442,8 @@ namespace WiFi.Core.Api.Serialization.Imp
 
         /// <summary>
         /// Widths here must match what serialization wrote: bool takes 1 byte and char takes 2
-        /// bytes, but only the low byte is read. Long, ulong and float fall through to value 0 with
-        /// size 0, and setting an int 0 on those properties throws, which the caller catches.
+        /// bytes, but only the low byte is read. Float falls through to value 0 with size 0, so it
+        /// reads as zero and consumes no bytes.
         /// </summary>
         protected virtual int DeserializeBaseType(PropertyInfo property,T obj, byte[] bytes, int index)
         {
@@ -492,6 +492,16 @@ namespace WiFi.Core.Api.Serialization.Imp
             {
                 value = BitConverter.ToUInt16(bytes, index);
                 size = sizeof(ushort);
+            }
+            else if (propertyTypeClass == typeof(long))
+            {
+                value = BitConverter.ToInt64(bytes, index);
+                size = sizeof(long);
+            }
+            else if (propertyTypeClass == typeof(ulong))
+            {
+                value = BitConverter.ToUInt64(bytes, index);
+                size = sizeof(ulong);
             }
             else if (propertyTypeClass ==typeof(char))
             {

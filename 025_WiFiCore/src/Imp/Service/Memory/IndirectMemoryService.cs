@@ -49,8 +49,8 @@ namespace WiFi.Core.Imp.Service.Memory
         public WiFiDriverRefTypeDataResponse<IEnumerable<byte>> ReadMemory(uint address, uint size)
         {
             // Example: address 0x1002 and size 6 read 8 bytes from 0x1000, then skip 2 and take 6
-            // so the caller gets exactly the requested range.
-            var alignedOnLowDwordSize = size.AlignToHighDword();
+            // so the caller gets exactly the requested range; the skipped bytes count in the read size.
+            var alignedOnLowDwordSize = (size + address % 4).AlignToHighDword();
             var alignedOnLowDwordAddress = address.AlignToLowDword();
             // The branch tests the unaligned size, while both paths receive the aligned size.
             var response = size < IndirectCommandMaxSingleChunkDataLength

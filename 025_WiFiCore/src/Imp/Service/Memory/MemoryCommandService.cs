@@ -60,12 +60,12 @@ namespace WiFi.Core.Imp.Service.Memory
 
         public WiFiDriverValueTypeDataResponse<bool> WriteToMemoryLmac1(uint address, IEnumerable<byte> data)
         {
-            return WriteMemory(0, 1, address, data);
+            return WriteMemory(0, 0, address, data);
         }
 
         public WiFiDriverValueTypeDataResponse<bool> WriteToMemoryLmac2(uint address, IEnumerable<byte> data)
         {
-            return WriteMemory(1, 1, address, data);
+            return WriteMemory(1, 0, address, data);
         }
 
         public WiFiDriverValueTypeDataResponse<bool> WriteToMemoryUmac(uint address, IEnumerable<byte> data)
@@ -83,7 +83,7 @@ namespace WiFi.Core.Imp.Service.Memory
             uint address,
             uint size)
         {
-            var sizeInDwords = size.AlignToHighDword();
+            var sizeInDwords = (size + address % 4).AlignToHighDword();
             var alignedAddress = address.AlignToLowDword();
             // 80 bytes is the most one command carries. Larger reads go through the chunked path.
             var readResponse = sizeInDwords <= 80u

@@ -33,7 +33,7 @@ namespace WiFi.Core.Imp.Service.Register
         {
             var driverOid = new WiFiDriverOid<DirectAccessStruct>
                             {
-                                    OidId   = (uint) Oid.DirectAccess,
+                                    OidId   = HostAccessDefs.DirectRegisterOidNumber,
                                     OidData = new DirectAccessStruct
                                               {
                                                       Address = csrRegisterAddress,
@@ -50,7 +50,7 @@ namespace WiFi.Core.Imp.Service.Register
         {
             var driverOid = new WiFiDriverOid<DirectAccessStruct>
                             {
-                                    OidId   = (uint) Oid.DirectAccess,
+                                    OidId   = HostAccessDefs.DirectRegisterOidNumber,
                                     OidData = new DirectAccessStruct
                                               {
                                                       Address = csrRegisterAddress,

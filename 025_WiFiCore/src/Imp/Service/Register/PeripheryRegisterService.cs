@@ -121,7 +121,7 @@ namespace WiFi.Core.Imp.Service.Register
             var lmacId = (registerAddress & Lmac2AddressMask) == Lmac2AddressMask ? LmacId.LmacTwo : LmacId.LmacOne;
             var debugHwRegisterRdWrCmdStructure = new DebugHwRegisterRdWrCmdStructure
             {
-                CmdOperation = (ushort)CmdOperation.Read,
+                CmdOperation = (ushort)RegisterCommandsApiDefines.DebugRegisterAccessTypeRead,
                 LmacId = lmacId,
                 Address = registerAddress,
                 BlockType = HwBlockTypes.Periph,
@@ -176,7 +176,7 @@ namespace WiFi.Core.Imp.Service.Register
             var lmacId = (registerAddress & Lmac2AddressMask) == Lmac2AddressMask ? LmacId.LmacTwo : LmacId.LmacOne;
             var debugHwRegisterRdWrCmdStructure = new DebugHwRegisterRdWrCmdStructure
             {
-                CmdOperation = (ushort)CmdOperation.Write,
+                CmdOperation = (ushort)RegisterCommandsApiDefines.DebugRegisterAccessTypeWrite,
                 LmacId = lmacId,
                 Address = registerAddress,
                 BlockType = HwBlockTypes.Periph,
@@ -261,8 +261,8 @@ namespace WiFi.Core.Imp.Service.Register
             {
                 Header = new HostCommandHeader
                 {
-                    GroupId = (ushort)HostCommandGroupId.HostCommandGroupDebug,
-                    CmdId = (ushort)DebugHostCommand.HostCommandDebugHwRegisterRdWr
+                    GroupId = (byte)DebugHostCommandData.CmdGroupDebugAndTest,
+                    CmdId = (byte)DebugHostCommandData.GrpDebugAndTestRegRdWrCmdId
                 },
                 Data = debugHwRegisterRdWr
             };

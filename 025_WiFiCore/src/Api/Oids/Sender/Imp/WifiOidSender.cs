@@ -34,7 +34,7 @@ namespace WiFi.Core.Api.Oids.Sender.Imp
 
         
         
-        private bool IsIntelWifiDevice(string interfaceDescription)
+        internal static bool IsIntelWifiDevice(string interfaceDescription)
         {
             return (interfaceDescription.IndexOf("Intel(R)", StringComparison.InvariantCultureIgnoreCase) >= 0 ||  interfaceDescription.IndexOf("Killer(R)", StringComparison.InvariantCultureIgnoreCase) >= 0) 
                    && (interfaceDescription.IndexOf("Wireless", StringComparison.InvariantCultureIgnoreCase) >= 0 || interfaceDescription.IndexOf("Wi-Fi", StringComparison.InvariantCultureIgnoreCase) >= 0
