@@ -78,15 +78,14 @@ internal class Program
         if (cliClientOptions.OpenLocalDaemon)
         {
             OpenLocalDaemon();
-            // Only the long form is searched; if "-o" was used, IndexOf returns -1 and RemoveAt
-            // throws.
-            var toolNamePosition = arguments.IndexOf("--open_local_daemon");
+            // The flag is removed in whichever form, long or short, it was given.
+            var toolNamePosition = Math.Max(arguments.IndexOf("--open_local_daemon"), arguments.IndexOf("-o"));
             arguments.RemoveAt(toolNamePosition);
         }
         else if (!string.IsNullOrEmpty(cliClientOptions.RemoteDaemon))
         {
             _ipAddress = cliClientOptions.RemoteDaemon;
-            var remoteDaemonPosition = arguments.IndexOf("--remoteDaemon");
+            var remoteDaemonPosition = Math.Max(arguments.IndexOf("--remoteDaemon"), arguments.IndexOf("-r"));
             arguments.RemoveAt(remoteDaemonPosition);
             // The flag and its value sit at the same index in turn, so removing twice drops both;
             // this assumes the value follows as a separate token.

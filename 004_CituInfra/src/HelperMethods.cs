@@ -9,7 +9,7 @@ namespace CituInfra
 		/// The struct is boxed, so SetValue changes the boxed copy. Callers must use the returned
 		/// value, because the argument they passed stays unchanged.
 		/// </summary>
-		public static T SetStructPropertyValue<T>(T targetStruct, string propertyName, object value) 
+		public static T SetStructPropertyValue<T>(this T targetStruct, string propertyName, object value) 
 		{
 			// An unknown property name gives null, and the value is then returned unchanged
 			// without error.

@@ -35,12 +35,12 @@ namespace OEMToolsCoreUnitTests.DummyClasses
 
         public void Info(string message)
         {
-            Console.WriteLine($"{LogLevel.Info}: {message}");
+            Console.WriteLine($"{LogLevel.Information}: {message}");
         }
 
         public void Warn(string message)
         {
-            Console.WriteLine($"{LogLevel.Warn}: {message}");
+            Console.WriteLine($"{LogLevel.Warning}: {message}");
         }
 
         public void Error(string message)

@@ -45,8 +45,8 @@ public class CituController : OemToolsControllerBase<CituOptions>
     private readonly TestExitCodes[] mExitCodesToNotRaiseException =
     {
         TestExitCodes.Success,
-        TestExitCodes.TestStoppedUsingCommand,
-        TestExitCodes.ResultFail
+        TestExitCodes.UserStopped,
+        TestExitCodes.TestResultFailed
     };
 
     public CituController()
@@ -78,32 +78,31 @@ public class CituController : OemToolsControllerBase<CituOptions>
 
         if (options.Citu)
         {
-            if (options.StartTest)
+            try
             {
-                try
+                if (options.StartTest)
                 {
                     StartTest(options);
                 }
-                catch (Exception ex)
+                else if (options.StopTest)
                 {
-                    errorMessage = ex.Message;
-                    errorLevel = GetExitCodeFromException(ex);
+                    StopTest();
+                    errorLevel = TestExitCodes.UserStopped;
+                }
+                else if (!string.IsNullOrEmpty(options.CSVPath))
+                {
+                    SetCsvPath(options.CSVPath);
                 }
             }
-            else if (options.StopTest)
+            catch (Exception ex)
             {
-                // Exceptions from StopTest and SetCsvPath are not caught here, so they propagate
-                // out of this method instead of becoming an error code.
-                StopTest();
-                errorLevel = TestExitCodes.TestStoppedUsingCommand;
-            }
-            else if (!string.IsNullOrEmpty(options.CSVPath))
-            {
-                SetCsvPath(options.CSVPath);
+                // Start, stop and CSV failures alike become an exit code.
+                errorMessage = ex.Message;
+                errorLevel = GetExitCodeFromException(ex);
             }
         }
 
-        // Any other code, including GeneralError from an unrecognised exception, is logged and
+        // Any other code, including UnknownError from an unrecognised exception, is logged and
         // reported as a failed request before the response is built.
         if (!mExitCodesToNotRaiseException.Contains(errorLevel))
         {
@@ -126,20 +125,20 @@ public class CituController : OemToolsControllerBase<CituOptions>
     }
 
     /// <summary>
-    /// Maps known exceptions to exit codes; anything unrecognised becomes GeneralError.
+    /// Maps known exceptions to exit codes; anything unrecognised becomes UnknownError.
     /// </summary>
     private TestExitCodes GetExitCodeFromException(Exception exception)
     {
         switch (exception)
         {
             case TestResultFailException:
-                return TestExitCodes.ResultFail;
+                return TestExitCodes.TestResultFailed;
             case TestAlreadyRunningException:
                 return TestExitCodes.TestAlreadyRunning;
             case FailedToStopTestException:
-                return TestExitCodes.TestStopFailure;
+                return TestExitCodes.FailedToStopTest;
             case FailedToSetCsvPathException:
-                return TestExitCodes.TestCsvSetFailure;
+                return TestExitCodes.FailedToSetCsvPath;
             case DeviceCommandFailedException:
                 // Probes the device error codes 0x20103E13 through 0x20103E18 in the message; the
                 // first match is converted via its enum description.
@@ -151,13 +150,13 @@ public class CituController : OemToolsControllerBase<CituOptions>
                         return errorAsString.GetValueFromDescription<TestExitCodes>();
                     }
                 }
-                // No matching device code in the message falls through to GeneralError.
+                // No matching device code in the message falls through to UnknownError.
                 break;
             default:
-                return TestExitCodes.GeneralError;
+                return TestExitCodes.UnknownError;
         }
 
-        return TestExitCodes.GeneralError;
+        return TestExitCodes.UnknownError;
     }
 
     private void StopTest()
@@ -232,7 +231,7 @@ public class CituController : OemToolsControllerBase<CituOptions>
 
             var textMessage = message.ToString();
 
-            mLogger.Log(LogLevel.Info, textMessage);
+            mLogger.Log(LogLevel.Information, textMessage);
         }
     }
 
@@ -279,7 +278,7 @@ public class CituController : OemToolsControllerBase<CituOptions>
         var isStepCmb = hwType is HwType.CmbA0 or HwType.CmbB0 or HwType.CmbB1;
 
         // Mpbr tests exist only for CmbA0, CmbB0 and CmbB1; other hardware gets
-        // NotSupportedException, which maps to GeneralError.
+        // NotSupportedException, which maps to UnknownError.
         if (isStepCmb)
         {
             var flowStep = new FlowStep(_deviceHandler, mLogger);
@@ -332,7 +331,7 @@ public class CituController : OemToolsControllerBase<CituOptions>
     private TestBase GetTestInstanceFactoryMethod(CituOptions options)
     {
         // Unlisted test types raise TestTypeNotSupportedException, which is reported as
-        // GeneralError.
+        // UnknownError.
         return options.TestType switch
         {
             TestType.Basic => GetBasicTestInstance(options),
@@ -345,28 +344,36 @@ public class CituController : OemToolsControllerBase<CituOptions>
     }
 
     /// <summary>
-    /// async void: exceptions here are not observed by the caller.
+    /// async void: exceptions here are not observed by the caller, so they are reported here as a
+    /// failed request instead of ending the process.
     /// </summary>
     protected override async void OnConnect()
     {
-        //if BT is connected, disable BT auto power save mode
-        if (_deviceHandler!.IsBluetoothConnected)
+        try
         {
-            _deviceHandler.DisableActivePark();
-            _deviceHandler.EnableBTPowerOn();
-        }
+            //if BT is connected, disable BT auto power save mode
+            if (_deviceHandler!.IsBluetoothConnected)
+            {
+                _deviceHandler.DisableActivePark();
+                _deviceHandler.EnableBTPowerOn();
+            }
 
-        // Default CNVIO configuration is applied on every connect, whether or not Bluetooth is
-        // connected.
-        _deviceHandler.InitDefaultCnvioConfigurations();
-        await SendAvailableBusesAsync();
+            // Default CNVIO configuration is applied on every connect, whether or not Bluetooth is
+            // connected.
+            _deviceHandler.InitDefaultCnvioConfigurations();
+            await SendAvailableBusesAsync();
+        }
+        catch (Exception ex)
+        {
+            await OnRequestFailed(ex);
+        }
     }
 
     private async Task SendAvailableBusesAsync()
     {
         var availableBusesMessage = GetAvailableBusesMessage();
         await QueueMessageAsync(availableBusesMessage);
-        mLogger.Log(LogLevel.Info, "Available Busses message was sent");
+        mLogger.Log(LogLevel.Information, "Available Busses message was sent");
     }
 
     private AvailableBusesMessage GetAvailableBusesMessage()

@@ -4,7 +4,6 @@ using CituInfra.Exceptions;
 using CituInfra.Flows;
 using CituInfra.Modules;
 using CituInfra.Statistics.CRF;
-using CituInfra.Statistics.RGI;
 using OEMToolsCore.Enums;
 using OEMToolsCore.Extensions;
 using System.Collections.Concurrent;
@@ -147,8 +146,6 @@ namespace CituInfra.DAL
                     lines.Append($"{queueLine}\n");
                 }
 
-                // Lines queued after the last flush but before cancellation are not written once
-                // the loop exits.
                 if (lines.Length > 0)
                 {
                     File.AppendAllText(mFilePath, lines.ToString());
@@ -156,6 +153,16 @@ namespace CituInfra.DAL
                 }
 
                 Thread.Sleep(100);
+            }
+
+            // Lines queued after the last flush are written once more after cancellation.
+            while (mLines.TryDequeue(out var queueLine))
+            {
+                lines.Append($"{queueLine}\n");
+            }
+            if (lines.Length > 0)
+            {
+                File.AppendAllText(mFilePath, lines.ToString());
             }
 
             return Task.CompletedTask;

@@ -93,7 +93,7 @@ public class Flow : IFlow<CRFStatistics, FlowConfigurations>
     //Setting margining configuration
     private void SetCnvioConfigs(FlowConfigurations flowConfig)
     {
-        _logger.Log(OEMToolsCore.Enums.LogLevel.Info, $"Setting {flowConfig.SetCnvioConfig} configuration");
+        _logger.Log(OEMToolsCore.Enums.LogLevel.Information, $"Setting {flowConfig.SetCnvioConfig} configuration");
         switch (flowConfig.SetCnvioConfig)
         {
             case SetCnvioConfig.Both:

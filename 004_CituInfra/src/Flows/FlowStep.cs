@@ -1,3 +1,4 @@
+using CituInfra.Enums;
 using CituInfra.Handler;
 using CituInfra.Statistics.STEP;
 using OEMToolsCore.Logger;
@@ -34,19 +35,19 @@ public class FlowStep(ICituDeviceHandler deviceHandler, ILogger logger) : IFlow<
     public StepStatistics GetStatistics(TimeSpan waitTime)
     {
         var res = _deviceHandler.GetStepStatistics();
-        _logger.Log(OEMToolsCore.Enums.LogLevel.Info, $"Step Statistics:");
-        _logger.Log(OEMToolsCore.Enums.LogLevel.Info, $"Error bits: {res.Lfsr.ErrorBits}");
-        _logger.Log(OEMToolsCore.Enums.LogLevel.Info, $"NumOf16BtuPackets: {res.Lfsr.NumOf16BtuPackets}");
-        _logger.Log(OEMToolsCore.Enums.LogLevel.Info, "Histograms: ");
+        _logger.Log(OEMToolsCore.Enums.LogLevel.Information, $"Step Statistics:");
+        _logger.Log(OEMToolsCore.Enums.LogLevel.Information, $"Error bits: {res.Lfsr.ErrorBits}");
+        _logger.Log(OEMToolsCore.Enums.LogLevel.Information, $"NumOf16BtuPackets: {res.Lfsr.NumOf16BtuPackets}");
+        _logger.Log(OEMToolsCore.Enums.LogLevel.Information, "Histograms: ");
         int i = 0;
         // Histograms are logged with their index, starting at Hist0.
         foreach(var hist in res.Histograms)
         {
-            _logger.Log(OEMToolsCore.Enums.LogLevel.Info, $"Hist{i}: {hist} ");
+            _logger.Log(OEMToolsCore.Enums.LogLevel.Information, $"Hist{i}: {hist} ");
             i++;
         }
         // The direction comes from the last configuration passed to Start.
-        return new StepStatistics(res, _configuration.Direction);
+        return new StepStatistics(res, (BusTrafficDirectionStep)_configuration.Direction);
     }
 
     public void Stop(XvtCmdMarginTestConfigRequestV1 flowConfigurations)

@@ -155,12 +155,12 @@ public class CituDeviceHandler : DeviceHandler, ICituDeviceHandler
         if (typeof(T) == typeof(CnvioMarginingCrfConfigurations))
         {
             cnvioMarginingConfigurations = GetCnvioMarginingConfigurations();
-            mLogger?.Log(LogLevel.Info, $"Received {cnvioMarginingConfigurations} ");
+            mLogger?.Log(LogLevel.Information, $"Received {cnvioMarginingConfigurations} ");
         }
         else
         {
             cnvioMarginingConfigurations = GetCnvioMarginingMacConfigurations();
-            mLogger?.Log(LogLevel.Info, $"Received {cnvioMarginingConfigurations} ");
+            mLogger?.Log(LogLevel.Information, $"Received {cnvioMarginingConfigurations} ");
         }
         
         // Throws InvalidCastException if T is neither CRF nor MAC configuration, since any non-CRF
@@ -260,7 +260,7 @@ public class CituDeviceHandler : DeviceHandler, ICituDeviceHandler
     private void SetCnvioMarginingConfigurations(CnvioMarginingCrfConfigurations cnvioMarginingConfigurations)
     {
         var chipType = GetHwType();
-        mLogger?.Log(LogLevel.Info, $"Setting margining configuration {cnvioMarginingConfigurations} ");
+        mLogger?.Log(LogLevel.Information, $"Setting margining configuration {cnvioMarginingConfigurations} ");
         switch (chipType)
         {
             case HwType.We_Ge_650:
@@ -282,7 +282,7 @@ public class CituDeviceHandler : DeviceHandler, ICituDeviceHandler
 
     private void SetCnvioMarginingMacConfigurations(CnvioMarginingMacConfigurations cnvioMarginingMacConfigurations)
     {
-        mLogger?.Log(LogLevel.Info, $"Setting MAC margining configuration {cnvioMarginingMacConfigurations}");
+        mLogger?.Log(LogLevel.Information, $"Setting MAC margining configuration {cnvioMarginingMacConfigurations}");
         switch (GetHwType())
         {
             case HwType.WeBz_BE_Ra:

@@ -249,11 +249,11 @@ namespace OEMToolsCore.Controllers
         {
             string xFileName = "verfile.tic";
             string xProjectAbsPath = Path.Combine(Directory.GetCurrentDirectory(), xFileName);
-            if (!File.Exists(xProjectAbsPath))
+            if (!System.IO.File.Exists(xProjectAbsPath))
             {
                 return "N/A";
             }
-            string xFileContent = File.ReadAllText(xProjectAbsPath);
+            string xFileContent = System.IO.File.ReadAllText(xProjectAbsPath);
             string[] xFileWords = xFileContent.Split(':').Last().TrimStart().Split('_');
             try
             {

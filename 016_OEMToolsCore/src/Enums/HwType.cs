@@ -38,6 +38,37 @@ namespace OEMToolsCore.Enums
         Gale,
         Misty,
         Unknown,
-        All
+        All,
+        // Chip names used by CituInfra, CITUBackend and the test doubles; numbered after All so the
+        // values above stay as they are.
+        We_Ge_650,
+        We_Be_650,
+        We_Gf_750,
+        We_Be_7260r2,
+        We_Be_722,
+        We_Gf_756,
+        WeBeFamilyHr,
+        WeBz_BE_Ra,
+        WeBz_GE_Ra,
+        WeBz_BE_Favg2,
+        WeBz_BE_U24,
+        WeBz_GE_U24,
+        WeBz_HR_U24,
+        WeBz_HI_U24,
+        CoralLp,
+        CoralStdF0,
+        GvlCx,
+        CyclonePeakF1,
+        CyclonePeakF1Lp,
+        CyclonePeakF1UltraLp,
+        CyclonePeakF1CxLp,
+        CyclonePeakF1_1,
+        HANA,
+        MERCURY,
+        // The Cmb chips are the STEP (U24) chips: they take the STEP bus and the STEP marginal and
+        // Mpbr tests.
+        CmbA0 = WeBz_BE_U24,
+        CmbB0 = WeBz_GE_U24,
+        CmbB1 = WeBz_HR_U24
     }
 }

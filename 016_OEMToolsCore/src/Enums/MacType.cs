@@ -16,6 +16,13 @@ namespace OEMToolsCore.Enums
         Magnetar,
         Blazar,
         Gale,
-        BnJ
+        BnJ,
+        // MAC families that CituInfra's marginal test picks its margining masks by.
+        Integrated,
+        General,
+        SnjB3d,
+        BxtF1,
+        HrPIqspM,
+        GenLp
     }
 }

@@ -42,7 +42,7 @@ public static class EnumExtensionMethods
     /// <typeparam name="T">Generic type that refers to an enum.</typeparam>
     /// <param name="description">Enum value description.</param>
     /// <returns></returns>
-    public static T GetValueFromDescription<T>(string description) where T : Enum
+    public static T GetValueFromDescription<T>(this string description) where T : Enum
     {
         // GetFields also returns the instance field value__, which has no attribute and matches
         // only the description "value__".

@@ -30,7 +30,7 @@ public class CrfConfigurations :ICloneable
         foreach (var type in Enum.GetValues<BusType>())
         {
             // Throws if the source is missing any BusType value.
-            _busAndConfiguration[type] = HelperMethods.CreateCopy(crfConfigurations._busAndConfiguration[type]);
+            _busAndConfiguration[type] = OEMToolsCore.HelperMethods.CreateCopy(crfConfigurations._busAndConfiguration[type]);
         }
     }
 

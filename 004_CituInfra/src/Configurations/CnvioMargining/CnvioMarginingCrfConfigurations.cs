@@ -74,7 +74,7 @@ public class CnvioMarginingCrfConfigurations : CnvioMarginingConfigBase
     /// </summary>
     public CnvioMarginingCrfConfigurations(XvtCommandsDotNetWrapper.WifiCommands.CnvioMargining configurations)
     {
-        RxClockDelay = configurations.RxDataDelay;
+        RxClockDelay = configurations.RxClockDelay;
         RxDataDelay = configurations.RxDataDelay;
         RxClockDelayD0 = configurations.RxClockDelayD0;
         RxClockDelayD1 = configurations.RxClockDelayD1;

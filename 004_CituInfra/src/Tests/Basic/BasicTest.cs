@@ -208,14 +208,12 @@ namespace CituInfra.Tests.Basic
                 }
                 else
                 {
-                    // The first result column comes from CrfToMac statistics while its header
-                    // reads "Mac => Crf", and the second column likewise comes from MacToCrf.
                     var macCrfPacketsStatistics =
-                        _crfBufferedStatistics[bus][BusTrafficDirection.CrfToMac][BusTrafficType.Packets]
+                        _crfBufferedStatistics[bus][BusTrafficDirection.MacToCrf][BusTrafficType.Packets]
                         .ToCrfPacketStatistics();
 
                     var crfMacPacketsStatistics =
-                        _crfBufferedStatistics[bus][BusTrafficDirection.MacToCrf][BusTrafficType.Packets]
+                        _crfBufferedStatistics[bus][BusTrafficDirection.CrfToMac][BusTrafficType.Packets]
                         .ToCrfPacketStatistics();
                     tableData.Add(new(bus.ToString(),
                         macCrfPacketsStatistics.IsPerPass ? TABLE_CELL_PASS_TEXT : TABLE_CELL_FAIL_TEXT,

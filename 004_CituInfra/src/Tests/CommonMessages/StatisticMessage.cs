@@ -44,8 +44,8 @@ public class StatisticMessage : MessageBase<CrfStatisticSubMessage>
             switch(busType)
             {
                 case BusType.BRI :
-                case BusType.RGMII:
-                case BusType.Encryption :
+                case BusType.RGI:
+                case BusType.CNVIO :
                 {
                     var crfBusStatisticsBase = crfStatistics[busType];
                     var macToCrfStatistics = crfBusStatisticsBase[BusTrafficDirection.MacToCrf][BusTrafficType.Packets];

@@ -1,7 +1,6 @@
 using System;
 using CituInfra.Configurations.CRF;
 using CituInfra.Enums;
-using CituInfra.Messages.Notifications;
 using CituInfra.Modules;
 
 namespace CituInfra.Tests.Load;
@@ -56,6 +55,9 @@ public class LoadTestConfiguration : TestConfigurationBase
         foreach (var busConfiguration in busesOptions)
         {
             crfConfigurations[busConfiguration.BusType].BusConfig = busConfiguration.BusConfig;
+            crfConfigurations[busConfiguration.BusType].CorrectableErrors = busConfiguration.CorrectableErrors;
+            crfConfigurations[busConfiguration.BusType].NonCorrectableErrors = busConfiguration.NonCorrectableErrors;
+            crfConfigurations[busConfiguration.BusType].PayloadErrors = busConfiguration.PayloadErrors;
         }
         return crfConfigurations;
     }

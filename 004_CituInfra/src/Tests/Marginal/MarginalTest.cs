@@ -1,17 +1,12 @@
-using OEMToolsCore.DeviceInformation;
 using OEMToolsCore.Enums;
 using OEMToolsCore.Logger;
 using OEMToolsCore.Messages;
 using CituInfra.Configurations.CnvioMargining;
-using CituInfra.Configurations.CSI.MARGINING;
 using CituInfra.Enums;
 using CituInfra.Flows;
 using System.Diagnostics;
-using CituInfra.Idi;
-using CituInfra.LibContent;
 using CituInfra.Modules;
 using CituInfra.Statistics.CRF;
-using CituInfra.TestInfra;
 using CituInfra.Tests.Marginal.Messages;
 using static OEMToolsCore.Constants.CommonConstants;
 
@@ -108,7 +103,7 @@ namespace CituInfra.Tests.Marginal
 
                 // Both structures receive the value by name, and this flag selects which of them
                 // the flow applies.
-                SetCnvioConfig setCnvioConfig = marginalParams.IsCrf ? SetCnvioConfig.CrfMargining : SetCnvioConfig.MacMargining;
+                SetCnvioConfig setCnvioConfig = marginalParams.IsCrf ? SetCnvioConfig.Crf : SetCnvioConfig.Mac;
 
                 foreach (int currIndex in marginalParamsTestIndexes)
                 {
@@ -538,14 +533,13 @@ namespace CituInfra.Tests.Marginal
         }
 
         /// <summary>
-        /// The second argument of Range is a count, so the ascending run has upperLimit values
-        /// starting at the default. The descending run counts down from default-1 to a bottom that
-        /// is never below 1.
+        /// The ascending run has upperLimit values from the default up to max at most. The
+        /// descending run counts down from default-1 to a bottom that is never below 1.
         /// </summary>
         private List<int> GetMarginalTestParamsIndexes(int min, int max, int defaultVal, int topAndBottomMaxBoundry,
             bool isFullRun)
         {
-            var upperLimit = Math.Min(topAndBottomMaxBoundry + 1, max);
+            var upperLimit = Math.Min(topAndBottomMaxBoundry + 1, max - defaultVal + 1);
             List<int> list = Enumerable.Range(defaultVal, upperLimit).ToList();
             int bottomMinBoundry = new[] { 1, defaultVal - topAndBottomMaxBoundry, min }.Max();
             var number = Enumerable.Range(bottomMinBoundry, Math.Max(0, defaultVal - bottomMinBoundry)).OrderByDescending((int i) => i);

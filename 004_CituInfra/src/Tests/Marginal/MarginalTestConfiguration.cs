@@ -1,5 +1,4 @@
 using CituInfra.Enums;
-using CituInfra.TestInfra;
 
 namespace CituInfra.Tests.Marginal
 {

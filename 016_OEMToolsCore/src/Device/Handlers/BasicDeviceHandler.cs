@@ -1,8 +1,6 @@
 using OEMToolsCore.Enums;
-using OEMToolsCore.IPC;
 using OEMToolsCore.Logger;
 using OEMToolsCore.Messages;
-using OEMToolsCore.Wrapper;
 
 namespace OEMToolsCore.Device.Handlers;
 

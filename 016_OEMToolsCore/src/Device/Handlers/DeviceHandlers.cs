@@ -182,9 +182,9 @@ namespace OEMToolsCore.Device.Handlers
                     mWifiCommands.InitDriver();
                     break;
                 // These MAC types also need silent mode reset after the driver is initialised.
-                case XvtMacType.Quasar:
-                case XvtMacType.QnJ:
-                case XvtMacType.SolarF:
+                case XvtMacType.Quasar_b:
+                case XvtMacType.Qnj:
+                case XvtMacType.Solar_f:
                 case XvtMacType.Typhoon:
                     mWifiCommands.InitDriver();
                     mWifiCommands.ResetSilentMode();

@@ -3,14 +3,12 @@ using CituInfra.Enums;
 using CituInfra.Exceptions;
 using CituInfra.Flows;
 using CituInfra.Handler;
-using CituInfra.Handler.DomainObjects.STEP;
 using CituInfra.Modules;
 using CituInfra.Statistics.STEP;
 using CituInfra.Tests.Marginal.Messages;
 using OEMToolsCore.Enums;
 using OEMToolsCore.Logger;
 using OEMToolsCore.Messages;
-using OEMToolsCore.Utils;
 using XvtCommandsDotNetWrapper.WifiCommands;
 using XvtCommandsDotNetWrapper.WifiCommands.Enums;
 
@@ -495,7 +493,7 @@ namespace CituInfra.Tests.Marginal.STEP
 
         private StepStatistics SendConfiguration()
         {
-            BusTrafficDirectionStep dir = _configRequest.Direction;
+            BusTrafficDirectionStep dir = (BusTrafficDirectionStep)_configRequest.Direction;
             _configRequest.TimingConfig.PeriodDuration = mIndexTestDuration;
             
             // Create an object to hold the response
@@ -517,7 +515,7 @@ namespace CituInfra.Tests.Marginal.STEP
                     _configRequest.TimingConfig.PeriodDuration = 100_000;
                     mDeviceHandler.SetMarginStepConfiguration(_configRequest);
                     var currentTestStatistics =
-                        new StepStatistics(mDeviceHandler.GetStepStatistics(), _configRequest.Direction);
+                        new StepStatistics(mDeviceHandler.GetStepStatistics(), (BusTrafficDirectionStep)_configRequest.Direction);
                     // Add the current iteration result to the test response
                     stepStatistics += currentTestStatistics;
                 }
@@ -531,7 +529,7 @@ namespace CituInfra.Tests.Marginal.STEP
                     _configRequest.TimingConfig.PeriodDuration = remainder;
                     mDeviceHandler.SetMarginStepConfiguration(_configRequest);
                     var currentTestStatistics =
-                        new StepStatistics(mDeviceHandler.GetStepStatistics(), _configRequest.Direction);
+                        new StepStatistics(mDeviceHandler.GetStepStatistics(), (BusTrafficDirectionStep)_configRequest.Direction);
                     // Add the current iteration result to the test response
                     stepStatistics += currentTestStatistics;
                 }
@@ -540,7 +538,7 @@ namespace CituInfra.Tests.Marginal.STEP
             {
                 mDeviceHandler.SetMarginStepConfiguration(_configRequest);
                 var currentTestStats =
-                    new StepStatistics(mDeviceHandler.GetStepStatistics(), _configRequest.Direction);
+                    new StepStatistics(mDeviceHandler.GetStepStatistics(), (BusTrafficDirectionStep)_configRequest.Direction);
                 // Add the current iteration result to the test response
                 stepStatistics += currentTestStats;
             }

@@ -189,7 +189,7 @@ public readonly struct SweepStatisticsData
         StepStatistics stats)
     {
         MarginType = marginType;
-        Direction = configRequest.Direction;
+        Direction = (BusTrafficDirectionStep)configRequest.Direction;
 
         // Offsets are requested minus calibrated values, so a request equal to calibration gives
         // 0. For example, 12 requested against 10 calibrated gives +2.
