@@ -61,6 +61,11 @@ namespace Evdaren.Data.Software
 		Invalid,
 
 		/// <summary>
+		/// No image type: the name 009 and the software info use for Invalid
+		/// </summary>
+		None = Invalid,
+
+		/// <summary>
 		/// External Yoyo Image
 		/// </summary>
 		ExternalYoyo,

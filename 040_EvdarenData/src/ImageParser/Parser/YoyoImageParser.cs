@@ -62,7 +62,7 @@ namespace Evdaren.Data.ImageParser.Parser
                         var first8Bytes = BitConverter.GetBytes(fwRegionType);
                         fwRegionType = first8Bytes[0];
                         regionSubType = first8Bytes[1];
-                        regionSubTypeVer = BitConverter.ToUInt16(first8Bytes, 0);
+                        regionSubTypeVer = BitConverter.ToUInt16(first8Bytes, 2);
                     }
 
                     var fwTlvDebugRegionType = (FwYoyoDbgRegionTypes)fwRegionType;
@@ -73,7 +73,7 @@ namespace Evdaren.Data.ImageParser.Parser
                     dumpIndex += regionLength; // we just read the data of the region
                 }
 
-                YoyoPostParserProcessor.GetYoyoPostParserProcessor(container).PostProcessYoyoData(ref linuxYoyoImagesData);
+                EvdarenPostParserProcessor.GetEvdarenPostParserProcessor(container).PostProcessEvdarenData(ref linuxYoyoImagesData);
 
                 return linuxYoyoImagesData;
             }
@@ -319,6 +319,7 @@ namespace Evdaren.Data.ImageParser.Parser
                 return new FwRxFifoConfigRegion
                 {
                     Size = (uint)deviceMapDataEntries.Count * sizeof(uint),
+                    MapData = deviceMapDataEntries,
                     TxFifoConfigParams = rxConfig.FifoConfigInfo
                 };
             }

@@ -31,7 +31,7 @@ namespace Evdaren.Data.ImageParser.PostProcessor
         /// Rearranges the parsed dump data
         /// </summary>
         /// <param name="evdarenDumpDatas">List of IEvdarenDumpData</param>
-        public void PostProcessEvdarenData(ref List<EvdarenDumpData<IFwRegionData>> evdarenDumpDatas)
+        public void PostProcessEvdarenData(ref List<YoyoDumpData<IFwRegionData>> evdarenDumpDatas)
         {
             // Only the first debug buffer region is used; when none exists the two buffer steps
             // below return without changes.
@@ -46,7 +46,7 @@ namespace Evdaren.Data.ImageParser.PostProcessor
 
         #region Private methods
 
-        private void ReArrangeBufferAllocationData(IDebugBufferFwRegionData debugBufferFwRegionData, IEnumerable<EvdarenDumpData<IFwRegionData>> evdarenDumpDatas)
+        private void ReArrangeBufferAllocationData(IDebugBufferFwRegionData debugBufferFwRegionData, IEnumerable<YoyoDumpData<IFwRegionData>> evdarenDumpDatas)
         {
             if (debugBufferFwRegionData == null)
             {
@@ -167,7 +167,7 @@ namespace Evdaren.Data.ImageParser.PostProcessor
             }
         }
 
-        private void ReArrangeBufferLocationData(IDebugBufferFwRegionData debugBufferFwRegionData, IEnumerable<EvdarenDumpData<IFwRegionData>> evdarenDumpDatas)
+        private void ReArrangeBufferLocationData(IDebugBufferFwRegionData debugBufferFwRegionData, IEnumerable<YoyoDumpData<IFwRegionData>> evdarenDumpDatas)
         {
             if (debugBufferFwRegionData == null)
             {
@@ -191,7 +191,7 @@ namespace Evdaren.Data.ImageParser.PostProcessor
             }
         }
 
-        private void ReArrangeFifoData(ref List<EvdarenDumpData<IFwRegionData>> evdarenDumpDatas)
+        private void ReArrangeFifoData(ref List<YoyoDumpData<IFwRegionData>> evdarenDumpDatas)
         {
             // Parsed transmit FIFO regions are replaced only when a transmit FIFO configuration
             // region is present and the container holds at least one transmit FIFO region;

@@ -503,6 +503,8 @@ namespace Evdaren.Data.Region.Extensions
                 return Enumerable.Empty<byte>();
             }
 
+            // The reader reads as many FIFO entries as the header's range count.
+            fifoData.RegionHeader.NumberOfRanges = fifoData.Data.FiFoDataEntries.Count();
             var regionData = fifoData.RegionHeader.ToTlvArrayEnd();
 
             foreach (var fifoDataEntry in fifoData.Data.FiFoDataEntries)

@@ -167,7 +167,7 @@ namespace Evdaren.Data.Formatter.File.Text
         {
             var builder = new StringBuilder();
 
-            builder.AppendLine(fwRegionHeader.ToStringEvdarenFormat());
+            builder.AppendLine(fwRegionHeader.ToStringYoyoFormat());
             builder.AppendLine($"SpecialMemoryType={txFifoConfigRegion.SpecialMemoryType}");
             builder.AppendLine($"BaseAddress=0x{txFifoConfigRegion.BaseAddress:X8}");
             builder.AppendLine($"Size=0x{txFifoConfigRegion.Size:X4}");
@@ -201,7 +201,7 @@ namespace Evdaren.Data.Formatter.File.Text
         {
             var builder = new StringBuilder();
 
-            builder.AppendLine(fwRegionHeader.ToStringEvdarenFormat());
+            builder.AppendLine(fwRegionHeader.ToStringYoyoFormat());
             builder.AppendLine($"Size=0x{rxFifoConfigRegion.Size:X8}");
 
             foreach (var txFifoConfigParam in rxFifoConfigRegion.TxFifoConfigParams)
@@ -278,7 +278,7 @@ namespace Evdaren.Data.Formatter.File.Text
         /// </summary>
         private void SaveFifoData(EvdarenRegionHeader header, StringBuilder builder, string fifoName, FiFoDataEntry entry)
         {
-            builder.AppendLine(header.ToStringEvdarenFormat());
+            builder.AppendLine(header.ToStringYoyoFormat());
             builder.AppendLine(fifoName ?? "");
             // When FifoData is null, the interpolated value is null and the line reads "Size=0x"
             // with no digits.
@@ -332,7 +332,7 @@ namespace Evdaren.Data.Formatter.File.Text
             var builder = new StringBuilder();
             var dbgmData = dbgmFwRegionData.DbgmData.ToList();
 
-            builder.AppendLine(header.ToStringEvdarenFormat());
+            builder.AppendLine(header.ToStringYoyoFormat());
 
             // Uses the software info from the constructor, not from this region. The section is
             // left out when that info is null.
@@ -343,7 +343,7 @@ namespace Evdaren.Data.Formatter.File.Text
             }
 
             builder.AppendLine();
-            builder.AppendLine(dbgmFwRegionData.HeaderData.ToStringEvdarenFormat() + $"Size=0x{dbgmData.Count * 4:X8}");
+            builder.AppendLine(dbgmFwRegionData.HeaderData.ToStringYoyoFormat() + $"Size=0x{dbgmData.Count * 4:X8}");
             builder.AppendLine();
             builder.AppendLine();
 
@@ -382,7 +382,7 @@ namespace Evdaren.Data.Formatter.File.Text
             // property order, so the line order follows whatever GetProperties returns.
             var properties = fwErrorTableRegionData.ErrorTable.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).ToList();
 
-            builder.AppendLine(header.ToStringEvdarenFormat());
+            builder.AppendLine(header.ToStringYoyoFormat());
             builder.AppendLine($"BaseAddress=0x{fwErrorTableRegionData.MemoryData.Address:X8}");
             // Memory words are 4 bytes each, so 8 words print as "Size=0x00000020".
             builder.AppendLine($"Size=0x{fwErrorTableRegionData.MemoryData.Data.Count() * 4:X8}");
@@ -418,7 +418,7 @@ namespace Evdaren.Data.Formatter.File.Text
             var builder = new StringBuilder();
             var data = mapRegionData.MapData.ToList();
 
-            builder.AppendLine(header.ToStringEvdarenFormat() ?? "");
+            builder.AppendLine(header.ToStringYoyoFormat() ?? "");
             // Size counts 4 bytes per map entry, even though each entry prints as an address and
             // value pair.
             builder.AppendLine($"Size=0x{data.Count * 4:X8}");
@@ -439,7 +439,7 @@ namespace Evdaren.Data.Formatter.File.Text
         {
             var builder = new StringBuilder();
 
-            builder.AppendLine(header.ToStringEvdarenFormat());
+            builder.AppendLine(header.ToStringYoyoFormat());
             // Total bytes across all blocks at 4 bytes per word. For example, blocks of 2 and 3
             // words give "Size=0x00000014".
             var size = fwMemoryRegionData.MemoryData.Sum(data => data.Data.Count() * 4);
@@ -481,7 +481,7 @@ namespace Evdaren.Data.Formatter.File.Text
         {
             var builder = new StringBuilder();
 
-            builder.AppendLine(header.ToStringEvdarenFormat());
+            builder.AppendLine(header.ToStringYoyoFormat());
             var size = fwMemoryRegionData.MemoryData.Sum(data => data.Data.Count() * 4);
             builder.AppendLine($"Size=0x{size:X8}");
             builder.AppendLine();
@@ -524,7 +524,7 @@ namespace Evdaren.Data.Formatter.File.Text
                 dataArray[i] = 0;
             }
 
-            builder.AppendLine(header.ToStringEvdarenFormat());
+            builder.AppendLine(header.ToStringYoyoFormat());
             builder.AppendLine();
             builder.AppendLine($"Group=0x{notificationRegionData.GroupId:X}");
             builder.AppendLine($"Id=0x{notificationRegionData.CmdId:X}");
@@ -544,7 +544,7 @@ namespace Evdaren.Data.Formatter.File.Text
         {
             var builder = new StringBuilder();
 
-            builder.AppendLine(header.ToStringEvdarenFormat());
+            builder.AppendLine(header.ToStringYoyoFormat());
 
             //Raw
             var hederPropertyName = "Pci Config Raw Data:";
@@ -673,7 +673,7 @@ namespace Evdaren.Data.Formatter.File.Text
         {
             var builder = new StringBuilder();
 
-            builder.AppendLine(header.ToStringEvdarenFormat());
+            builder.AppendLine(header.ToStringYoyoFormat());
             builder.AppendLine($"SpecialAddrType={bufferFwRegionData.SpecialDeviceMemoryData.SpecialAddrType}");
             builder.AppendLine($"BaseAddress=0x{bufferFwRegionData.SpecialDeviceMemoryData.BaseAddress:X8}");
             builder.AppendLine($"Size=0x{bufferFwRegionData.SpecialDeviceMemoryData.SizeInBytes:X8}");
