@@ -137,7 +137,7 @@ namespace Etw.Core.Api.WiFi.DataConverter
 				}
 
 				// post them to maybe fix the erros from yoyo lib
-				YoyoPostParserProcessor.GetYoyoPostParserProcessor(fiFoFromSpecialRegionContainer).PostProcessYoyoData(ref yoyoData);
+				EvdarenPostParserProcessor.GetEvdarenPostParserProcessor(fiFoFromSpecialRegionContainer).PostProcessEvdarenData(ref yoyoData);
 
 				// build dump strings
 				var txFifoRegionData = fiFoFromSpecialRegionContainer.GeTxFifoRegionData();

@@ -132,8 +132,8 @@ namespace Etw.Core.DataCollector.EtwApiImp.Base
 
                         if (DynamicTraceEventParser == null)
                         {
-                            // Created only once, but bound to the first EtwTraceEventSource, which
-                            // is replaced on each restart.
+                            // The real-time collector makes it for each new EtwTraceEventSource;
+                            // otherwise it is created once here.
                             DynamicTraceEventParser = new DynamicTraceEventParser(EtwTraceEventSource);
                         }
                         var customProviderManifest = new ProviderManifest((providerConfig as CustomManifestProviderConfiguration).ManifestFilePath);

@@ -39,9 +39,8 @@ namespace Etw.Core.DataCollector.EtwApiImp.EtwFile
         public IEnumerable<string> StopCollecting()
         {
             Stop();
-            // The event was never set, so ProcessData stays blocked in Wait after Stop until some
-            // other code sets it.
-            m_StopManualResetEventSlim.Reset();
+            // Releases ProcessData, so the collecting task ends after Stop.
+            m_StopManualResetEventSlim.Set();
 
             var directoryName = Path.GetDirectoryName(m_FileDataConfiguration.FilePath);
             if(!Directory.Exists(directoryName))

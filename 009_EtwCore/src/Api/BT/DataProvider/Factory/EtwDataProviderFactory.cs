@@ -9,7 +9,6 @@ using Etw.Core.Api.BT.Data.FwData.General.Attributes;
 using Etw.Core.Api.Buffer;
 using Etw.Core.BT.DataCollector.DataProvider;
 using Etw.Core.BT.TypeFinder;
-using Etw.Core.Utils.Extensions;
 
 namespace Etw.Core.Api.BT.DataProvider.Factory
 {

@@ -42,9 +42,16 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
         public static IEnumerable<FwTlvDataEntry> ToTlvDataEntries(this IEnumerable<FwTlvData> tlvDatas)
         {
             var tlvDataEntries = new List<FwTlvDataEntry>();
-            var tlvDatasAsList = tlvDatas.ToList();
-
-            tlvDatasAsList.Aggregate(MergeTlvDataSameSource);
+            // Consecutive records of the same source are merged into one before their entries are
+            // read.
+            var tlvDatasAsList = tlvDatas.Aggregate(new List<FwTlvData>(), (merged, current) =>
+            {
+                if (merged.Any() && merged.Last().TlvSource == current.TlvSource)
+                    merged[merged.Count - 1] = MergeTlvDataSameSource(merged.Last(), current);
+                else
+                    merged.Add(current);
+                return merged;
+            });
 
             foreach (var fwTlvData in tlvDatasAsList)
             {

@@ -5,7 +5,6 @@ using Etw.Core.Api.DataCollector.Generic.Configuration;
 using Etw.Core.Api.DataCollector.RealTime.Data;
 using Etw.Core.DataCollector.EtwApiImp.Base;
 using Etw.Core.DataCollector.EtwApiImp.RealTime.Data;
-using Etw.Core.DataCollector.EtwApiImp.RealTime.Proxy.Api;
 using Etw.Core.MessageQueue.API;
 
 namespace Etw.Core.DataCollector.EtwApiImp.RealTime.Proxy.Collector
@@ -117,10 +116,11 @@ namespace Etw.Core.DataCollector.EtwApiImp.RealTime.Proxy.Collector
                 EtwTraceEventSource.Dynamic.All += DynamicEtwTraceEventSourceOnAllEvents;
             }
 
-            // DynamicTraceEventParser is only set by the base class while custom manifests are
-            // being registered, after this method has run. On the first attempt it is null here.
-            if (DynamicTraceEventParser != null)
+            // The custom manifest parser is made here for the current source, so that its handler
+            // is attached before the base class registers the manifests with it.
+            if (m_ManifestCustomFileProvidersMap.Any())
             {
+                DynamicTraceEventParser = new Microsoft.Diagnostics.Tracing.Parsers.DynamicTraceEventParser(EtwTraceEventSource);
                 DynamicTraceEventParser.All += CustomManifestEtwTraceEventSourceOnAllEvents;
             }
         }
