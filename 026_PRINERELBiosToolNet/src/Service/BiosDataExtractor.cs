@@ -165,7 +165,8 @@ namespace PRINEREL.BiosTool.Net.Service
                 tableValues.Add(revisionField.argument);
 
             // Skips the revision integer: its 4-byte header plus its data length.
-            AcpiMethodArgumentPackage tableArgPackage = new AcpiMethodArgumentPackage(tableData.data.Skip(revisionField.datalength + 4).ToArray());
+            int packageOffset = revisionField.datalength + 4;
+            AcpiMethodArgumentPackage tableArgPackage = new AcpiMethodArgumentPackage(tableData.data.Skip(packageOffset).ToArray());
             // count includes the revision, so only count - 1 packages follow.
             for (uint pkgIdx = 0; pkgIdx < tableData.count - 1; pkgIdx++)
             {
@@ -187,8 +188,9 @@ namespace PRINEREL.BiosTool.Net.Service
                     }
                 }
 
-                // Skip to next package
-                tableArgPackage = new AcpiMethodArgumentPackage(tableData.data.Skip(tableArgPackage.dataLength + 4).ToArray());
+                // Skip to next package, which follows this one's header and data
+                packageOffset += tableArgPackage.dataLength + 4;
+                tableArgPackage = new AcpiMethodArgumentPackage(tableData.data.Skip(packageOffset).ToArray());
             }
 
             return tableValues;

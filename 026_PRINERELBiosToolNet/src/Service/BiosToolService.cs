@@ -107,7 +107,7 @@ namespace PRINEREL.BiosTool.Net.Service
             {
                 UefiBiosInterface.EnableDisablePrivilege("SeSystemEnvironmentPrivilege", true);
                 SgomTable sgomTable = _sgomBiosService.GetValidatedSGOMTableData(cliParams.SgomDBFile);
-                sgomData.ErrorCode = ERR_CLI_TEST_FAIL;
+                sgomData.ErrorCode = sgomTable.IsValid ? ERR_CLI_SUCCESS : ERR_CLI_TEST_FAIL;
                 sgomData.Message = _sgomBiosService.FormatSgomTable(sgomTable);
                 return sgomData;
             }

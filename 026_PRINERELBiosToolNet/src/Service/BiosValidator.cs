@@ -104,7 +104,7 @@ namespace PRINEREL.BiosTool.Net.Service
                 var revision = new JObject
                 {
                     ["Revision"] = mandatoryRev.Revision,
-                    ["Name"] = mandatoryRev.Revision,
+                    ["Name"] = mandatoryRev.Name,
                     ["Description"] = mandatoryRev.Description,
                     ["Fields"] = fields,
                 };
@@ -150,7 +150,7 @@ namespace PRINEREL.BiosTool.Net.Service
                     var revision = new JObject
                     {
                         ["Revision"] = currentRevision.Revision,
-                        ["Name"] = currentRevision.Revision,
+                        ["Name"] = currentRevision.Name,
                         ["Description"] = currentRevision.Description,
                         ["Fields"] = fields
                     };
@@ -197,7 +197,7 @@ namespace PRINEREL.BiosTool.Net.Service
 
                // Add to output node
                revisionRet["Revision"] = mandatoryRev.Revision;
-               revisionRet["Name"] = mandatoryRev.Revision;
+               revisionRet["Name"] = mandatoryRev.Name;
                revisionRet["Description"] = mandatoryRev.Description;
                revisionRet["Fields"] = fieldsRet;
                acpiMethodRet["Revisions"] = new JArray(revisionRet);
@@ -235,7 +235,7 @@ namespace PRINEREL.BiosTool.Net.Service
                     var result = ValidateFields(currentRevision.Fields, out var fieldsRet);
                     acpiMethodRet[IS_VALID_FIELD] = result;
                     revisionRet["Revision"] = currentRevision.Revision;
-                    revisionRet["Name"] = currentRevision.Revision;
+                    revisionRet["Name"] = currentRevision.Name;
                     revisionRet["Description"] = currentRevision.Description;
                     revisionRet["Fields"] = fieldsRet;
                     acpiMethodRet["Revisions"] = new JArray(revisionRet);

@@ -202,7 +202,7 @@ namespace PRINEREL.BiosTool.Net.Service
         internal SgomTable ValidateSGOMTableData(SgomTable tableData, SgomTable tableDataCompare)
         {
             // The ISO 3166 country list is read from beside the executing assembly.
-            string executableLocation = new Uri(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase)).LocalPath;
+            string executableLocation = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             var iso3166Countries = System.IO.File.ReadAllText(System.IO.Path.Combine(executableLocation, ISO3166_COUNTRIES_JSON_FILE));
             // A JSON null deserializes to null, so an empty dictionary stands in and every code
             // counts as not a country.

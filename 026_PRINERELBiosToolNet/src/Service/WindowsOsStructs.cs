@@ -15,7 +15,12 @@ namespace PRINEREL.BiosTool.Net.Service
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
     public struct LUID_AND_ATTRIBUTES
     {
-        internal LUID LUID { get; set; }
+        /// <summary>
+        /// Attributes bit that enables the privilege in AdjustTokenPrivileges.
+        /// </summary>
+        internal const uint SE_PRIVILEGE_ENABLED = 0x00000002;
+
+        internal LUID LUID;
         internal uint Attributes { get; set; }
     }
 
