@@ -139,6 +139,8 @@ namespace Wtf.Net.Adapter
                 m_BusResponseTimeOut = TimeSpan.FromSeconds(
                     int.TryParse((string)gateway?["bus_resp_timeout_sec"], out var seconds) ? seconds : 30);
                 m_Listener.Prefixes.Add($"http://127.0.0.1:{(string)gateway?["port"]}/");
+                // Callers in the product name the gateway as localhost (e.g. the BT collector URL).
+                m_Listener.Prefixes.Add($"http://localhost:{(string)gateway?["port"]}/");
                 m_Listener.Start();
                 Task.Run(ServeAsync);
             }

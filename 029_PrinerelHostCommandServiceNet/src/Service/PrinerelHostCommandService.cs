@@ -23,7 +23,7 @@ using Prinerel.HostCommandService.Net.SignalAnalyzer.FileTreeProvider;
 using Prinerel.HostCommandService.Net.StreamBuilder;
 using Prinerel.YoyoHostCommands.Data.Command;
 using Types.Extensions.String;
-using Types.Extensions.IntExtenstions;
+using Types.Extensions.Integer;
 
 using WtfPlugin.Net.Api.Service;
 using WtfPlugin.Net.Api.Service.Attributes;
@@ -50,10 +50,10 @@ namespace Prinerel.HostCommandService.Net.Service
         /// falls back to an empty path.
         /// </summary>
         internal PrinerelHostCommandService()
-            : this(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty, HostCommandService.CreateNew()) {}
+            : this(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty, WiFi.Core.Imp.Service.HostCommand.HostCommandService.CreateNew()) {}
 
         internal PrinerelHostCommandService(string workspaceDir)
-            : this(workspaceDir, HostCommandService.CreateNew()) {}
+            : this(workspaceDir, WiFi.Core.Imp.Service.HostCommand.HostCommandService.CreateNew()) {}
 
         internal PrinerelHostCommandService(IHostCommandService hostCommandService)
             : this(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty, hostCommandService) { }

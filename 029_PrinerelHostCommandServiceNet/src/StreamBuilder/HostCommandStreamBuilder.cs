@@ -3,7 +3,7 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using Types.Extensions.String;
 using Types.Extensions.Arrays;
-using Types.Extensions.IntExtenstions;
+using Types.Extensions.Integer;
 using Prinerel.HostCommandService.Net.Data;
 
 namespace Prinerel.HostCommandService.Net.StreamBuilder

@@ -2,7 +2,6 @@ using HostCommandUiTypes.Api.HostCommand;
 using Prinerel.HostCommandService.Net.Data;
 using Prinerel.YoyoHostCommands.Data.Command;
 using Prinerel.YoyoHostCommands.Data;
-using Prinerel.YoyoHostCommands.Data.SerializationObjects.Command;
 
 namespace Prinerel.HostCommandService.Net.StreamBuilder
 {

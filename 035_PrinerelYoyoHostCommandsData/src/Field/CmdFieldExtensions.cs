@@ -121,11 +121,13 @@ namespace Prinerel.YoyoHostCommands.Data.Field
             }
             layout.FieldsInternal.AddDependencies();
 
-            // With any non-byte-sized child, the whole string is unpacked bitwise; the loop below
-            // then also reads the string by size, overwriting those values.
+            // With any non-byte-sized child, the struct's own span of the string is unpacked
+            // bitwise instead of being read field by field.
             if (layout.HasBitFields())
             {
-                layout.SetBitStructStringValue(strVal);
+                layout.SetBitStructStringValue(CmdFieldEditingUtils.GetSizeValueFromString(cmdField.GetSize(), ref strVal));
+                cmdField.LayoutInstance = layout;
+                return;
             }
 
             // Nested structs share the same ref string, so each consumes its own span in order.

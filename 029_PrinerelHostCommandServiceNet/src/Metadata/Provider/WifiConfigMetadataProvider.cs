@@ -23,9 +23,8 @@ namespace Prinerel.HostCommandService.Net.Metadata.Provider
 
     private WifiConfigMetadataProvider(string workspace)
     {
-      // The file name goes in the core position, so the path resolves to the file inside the user
-      // or default directory.
-      m_MetadataFilePath = PathDefs.GetHostCommandsDir(workspace, PathDefs.MetadataFile);
+      // The file sits at the top of the user directory when that exists, else of the default one.
+      m_MetadataFilePath = Path.Combine(PathDefs.GetHostCommandsDir(workspace), PathDefs.MetadataFile);
     }
 
 
