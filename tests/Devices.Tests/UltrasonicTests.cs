@@ -67,6 +67,9 @@ namespace Devices.Tests
                 typeof(Sensor).GetMethod("Setup", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { com, 921600 });
                 return 0;
             });
+            // The code's 10 ms write timeout is for the device's own UART; a pseudo-terminal on a
+            // loaded test machine may take longer to accept a write.
+            Port.WriteTimeout = 2000;
         }
 
         private static int Call(Func<int> job)
