@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using Dorvadex.DebugData.Parser.Core.Api.Data.File;
 using Dorvadex.DebugData.Parser.Core.Imp.Parsers.File.Data;
 
-using Logger.Core;
+using Log = Logger.Core.Log;
 
 
 namespace Dorvadex.DebugData.Parser.Core.Imp.Parsers.File.WiFi.EventViewer

@@ -33,17 +33,14 @@ namespace EventViewer.Core.Imp.Logger.Table
             m_Stream.WriteLine(DelimStr);
         }
 
-        /// <summary>
-        /// Free-form text does nothing here; only rows built from a record are written.
-        /// </summary>
         public void Write(string format, params object[] args)
         {
-            return;
+            m_Stream.Write(format, args);
         }
 
         public void WriteLine(string format, params object[] args)
         {
-            return;
+            m_Stream.WriteLine(format, args);
         }
 
         /// <summary>

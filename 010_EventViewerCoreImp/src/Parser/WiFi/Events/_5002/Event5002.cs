@@ -367,7 +367,6 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Events._5002
             TableLogger.WriteLine(entry, umacData.BranchLink2, $"BranchLink2");
             TableLogger.WriteLine(entry, umacData.InterruptLink1, $"InterruptLink1");
             TableLogger.WriteLine(entry, umacData.InterruptLink2, $"InterruptLink2");
-            TableLogger.WriteLine(entry, umacData.BranchLink1, $"BranchLink1");
             TableLogger.WriteLine(entry, umacData.Major, $"Major");
             TableLogger.WriteLine(entry, umacData.Minor, $"Minor");
             TableLogger.WriteLine(entry, umacData.CmdHeader, $"CmdHeader");

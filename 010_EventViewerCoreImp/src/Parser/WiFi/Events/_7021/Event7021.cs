@@ -74,8 +74,8 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Events._7021
                 .GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
             {
                 // Unsigned and small integer fields are widened to uint. A negative short would
-                // make Convert.ToUInt32 throw.
-                if (field.FieldType == typeof(uint) || field.FieldType == typeof(uint) ||
+                // make Convert.ToUInt32 throw, as would a negative int.
+                if (field.FieldType == typeof(uint) || field.FieldType == typeof(int) ||
                     field.FieldType == typeof(short) || field.FieldType == typeof(ushort) ||
                     field.FieldType == typeof(byte))
                 {

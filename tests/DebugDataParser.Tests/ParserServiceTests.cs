@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using System.Formats.Tar;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using Artifactory.Stub;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace DebugDataParser.Tests
+{
+    /// <summary>
+    /// The debug-data parser plug-in (005) in the running host, driven over HTTP and through the
+    /// events the HostServices stand-in publishes, with the WLAN adapter stand-in describing the
+    /// device and the Artifactory stand-in serving its DevTrace.
+    /// </summary>
+    public sealed class ParserServiceTests : IDisposable
+    {
+        private readonly string m_Folder = Directory.CreateTempSubdirectory("parserservice").FullName;
+        private readonly ArtifactoryServer m_Artifactory;
+        private readonly Dictionary<string, string> m_Environment;
+
+        public ParserServiceTests()
+        {
+            var artifacts = Path.Combine(m_Folder, "artifacts");
+            AddDevTraceArtifact(Path.Combine(artifacts, "wcd-binaries-local", "b", DebugData.HwToken,
+                "upload_official_pack_DEV_TRACE_ALL_DBG_FILES", "trace.tgz"));
+            m_Artifactory = new ArtifactoryServer(artifacts, ParserHost.FreePort());
+            m_Artifactory.Start();
+            var device = Path.Combine(m_Folder, "wlanapi-device.txt");
+            File.WriteAllText(device, DebugData.WlanDevice);
+            m_Environment = new Dictionary<string, string>
+            {
+                ["ARTIFACTORY_URL"] = m_Artifactory.BaseUrl,
+                ["WLANAPI_DEVICE_FILE"] = device
+            };
+        }
+
+        public void Dispose()
+        {
+            m_Artifactory.Dispose();
+            Directory.Delete(m_Folder, true);
+        }
+
+        private string TempFolder => Path.Combine(m_Folder, "PRINEREL2G", "Temp");
+
+        private string DevTraceFolder => Path.Combine(TempFolder, DebugData.HwToken + "_" + DebugData.BuildTag);
+
+        private static void AddDevTraceArtifact(string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            // trace.yaml comes last: once it is complete, the download is.
+            using (var gzip = new GZipStream(File.Create(path), CompressionLevel.Fastest))
+            using (var tar = new TarWriter(gzip, TarEntryFormat.Ustar))
+            {
+                foreach (var (name, text) in new[] { ("inc/regs.h", "#define R 1\n"), ("trace.yaml", DebugData.DevTrace) })
+                    tar.WriteEntry(new UstarTarEntry(TarEntryType.RegularFile, name) { DataStream = new MemoryStream(Encoding.ASCII.GetBytes(text)) });
+            }
+            File.WriteAllText(path + ".properties", "FW_SHA1=" + DebugData.BuildTag + "\n");
+        }
+
+        private ParserHost StartHost() => new ParserHost(m_Folder, m_Environment);
+
+        private string DebugFolder(string name, params string[] files)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(m_Folder, "logs", name)).FullName;
+            foreach (var file in files)
+            {
+                var path = Path.Combine(folder, file);
+                switch (Path.GetExtension(file))
+                {
+                    case ".dump": DebugData.WriteDump(path); break;
+                    case ".etl": DebugData.WriteEtl(path); break;
+                    case ".evtx": DebugData.WriteEventViewerLog(path); break;
+                    case ".bin": DebugData.WriteTopTrace(path); break;
+                    default: File.WriteAllText(path, "text"); break;
+                }
+            }
+            return folder;
+        }
+
+        private static JToken FindDevTrace(ParserHost host, string folder) => JToken.Parse(host.Post("ValvoTixParserService/FindDevTrace", folder));
+
+        private static void InitDevice(ParserHost host, string devTraceFolder)
+        {
+            host.Publish("/device/init", new JObject());
+            host.WaitFor(() => ReadText(Path.Combine(devTraceFolder, "trace.yaml")) == DebugData.DevTrace, "DevTrace download");
+        }
+
+        private static string ReadText(string path)
+        {
+            try
+            {
+                return File.ReadAllText(path);
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
+
+        private static void ParseFolder(ParserHost host, string folder, bool isWifiOnly) =>
+            host.Post("ValvoTixParserService/ParseDebugDataDirectory", JToken.FromObject(new { DebugDataFolder = folder, IsWifiOnly = isWifiOnly }).ToString());
+
+        private static void AnnounceFolder(ParserHost host, string folder)
+        {
+            host.Publish("debug_folder_created", folder);
+            host.WaitFor(() => FindDevTrace(host, folder)["Result"].Value<bool>(), "DevTrace of " + folder);
+        }
+
+        private static List<JToken> WaitForWs(ParserHost host, string type, int count)
+        {
+            List<JToken> notifications = null;
+            host.WaitFor(() => (notifications = JArray.Parse(host.Post("events/ws")).Select(n => n["Data"]).ToList())
+                .Count(n => (string)n["NotificationType"] == type) >= count, type + " notification");
+            return notifications;
+        }
+
+        [Fact]
+        public void DeviceInitDownloadsTheDevTraceOfTheDevicesFirmware()
+        {
+            using var host = StartHost();
+
+            InitDevice(host, DevTraceFolder);
+
+            Assert.True(File.Exists(Path.Combine(DevTraceFolder, "regs.h")));
+        }
+
+        [Fact]
+        public void DebugFolderCreatedRecordsTheFolderWithTheDevTraceNamedByItsDump()
+        {
+            using var host = StartHost();
+            var folder = DebugFolder("dump", DebugData.DumpName);
+
+            // No device was initialised: the dump's software info names the DevTrace to download.
+            AnnounceFolder(host, folder);
+
+            Assert.Equal(DevTraceFolder, (string)FindDevTrace(host, folder)["Data"]);
+            Assert.True(File.Exists(Path.Combine(DevTraceFolder, "trace.yaml")));
+            var parsed = JToken.Parse(host.Post("ValvoTixParserService/HasDebugFolderParsed", folder));
+            Assert.False((bool)parsed["Data"]);
+        }
+
+        [Fact]
+        public void ParseDebugDataDirectoryWritesEachFilesOutputAndNotifiesOnWs()
+        {
+            using var host = StartHost();
+            InitDevice(host, DevTraceFolder);
+            var folder = DebugFolder("all", DebugData.DumpName, "trace.etl", "system.evtx", "top.bin");
+            AnnounceFolder(host, folder);
+
+            ParseFolder(host, folder, false);
+
+            // Each notification reaches the stand-in on its own thread, so they may come in any order.
+            WaitForWs(host, "Success", 1);
+            var notifications = WaitForWs(host, "Info", 4);
+            Assert.Equal($"Successfully parsed {folder} directory.", (string)notifications.Single(n => (string)n["NotificationType"] == "Success")["NotificationData"]);
+            Assert.All(notifications, n => Assert.Equal("ValvoTixParserService_Notification", (string)n["NotificationMessage"]));
+            var outputs = new[] { DebugData.DumpOutputFolder, DebugData.EtlOutputFolder, "system.txt", "top" }.Select(name => Path.Combine(folder, name));
+            Assert.Equal(outputs.OrderBy(p => p), notifications.Where(n => (string)n["NotificationType"] == "Info").Select(n => (string)n["NotificationData"]).OrderBy(p => p));
+            Assert.True(File.Exists(Path.Combine(folder, DebugData.DumpOutputFolder, "mem.lst")));
+            Assert.True(File.Exists(Path.Combine(folder, DebugData.EtlOutputFolder, "dump_info.lst")));
+            Assert.Contains("EVT_TEST", File.ReadAllText(Path.Combine(folder, "top", "top_top_trace.txt")));
+            Assert.True((bool)JToken.Parse(host.Post("ValvoTixParserService/HasDebugFolderParsed", folder))["Data"]);
+        }
+
+        [Fact]
+        public void ManualDevTraceReplacesTheDownloadedOneUntilClearedAndTheCacheOutlivesARestart()
+        {
+            var folder = DebugFolder("manual");
+            var db = Path.Combine(m_Folder, "PRINEREL2G", "Db", "parser.db");
+            string manualFolder;
+            using (var host = StartHost())
+            {
+                InitDevice(host, DevTraceFolder);
+                AnnounceFolder(host, folder);
+                Assert.Equal(DevTraceFolder, (string)FindDevTrace(host, folder)["Data"]);
+                File.WriteAllText(Path.Combine(TempFolder, "manual.yaml"), DebugData.DevTrace);
+
+                var set = host.PostJson("ValvoTixParserService/SetDevTraceFiles", new[] { "manual.yaml" });
+
+                Assert.True((bool)set["Result"]);
+                manualFolder = (string)set["Data"];
+                Assert.True(File.Exists(Path.Combine(manualFolder, "manual.yaml")));
+                Assert.Equal(manualFolder, (string)FindDevTrace(host, folder)["Data"]);
+
+                Assert.True((bool)JToken.Parse(host.Post("ValvoTixParserService/ClearManualDevTraceData"))["Result"]);
+                Assert.False(Directory.Exists(manualFolder));
+                Assert.Equal(DevTraceFolder, (string)FindDevTrace(host, folder)["Data"]);
+            }
+
+            using (var host = StartHost())
+            {
+                Assert.Equal(DevTraceFolder, (string)FindDevTrace(host, folder)["Data"]);
+
+                host.Publish("debug_data_cleared", new JObject());
+
+                host.WaitFor(() => !FindDevTrace(host, folder)["Result"].Value<bool>(), "cleared cache");
+                Assert.Equal("[]", File.ReadAllText(db));
+            }
+        }
+
+        [Fact]
+        public void AnUnknownFolderAndAFolderWithoutDebugDataGiveTheErrorNotification()
+        {
+            using var host = StartHost();
+            InitDevice(host, DevTraceFolder);
+            var unknown = DebugFolder("unknown", DebugData.DumpName);
+            var empty = DebugFolder("empty", "notes.txt");
+            AnnounceFolder(host, empty);
+
+            ParseFolder(host, unknown, true);
+            ParseFolder(host, empty, true);
+
+            var errors = WaitForWs(host, "Error", 2).Select(n => (string)n["NotificationData"]).ToList();
+            Assert.Contains($"Failed to parsed {unknown} directory.", errors);
+            Assert.Contains($"Failed to parsed {empty} directory.", errors);
+            Assert.False(Directory.Exists(Path.Combine(unknown, DebugData.DumpOutputFolder)));
+        }
+    }
+}
