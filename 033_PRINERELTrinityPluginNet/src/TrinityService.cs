@@ -51,6 +51,12 @@ namespace PRINEREL.TrinityPlugin.Net
             m_RealTimeDataCollector?.StopCollecting();
             m_RealTimeDataCollector?.Dispose();
             m_RealTimeDataCollector = null;
+            // The analyzer's worker threads are foreground threads: they would keep the host alive.
+            foreach (AnalyzerFlowInfo analyzerFlowInfo in m_AppInit!.btAnalyzerConfig.Config.analyzerFlowList)
+            {
+                analyzerFlowInfo.analyzerFlowThread.StopAnalyzerFlowThread();
+            }
+            m_AppInit.btAnalyzerConfig.Config.analyzerActionThread.StopAnalyzerActionThread();
         }
 
         // Method called when the service is bound and initialized

@@ -382,6 +382,8 @@ namespace PRINEREL.WiFiMonitor.Net.Service
         public void Dispose()
         {
             m_ServiceContext?.Logger.Info("Dispose", 0);
+            // The collector started in the constructor would otherwise keep the host running.
+            unRegisterBtCoExtEtwEvent();
         }
 
         public void OnServiceBind(IServiceContext serviceContext)

@@ -23,7 +23,7 @@ namespace PRINEREL.WiFiMonitor.Net.Service
             try
             {
                 client = new WlanClient(false);
-                IEnumerable <IWlanClient.IWlanInterface> interfaces = client.Interfaces.ToList().Where(i => WiFiMonitorService.IsIntelWifiDevice(i.InterfaceDescription));
+                IEnumerable <IWlanClient.IWlanInterface> interfaces = client.Interfaces.ToList().Where(i => WifiOidSender.IsIntelWifiDevice(i.InterfaceDescription));
                 IWlanClient.IWlanInterface wlanInterface = interfaces?.FirstOrDefault(inf => !inf.InterfaceGuid.Equals(Guid.Empty));
                 string interfaceDescription = wlanInterface?.InterfaceDescription.Replace("(R)", "[R]");
                 interfaceDescription = interfaceDescription?.Replace("#", "_");

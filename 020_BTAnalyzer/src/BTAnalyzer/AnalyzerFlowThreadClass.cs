@@ -107,7 +107,7 @@ namespace BTAnalyzer
                 {
                     // Passing true makes every action skip its minimum-time check, so a stalled
                     // step dumps whenever RSSI is at or above the threshold.
-                    HandleAnalyzerActions(true, null);
+                    HandleAnalyzerActions(true, null, new BTMSFTConnections().btMSFTConnectionList);
                 }
                 m_ServiceContext.Logger.Debug(string.Format("EventAction: HandleNextEventTimeout:{0} greater than{1}", timeElapse, CurrentState.GetNextEventTimeout()));
             }
@@ -263,7 +263,7 @@ namespace BTAnalyzer
                         $"{stateInfoID} -> {newStateInfoID} " +
                         $"State:{newStateInfo}" +
                         $"elapsed(msec):{timeElapse} Time:{eventDateTime.ToString("MM/dd/yyyy hh:mm:ss.fff tt")} Profile: {profileName} - Flow Completed" );
-                    HandleAnalyzerActions(false, profileName, connectedList.btBRIRATECConnectionList);
+                    HandleAnalyzerActions(false, profileName, connectedList.btMSFTConnectionList);
                     // Reset runs after the actions so they still see this flow's MAC, handle, RSSI
                     // and history.
                     ResetStateMachine();

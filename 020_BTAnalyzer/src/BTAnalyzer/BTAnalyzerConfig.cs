@@ -210,13 +210,13 @@ namespace BTAnalyzer
             string exeFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             // Config files are read from the executable's folder, not the working directory; a
             // missing file throws.
-            string overrideJson = File.ReadAllText(exeFilePath + "\\" + FILTER_OVERRIDE_JSON);
+            string overrideJson = File.ReadAllText(Path.Combine(exeFilePath, FILTER_OVERRIDE_JSON));
             Config.overrideFilters = JsonConvert.DeserializeObject<OverrideFilters>(overrideJson);
 
-            string btJson = File.ReadAllText(exeFilePath + "\\" + BT_ANALYZER_JSON);
+            string btJson = File.ReadAllText(Path.Combine(exeFilePath, BT_ANALYZER_JSON));
             Config.btAnalyzer = JsonConvert.DeserializeObject<BTAnalyzerConf>(btJson);
 
-            string BTEventConfigJson = File.ReadAllText(exeFilePath + "\\" + BT_EVENT_CONFIG_JSON);
+            string BTEventConfigJson = File.ReadAllText(Path.Combine(exeFilePath, BT_EVENT_CONFIG_JSON));
 
 
             //---- Initiate the AnalyzerAction WRTAPI thread

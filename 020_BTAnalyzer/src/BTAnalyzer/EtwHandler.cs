@@ -34,8 +34,10 @@ namespace BTAnalyzer
             ETWTraceEventSource eventSource = null;
 
             // A time suffix gives each start its own ETW session name, so it does not clash with a
-            // session left over from an earlier run.
-            string currentSessionName = $"{appInit.btAnalyzerConfig.Config.sessionName}_{DateTime.Now:HH_mm_ss}";
+            // session left over from an earlier run; a file source (-etl) keeps its file path.
+            string currentSessionName = appInit.btAnalyzerConfig.Config.eventSourceType == TraceEventSourceType.FileOnly
+                ? appInit.btAnalyzerConfig.Config.sessionName
+                : $"{appInit.btAnalyzerConfig.Config.sessionName}_{DateTime.Now:HH_mm_ss}";
 
             appInit.Log(String.Format("EtwStart: sessionName={0}, eventSourceType={1}", currentSessionName, appInit.btAnalyzerConfig.Config.eventSourceType));
             using (TraceEventSession traceEventSession = new TraceEventSession(currentSessionName, null, TraceEventSessionOptions.Create))
