@@ -294,7 +294,7 @@ namespace syrelia
                 {
                     if (doNotShowNotif)
                     {
-                        string command = "/VersionUpdaterService/stop_update_notification";
+                        string command = "VersionUpdaterService/stop_update_notification";
                         var ret = await m_handleR.GenericPostReq(command, new StringContent("true"), m_httpClient);
                         if (!ret.result)
                         {

@@ -1,7 +1,12 @@
 using System;
 using System.IO;
+using System.Net.Http;
+using System.Windows.Forms;
 
 using Newtonsoft.Json;
+using syrelia.AppContext.PRINEREL;
+using syrelia.AppContext.PRINEREL.SensingHID;
+using syrelia.WinEvents;
 
 using WebRemoteTyper.lib.win;
 
@@ -9,6 +14,31 @@ namespace syrelia
 {
     static class Program
     {
+        /// <summary>
+        /// syrelia [configuration file]: the gateway address is read from the file given, else from
+        /// syrelia.json beside the program.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            ExecuteSafeAndExitOnError(() => Application.Run(CreateContext(
+                args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "syrelia.json"))));
+        }
+
+        /// <summary>
+        /// Builds what the tray context needs, for the gateway address in the configuration file,
+        /// and gets the context from the factory.
+        /// </summary>
+        internal static SystrayApplicationContext CreateContext(string config_file_path)
+        {
+            var handleR = new HandleRequest(GetURIPrefix(config_file_path));
+            var httpClient = new HttpClient();
+            var winEventsHandler = new WindowsEventsHandler();
+            return new SystrayContextFactory().GetSystrayContext("syrelia", handleR, new PopupForm(), new HIDPopupForm(),
+                httpClient, winEventsHandler, new HotKeysManager(), true, true,
+                new PowerStateManager(handleR, httpClient, winEventsHandler), new SensingHIDManager());
+        }
+
         static string GetURIPrefix(string config_file_path)
         {
             var uri_prefix_default = "";

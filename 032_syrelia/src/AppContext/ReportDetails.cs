@@ -289,7 +289,7 @@ namespace syrelia.AppContext
         /// </summary>
         private async void UploadFile(string file, string destPath, string tmpPath)
         {
-            string actionRequest = "http://localhost:8082/upload";
+            string actionRequest = "gtw/upload";
             try
             {
                 m_logger?.Info("Upload attached file " + file);

@@ -125,7 +125,7 @@ namespace syrelia.WinEvents
             var num_retries = 0;
             var max_retries = 5;
             var response = new ResponseModel() { result = false };
-            response = await m_handleR.GenericPostReq(command_id, new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented)), m_httpClient, ignorViewReport: true);
+            response = await m_handleR.GenericPostReq(command_id, new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented)), m_httpClient, quiet: true);
             // Retries only while isFirstUpdate holds; with <= the first post can be followed by up
             // to 6 retries, 7 posts in all.
             while (isFirstUpdate && !response.result && num_retries <=  max_retries)
@@ -134,7 +134,7 @@ namespace syrelia.WinEvents
                 // Blocks the calling thread for a second, which can be the window's message
                 // thread, rather than yielding.
                 Thread.Sleep(1000);
-                response = await m_handleR.GenericPostReq(command_id, new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented)), m_httpClient, ignorViewReport: true);
+                response = await m_handleR.GenericPostReq(command_id, new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented)), m_httpClient, quiet: true);
             }
             // Cleared whether or not a post succeeded, and shared with the power source post, so
             // only one first post of either kind gets retries.
@@ -150,14 +150,14 @@ namespace syrelia.WinEvents
             var num_retries = 0;
             var max_retries = 5;
             var response = new ResponseModel() { result = false };
-            response = await m_handleR.GenericPostReq(command_id, new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented)), m_httpClient, ignorViewReport: true);
+            response = await m_handleR.GenericPostReq(command_id, new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented)), m_httpClient, quiet: true);
             // Same single retry budget as the lid post: up to 7 posts while isFirstUpdate is still
             // set.
             while (isFirstUpdate && !response.result && num_retries <= max_retries)
             {
                 num_retries++;
                 Thread.Sleep(1000);
-                response = await m_handleR.GenericPostReq(command_id, new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented)), m_httpClient, ignorViewReport: true);
+                response = await m_handleR.GenericPostReq(command_id, new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented)), m_httpClient, quiet: true);
             }
             isFirstUpdate = false;
 
