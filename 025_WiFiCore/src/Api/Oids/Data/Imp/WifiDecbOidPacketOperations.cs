@@ -1,6 +1,7 @@
 namespace WiFi.Core.Api.Oids.Data.Imp
 {
     using System.Linq;
+    using Types.Extensions.ByteExtensions;
     using WiFi.Core.Imp.Service.Windows.NativeWifi.Native;
 
     /// <summary>
@@ -56,7 +57,7 @@ namespace WiFi.Core.Api.Oids.Data.Imp
 
         public void Serialize(out byte[] rawData)
         {
-            rawData = NativeStructBytes.ToBytes(OidDecbPacket.Header);
+            rawData = OidDecbPacket.Header.GetBytes();
         }
     }
 }

@@ -4,6 +4,7 @@ namespace WiFi.Core.Imp.Service.Windows.NativeWifi
     using System.ComponentModel;
     using System.Linq;
     using System.Runtime.InteropServices;
+    using Types.Extensions.ByteExtensions;
     using WiFi.Core.Api.Oids.Sender.Imp;
     using WiFi.Core.Api.Service.Exceptions;
     using WiFi.Core.Api.Service.Windows.Data;
@@ -42,9 +43,9 @@ namespace WiFi.Core.Imp.Service.Windows.NativeWifi
         /// </summary>
         public WiFiDriverArrayValueTypeDataResponse<byte> SendOid(ref WiFiDriverOidCommand command)
         {
-            var header = NativeStructBytes.ToBytes(command.CommandHeader);
+            var header = command.CommandHeader.GetBytes();
             var extendedHeader = command.CommandExtendedHeader.HasValue
-                ? NativeStructBytes.ToBytes(command.CommandExtendedHeader.Value)
+                ? command.CommandExtendedHeader.Value.GetBytes()
                 : new byte[0];
             var headersLength = header.Length + extendedHeader.Length;
             var request = header.Concat(extendedHeader).Concat(command.OidData ?? new byte[0]).ToArray();
