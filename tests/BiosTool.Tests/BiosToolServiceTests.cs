@@ -20,7 +20,7 @@ namespace BiosTool.Tests
         [Fact]
         public void GetTableReadsOneMethodWithAllItsPackagesIntoTheDefaultReportFile()
         {
-            var answer = m_Host.Post("GetTable", "{\"tn\":\"SPLC\",\"f\":\"BiosSpec.json\",\"of\":\"\"}");
+            var answer = m_Host.CallService("GetTable", "{\"tn\":\"SPLC\",\"f\":\"BiosSpec.json\",\"of\":\"\"}");
 
             Assert.Equal(0, (int)answer["errorCode"]);
             var report = (string)answer["message"];
@@ -36,21 +36,21 @@ namespace BiosTool.Tests
             var spec = WriteSpec("OutOfScope.json", s => s.SelectToken("ACPI[0].Tables[1].Revisions[0].Fields[3].Scope").Replace(JArray.Parse("[[0, 10000]]")));
             var output = Path.Combine(m_Host.Folder, "report.txt");
 
-            var answer = m_Host.Post("ValidateTable", new JObject { ["f"] = spec, ["of"] = output }.ToString());
+            var answer = m_Host.CallService("ValidateTable", new JObject { ["f"] = spec, ["of"] = output }.ToString());
 
             Assert.Equal(17, (int)answer["errorCode"]);
             var report = (string)answer["message"];
             Assert.Contains("PowerLimit2    0x3A98 - Error: Error: $PowerLimit2 set out of scope.", report);
             Assert.DoesNotContain("ChainA_2400", report);
             Assert.Equal(report, File.ReadAllText(output));
-            var verbose = m_Host.Post("ValidateTable", new JObject { ["f"] = spec, ["v"] = "" }.ToString());
+            var verbose = m_Host.CallService("ValidateTable", new JObject { ["f"] = spec, ["v"] = "" }.ToString());
             Assert.Contains("ChainA_2400    0x64", (string)verbose["message"]);
         }
 
         [Fact]
         public void ValidateConfigGivesTheValidatedTreeOfEveryTable()
         {
-            var answer = m_Host.Post("ValidateConfig", "{\"specFile\":\"BiosSpec.json\"}");
+            var answer = m_Host.CallService("ValidateConfig", "{\"specFile\":\"BiosSpec.json\"}");
 
             Assert.True((bool)answer["Result"], answer.ToString());
             var tree = answer["Data"];
@@ -79,7 +79,7 @@ namespace BiosTool.Tests
                 s.SelectToken("UEFI[0].Name").Replace("UefiCnvWlanNone");
             });
 
-            var tree = m_Host.Post("ValidateConfig", new JObject { ["specFile"] = spec }.ToString())["Data"];
+            var tree = m_Host.CallService("ValidateConfig", new JObject { ["specFile"] = spec }.ToString())["Data"];
 
             Assert.False((bool)tree["isValid"]);
             var tables = tree.SelectToken("ACPI[0].Tables");
@@ -97,7 +97,7 @@ namespace BiosTool.Tests
         [Fact]
         public void GenerateReportGivesTheValidatedTableAsText()
         {
-            var answer = m_Host.Post("GenerateReport", "{\"specFile\":\"BiosSpec.json\"}");
+            var answer = m_Host.CallService("GenerateReport", "{\"specFile\":\"BiosSpec.json\"}");
 
             Assert.True((bool)answer["Result"]);
             Assert.Contains("UefiCnvWlanWRDD - Regulatory domain country code", (string)answer["Data"]);
@@ -111,14 +111,14 @@ namespace BiosTool.Tests
             {
                 m_Host.WriteUefiVariables(new[] { ("DE", 2), ("JP", 3), ("US", 4), ("FR", 9) });
 
-                var fromDb = m_Host.Post("GetSGOMTable", "{\"sgomDBFile\":\"SgomDB.json\"}");
+                var fromDb = m_Host.CallService("GetSGOMTable", "{\"sgomDBFile\":\"SgomDB.json\"}");
                 Assert.Equal(0, (int)fromDb["ErrorCode"]);
                 Assert.Equal("SGOM successfully loaded from DB", (string)fromDb["Message"]);
                 var us = fromDb["Data"]["fields"].Single(f => (string)f["name"] == "US");
                 Assert.Equal((1, 4, "Compare mismatch"), ((int)us["value"], (int)us["comparedValue"], (string)us["warning"]));
                 Assert.StartsWith("Error! Mismatched Data", (string)fromDb["Data"]["warning"]);
 
-                var fromBios = m_Host.Post("GetSGOMTable", "{}");
+                var fromBios = m_Host.CallService("GetSGOMTable", "{}");
                 Assert.Equal(17, (int)fromBios["ErrorCode"]);
                 Assert.StartsWith("Error! Invalid data.", (string)fromBios["Message"]);
                 var fr = fromBios["Data"]["fields"].Single(f => (string)f["name"] == "FR");
@@ -133,7 +133,7 @@ namespace BiosTool.Tests
         [Fact]
         public void GetSgomTableCliGivesTheCountryGrid()
         {
-            var answer = m_Host.Post("GetSGOMTableCli", "{\"f\":\"SgomDB.json\"}");
+            var answer = m_Host.CallService("GetSGOMTableCli", "{\"f\":\"SgomDB.json\"}");
 
             Assert.Equal(0, (int)answer["errorCode"]);
             var usRow = "{U   " + string.Join("  ", Enumerable.Range(0, 26).Select(j => j == 'S' - 'A' ? "1" : "0")) + "}";
@@ -145,13 +145,13 @@ namespace BiosTool.Tests
         {
             File.WriteAllText(Path.Combine(m_Host.TempDirectory, "Malformed.json"), "{\"FileVersion\":\"1.0\",\"ACPI\":[]}");
 
-            Assert.Equal(16, (int)m_Host.Post("ValidateTable", "{\"f\":\"NoSuchSpec.json\"}")["errorCode"]);
-            var malformed = m_Host.Post("GetTable", "{\"f\":\"Malformed.json\"}");
+            Assert.Equal(16, (int)m_Host.CallService("ValidateTable", "{\"f\":\"NoSuchSpec.json\"}")["errorCode"]);
+            var malformed = m_Host.CallService("GetTable", "{\"f\":\"Malformed.json\"}");
             Assert.Equal((17, "Error generating report."), ((int)malformed["errorCode"], (string)malformed["message"]));
-            Assert.Equal(1, (int)m_Host.Post("GetTable", "{}")["errorCode"]);
-            var config = m_Host.Post("ValidateConfig", "{\"specFile\":\"NoSuchSpec.json\"}");
+            Assert.Equal(1, (int)m_Host.CallService("GetTable", "{}")["errorCode"]);
+            var config = m_Host.CallService("ValidateConfig", "{\"specFile\":\"NoSuchSpec.json\"}");
             Assert.Equal((false, "Error reading json file."), ((bool)config["Result"], (string)config["Message"]));
-            var sgom = m_Host.Post("GetSGOMTableCli", "{\"f\":\"NoSuchDb.json\"}");
+            var sgom = m_Host.CallService("GetSGOMTableCli", "{\"f\":\"NoSuchDb.json\"}");
             Assert.Equal((16, "Error! Unsupported SGOM PRINEREL format file. Pleas compare to the default File"), ((int)sgom["errorCode"], (string)sgom["message"]));
         }
 

@@ -30,18 +30,7 @@ namespace DebugDataParser.Tests
         private DirectoryInfo Folder(string name, params string[] files)
         {
             var folder = m_Root.CreateSubdirectory(name);
-            foreach (var file in files)
-            {
-                var path = Path.Combine(folder.FullName, file);
-                switch (Path.GetExtension(file))
-                {
-                    case ".dump": DebugData.WriteDump(path); break;
-                    case ".etl": DebugData.WriteEtl(path); break;
-                    case ".evtx": DebugData.WriteEventViewerLog(path); break;
-                    case ".bin": DebugData.WriteTopTrace(path); break;
-                    default: File.WriteAllText(path, "text"); break;
-                }
-            }
+            DebugData.WriteFiles(folder.FullName, files);
             return folder;
         }
 

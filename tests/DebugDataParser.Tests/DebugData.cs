@@ -101,5 +101,24 @@ namespace DebugDataParser.Tests
         /// One top packet (EVT_TEST, initiator 4) whose header asks for two fields.
         /// </summary>
         internal static void WriteTopTrace(string path) => File.WriteAllBytes(path, Bytes(0xEEA48102u, 7u));
+
+        /// <summary>
+        /// Writes each named file into the folder as its extension says; any other file holds plain text.
+        /// </summary>
+        internal static void WriteFiles(string folder, string[] files)
+        {
+            foreach (var file in files)
+            {
+                var path = Path.Combine(folder, file);
+                switch (Path.GetExtension(file))
+                {
+                    case ".dump": WriteDump(path); break;
+                    case ".etl": WriteEtl(path); break;
+                    case ".evtx": WriteEventViewerLog(path); break;
+                    case ".bin": WriteTopTrace(path); break;
+                    default: File.WriteAllText(path, "text"); break;
+                }
+            }
+        }
     }
 }

@@ -5,8 +5,10 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Artifactory.Stub;
 using Newtonsoft.Json.Linq;
+using WtfHost.Tests;
 using Xunit;
 
 namespace DebugDataParser.Tests
@@ -27,7 +29,7 @@ namespace DebugDataParser.Tests
             var artifacts = Path.Combine(m_Folder, "artifacts");
             AddDevTraceArtifact(Path.Combine(artifacts, "wcd-binaries-local", "b", DebugData.HwToken,
                 "upload_official_pack_DEV_TRACE_ALL_DBG_FILES", "trace.tgz"));
-            m_Artifactory = new ArtifactoryServer(artifacts, ParserHost.FreePort());
+            m_Artifactory = new ArtifactoryServer(artifacts, HostProcess.FreePort());
             m_Artifactory.Start();
             var device = Path.Combine(m_Folder, "wlanapi-device.txt");
             File.WriteAllText(device, DebugData.WlanDevice);
@@ -61,32 +63,45 @@ namespace DebugDataParser.Tests
             File.WriteAllText(path + ".properties", "FW_SHA1=" + DebugData.BuildTag + "\n");
         }
 
-        private ParserHost StartHost() => new ParserHost(m_Folder, m_Environment);
+        /// <summary>
+        /// The host working in m_Folder, which is also its temp folder (TMPDIR), so the parser's db and
+        /// downloads land in it; the WLAN adapter and Artifactory stand-ins are named through the environment.
+        /// </summary>
+        private HostProcess StartHost() => new HostProcess(m_Folder, prepare: (folder, environment) =>
+        {
+            environment["TMPDIR"] = folder;
+            foreach (var variable in m_Environment)
+                environment[variable.Key] = variable.Value;
+        });
+
+        /// <summary>
+        /// Publishes an event through the HostServices stand-in.
+        /// </summary>
+        private static void Publish(HostProcess host, string channel, object data) =>
+            host.Call("events/publish", new JObject { ["channel"] = channel, ["data"] = JToken.FromObject(data) }.ToString());
+
+        /// <summary>
+        /// Waits until the condition holds (events are handled on the thread pool).
+        /// </summary>
+        private static void WaitFor(HostProcess host, Func<bool> condition, string what)
+        {
+            if (!SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(30)))
+                throw new TimeoutException($"No {what}:\n{host.OutputText}");
+        }
 
         private string DebugFolder(string name, params string[] files)
         {
             var folder = Directory.CreateDirectory(Path.Combine(m_Folder, "logs", name)).FullName;
-            foreach (var file in files)
-            {
-                var path = Path.Combine(folder, file);
-                switch (Path.GetExtension(file))
-                {
-                    case ".dump": DebugData.WriteDump(path); break;
-                    case ".etl": DebugData.WriteEtl(path); break;
-                    case ".evtx": DebugData.WriteEventViewerLog(path); break;
-                    case ".bin": DebugData.WriteTopTrace(path); break;
-                    default: File.WriteAllText(path, "text"); break;
-                }
-            }
+            DebugData.WriteFiles(folder, files);
             return folder;
         }
 
-        private static JToken FindDevTrace(ParserHost host, string folder) => JToken.Parse(host.Post("ValvoTixParserService/FindDevTrace", folder));
+        private static JToken FindDevTrace(HostProcess host, string folder) => JToken.Parse(host.Call("ValvoTixParserService/FindDevTrace", folder));
 
-        private static void InitDevice(ParserHost host, string devTraceFolder)
+        private static void InitDevice(HostProcess host, string devTraceFolder)
         {
-            host.Publish("/device/init", new JObject());
-            host.WaitFor(() => ReadText(Path.Combine(devTraceFolder, "trace.yaml")) == DebugData.DevTrace, "DevTrace download");
+            Publish(host, "/device/init", new JObject());
+            WaitFor(host, () => ReadText(Path.Combine(devTraceFolder, "trace.yaml")) == DebugData.DevTrace, "DevTrace download");
         }
 
         private static string ReadText(string path)
@@ -101,19 +116,19 @@ namespace DebugDataParser.Tests
             }
         }
 
-        private static void ParseFolder(ParserHost host, string folder, bool isWifiOnly) =>
-            host.Post("ValvoTixParserService/ParseDebugDataDirectory", JToken.FromObject(new { DebugDataFolder = folder, IsWifiOnly = isWifiOnly }).ToString());
+        private static void ParseFolder(HostProcess host, string folder, bool isWifiOnly) =>
+            host.Call("ValvoTixParserService/ParseDebugDataDirectory", JToken.FromObject(new { DebugDataFolder = folder, IsWifiOnly = isWifiOnly }).ToString());
 
-        private static void AnnounceFolder(ParserHost host, string folder)
+        private static void AnnounceFolder(HostProcess host, string folder)
         {
-            host.Publish("debug_folder_created", folder);
-            host.WaitFor(() => FindDevTrace(host, folder)["Result"].Value<bool>(), "DevTrace of " + folder);
+            Publish(host, "debug_folder_created", folder);
+            WaitFor(host, () => FindDevTrace(host, folder)["Result"].Value<bool>(), "DevTrace of " + folder);
         }
 
-        private static List<JToken> WaitForWs(ParserHost host, string type, int count)
+        private static List<JToken> WaitForWs(HostProcess host, string type, int count)
         {
             List<JToken> notifications = null;
-            host.WaitFor(() => (notifications = JArray.Parse(host.Post("events/ws")).Select(n => n["Data"]).ToList())
+            WaitFor(host, () => (notifications = JArray.Parse(host.Call("events/ws")).Select(n => n["Data"]).ToList())
                 .Count(n => (string)n["NotificationType"] == type) >= count, type + " notification");
             return notifications;
         }
@@ -139,7 +154,7 @@ namespace DebugDataParser.Tests
 
             Assert.Equal(DevTraceFolder, (string)FindDevTrace(host, folder)["Data"]);
             Assert.True(File.Exists(Path.Combine(DevTraceFolder, "trace.yaml")));
-            var parsed = JToken.Parse(host.Post("ValvoTixParserService/HasDebugFolderParsed", folder));
+            var parsed = JToken.Parse(host.Call("ValvoTixParserService/HasDebugFolderParsed", folder));
             Assert.False((bool)parsed["Data"]);
         }
 
@@ -163,7 +178,7 @@ namespace DebugDataParser.Tests
             Assert.True(File.Exists(Path.Combine(folder, DebugData.DumpOutputFolder, "mem.lst")));
             Assert.True(File.Exists(Path.Combine(folder, DebugData.EtlOutputFolder, "dump_info.lst")));
             Assert.Contains("EVT_TEST", File.ReadAllText(Path.Combine(folder, "top", "top_top_trace.txt")));
-            Assert.True((bool)JToken.Parse(host.Post("ValvoTixParserService/HasDebugFolderParsed", folder))["Data"]);
+            Assert.True((bool)JToken.Parse(host.Call("ValvoTixParserService/HasDebugFolderParsed", folder))["Data"]);
         }
 
         [Fact]
@@ -179,14 +194,14 @@ namespace DebugDataParser.Tests
                 Assert.Equal(DevTraceFolder, (string)FindDevTrace(host, folder)["Data"]);
                 File.WriteAllText(Path.Combine(TempFolder, "manual.yaml"), DebugData.DevTrace);
 
-                var set = host.PostJson("ValvoTixParserService/SetDevTraceFiles", new[] { "manual.yaml" });
+                var set = JToken.Parse(host.Call("ValvoTixParserService/SetDevTraceFiles", JToken.FromObject(new[] { "manual.yaml" }).ToString()));
 
                 Assert.True((bool)set["Result"]);
                 manualFolder = (string)set["Data"];
                 Assert.True(File.Exists(Path.Combine(manualFolder, "manual.yaml")));
                 Assert.Equal(manualFolder, (string)FindDevTrace(host, folder)["Data"]);
 
-                Assert.True((bool)JToken.Parse(host.Post("ValvoTixParserService/ClearManualDevTraceData"))["Result"]);
+                Assert.True((bool)JToken.Parse(host.Call("ValvoTixParserService/ClearManualDevTraceData"))["Result"]);
                 Assert.False(Directory.Exists(manualFolder));
                 Assert.Equal(DevTraceFolder, (string)FindDevTrace(host, folder)["Data"]);
             }
@@ -195,9 +210,9 @@ namespace DebugDataParser.Tests
             {
                 Assert.Equal(DevTraceFolder, (string)FindDevTrace(host, folder)["Data"]);
 
-                host.Publish("debug_data_cleared", new JObject());
+                Publish(host, "debug_data_cleared", new JObject());
 
-                host.WaitFor(() => !FindDevTrace(host, folder)["Result"].Value<bool>(), "cleared cache");
+                WaitFor(host, () => !FindDevTrace(host, folder)["Result"].Value<bool>(), "cleared cache");
                 Assert.Equal("[]", File.ReadAllText(db));
             }
         }

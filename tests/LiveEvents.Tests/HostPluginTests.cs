@@ -35,8 +35,8 @@ namespace LiveEvents.Tests
                     };
                 }
                 var config = new JObject { [BthPortProvider] = new JObject { ["Events"] = events } };
-                Assert.True((bool)JObject.Parse(host.Post("hci_collector/SetConfig", config.ToString()))["Result"]);
-                host.Post("hci_collector/StartHost");
+                Assert.True((bool)JObject.Parse(host.Call("hci_collector/SetConfig", config.ToString()))["Result"]);
+                host.Call("hci_collector/StartHost");
 
                 JObject Hci(string name, object code) => new JObject
                 {
@@ -62,16 +62,16 @@ namespace LiveEvents.Tests
                 Assert.Equal(402, (int)published[0]["Data"]["EventId"]);
 
                 var log = Directory.GetFiles(host.Folder, "prinerel-msft-filter-*.log").Single();
-                var stop = JObject.Parse(host.Post("hci_collector/StopHost"));
+                var stop = JObject.Parse(host.Call("hci_collector/StopHost"));
                 Assert.True((bool)stop["Result"]);
                 Assert.Equal(expected, File.ReadAllLines(log).Select(l => (string)JObject.Parse(l)["EventName"]));
 
                 // db says the collector stays enabled, so StopHost kept it running; StopAll ends it.
-                Assert.True((bool)JObject.Parse(host.Post("hci_collector/StopAll"))["Result"]);
+                Assert.True((bool)JObject.Parse(host.Call("hci_collector/StopAll"))["Result"]);
                 host.WriteEvents(Hci("HciExist", "78"));
                 System.Threading.Thread.Sleep(1000);
                 Assert.Equal(expected.Length, host.Received("msft_hci_data").Count);
-                Assert.Equal("Is not started yet", (string)JObject.Parse(host.Post("hci_collector/StopHost"))["FilePaths"][0]);
+                Assert.Equal("Is not started yet", (string)JObject.Parse(host.Call("hci_collector/StopHost"))["FilePaths"][0]);
             }
         }
 
@@ -119,9 +119,9 @@ namespace LiveEvents.Tests
             // 020 posts its dump request to localhost:8082, the gateway port wtf.json ships with.
             using (var host = new LiveHost(8082))
             {
-                Assert.Equal("false", (string)JObject.Parse(host.Post("TrinityService/IsTrinityCollectingStarted"))["Message"]);
-                Assert.True((bool)JObject.Parse(host.Post("TrinityService/StartCollecting"))["Result"]);
-                Assert.Equal("true", (string)JObject.Parse(host.Post("TrinityService/IsTrinityCollectingStarted"))["Message"]);
+                Assert.Equal("false", (string)JObject.Parse(host.Call("TrinityService/IsTrinityCollectingStarted"))["Message"]);
+                Assert.True((bool)JObject.Parse(host.Call("TrinityService/StartCollecting"))["Result"]);
+                Assert.Equal("true", (string)JObject.Parse(host.Call("TrinityService/IsTrinityCollectingStarted"))["Message"]);
 
                 // Each event's bytes are the UTF-16 JSON line the analyzer reads.
                 JObject Telemetry(string name, int ms)
@@ -148,8 +148,8 @@ namespace LiveEvents.Tests
                 Assert.Equal("6051_ConnectionSetup", (string)request["reason"]);
                 Assert.Contains("Read_Remote_Version_Complete", (string)request["description"]);
 
-                Assert.True((bool)JObject.Parse(host.Post("TrinityService/StopCollecting"))["Result"]);
-                Assert.Equal("false", (string)JObject.Parse(host.Post("TrinityService/IsTrinityCollectingStarted"))["Message"]);
+                Assert.True((bool)JObject.Parse(host.Call("TrinityService/StopCollecting"))["Result"]);
+                Assert.Equal("false", (string)JObject.Parse(host.Call("TrinityService/IsTrinityCollectingStarted"))["Message"]);
             }
         }
     }
