@@ -84,8 +84,8 @@ namespace Wtf.Net.Adapter
         }
 
         /// <summary>
-        /// Hands the data to every subscriber of the channel, each on the thread pool, and returns
-        /// at once.
+        /// Hands the data to every subscriber of the channel on the thread pool and returns at once;
+        /// each subscriber gets the events of a channel one at a time, in the order they were published.
         /// </summary>
         public static void Publish(IntPtr handle, string channelName, string data)
         {
@@ -94,12 +94,19 @@ namespace Wtf.Net.Adapter
             lock (runtime.Subscriptions)
                 subscribers = runtime.Subscriptions.Where(s => s.Item2 == channelName).ToList();
             foreach (var subscriber in subscribers)
-                Task.Run(() =>
-                {
-                    if (!subscriber.Item3(data, out var error))
-                        Log(handle, "ERROR", $"{subscriber.Item1} failed on event {channelName}: {error}");
-                });
+                lock (Deliveries)
+                    Deliveries[subscriber] = (Deliveries.TryGetValue(subscriber, out var last) ? last : Task.CompletedTask)
+                        .ContinueWith(_ =>
+                        {
+                            if (!subscriber.Item3(data, out var error))
+                                Log(handle, "ERROR", $"{subscriber.Item1} failed on event {channelName}: {error}");
+                        }, TaskScheduler.Default);
         }
+
+        /// <summary>
+        /// The last delivery queued for each subscription, which the next event waits for.
+        /// </summary>
+        private static readonly Dictionary<object, Task> Deliveries = new Dictionary<object, Task>(ReferenceEqualityComparer.Instance);
 
         /// <summary>
         /// Every actor lives in this process, so a name is either registered now or not at all.

@@ -57,8 +57,7 @@ namespace LiveEvents.Tests
                 var expected = new[] { "ByExist", "ByEquals", "ByStartsWith", "ByContains", "ByEndsWith", "ByRegEx", "ByEquals" };
                 Assert.True(LiveHost.WaitFor(() => host.Received("msft_hci_data").Count >= expected.Length), host.OutputText);
                 var published = host.Received("msft_hci_data").Select(JObject.Parse).ToList();
-                // The runtime hands each event to the subscriber on the thread pool, so order is not kept.
-                Assert.Equal(expected.OrderBy(n => n), published.Select(line => (string)line["EventName"]).OrderBy(n => n));
+                Assert.Equal(expected, published.Select(line => (string)line["EventName"]));
                 Assert.Equal(402, (int)published[0]["Data"]["EventId"]);
 
                 var log = Directory.GetFiles(host.Folder, "prinerel-msft-filter-*.log").Single();
