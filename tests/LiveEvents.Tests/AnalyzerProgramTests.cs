@@ -134,6 +134,14 @@ namespace LiveEvents.Tests
             Assert.Contains("elapsedMilliseconds:400, From:100 to:10000 -> Trigger PRINEREL", log);
         }
 
+        [Fact]
+        public void MissingJsonFileIsLoggedAsAnError()
+        {
+            var log = Run("-json", Path.Combine(m_Folder, "missing.json"));
+
+            Assert.Contains("HandleJsonFile Exception: System.IO.FileNotFoundException", log);
+        }
+
         public void Dispose()
         {
             try

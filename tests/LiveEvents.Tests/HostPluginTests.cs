@@ -136,6 +136,14 @@ namespace LiveEvents.Tests
                         ["Data"] = Convert.ToHexString(Encoding.Unicode.GetBytes(line + "\0"))
                     };
                 }
+                // The shipped BTEventConfig.json names no event that carries a MAC, so the flow's MAC stays 0
+                // and its profile is the device at that address; the dump lists the connected devices.
+                File.WriteAllLines(Path.Combine(host.Folder, "windows-devices.txt"), new[]
+                {
+                    "Bluetooth connected paired Bluetooth#Bluetooth00:11:22:33:44:55-00:00:00:00:00:00 Car Kit",
+                    "Bluetooth disconnected paired Bluetooth#Bluetooth00:11:22:33:44:55-aa:bb:cc:dd:ee:01 Speaker",
+                    "BluetoothLE connected paired BluetoothLE#BluetoothLE00:11:22:33:44:55-aa:bb:cc:dd:ee:02 Mouse"
+                });
                 host.WriteEvents(Telemetry("Create_Connection", 0), Telemetry("Connection_Complete", 200),
                     Telemetry("Encryption_Change", 300), Telemetry("Read_Remote_Version_Complete", 400));
 
@@ -146,6 +154,9 @@ namespace LiveEvents.Tests
                 var request = JObject.Parse((string)dump["reason"]);
                 Assert.Equal("6051_ConnectionSetup", (string)request["reason"]);
                 Assert.Contains("Read_Remote_Version_Complete", (string)request["description"]);
+                var info = JObject.Parse(((string)request["description"]).Split('\n')[1]);
+                Assert.Equal("Car Kit", (string)info["ProfileName"]);
+                Assert.Equal("Car Kit False,Mouse True", string.Join(",", info["ConnectedBTDevices"].Select(d => $"{d["szName"]} {d["isLE"]}")));
 
                 Assert.True((bool)JObject.Parse(host.Call("TrinityService/StopCollecting"))["Result"]);
                 Assert.Equal("false", (string)JObject.Parse(host.Call("TrinityService/IsTrinityCollectingStarted"))["Message"]);

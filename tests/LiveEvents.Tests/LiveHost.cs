@@ -15,7 +15,8 @@ namespace LiveEvents.Tests
 {
     /// <summary>
     /// The host (HostProcess) with the shipped plugins.json plus ChannelProbe, in a folder of its own;
-    /// the ETW stand-in's live sessions read events.jsonl there (TRACEEVENT_SESSION_FILE).
+    /// the ETW stand-in's live sessions read events.jsonl there (TRACEEVENT_SESSION_FILE), the WinRT
+    /// device stand-in windows-devices.txt (WINDOWS_DEVICES_FILE).
     /// </summary>
     public sealed class LiveHost : HostProcess
     {
@@ -29,6 +30,7 @@ namespace LiveEvents.Tests
                 }.ToString());
                 File.WriteAllText(Path.Combine(folder, "events.jsonl"), "");
                 environment["TRACEEVENT_SESSION_FILE"] = Path.Combine(folder, "events.jsonl");
+                environment["WINDOWS_DEVICES_FILE"] = Path.Combine(folder, "windows-devices.txt");
             }, plugins: plugins => ((JArray)plugins["plugins_entries"]).Add(new JObject
             {
                 ["plugin_path"] = typeof(ChannelProbe).Assembly.Location,

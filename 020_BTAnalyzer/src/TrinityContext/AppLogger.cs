@@ -117,9 +117,22 @@ namespace TrinityContext
 		}
         public void Error(string message, int callStackDepth = 0)
 		{
+			// Errors are written at every log level.
+			if (!m_isRecursiveMode)
+			{
+				string logMessage = string.Format("{0}: {1}", DateTime.Now.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture), message);
+
+				if (!isPRINEREL)
+				{
+					Console.WriteLine(logMessage);
+				}
+				m_streamWriter.WriteLine(logMessage);
+				m_streamWriter.Flush();
+			}
 		}
         public void Error(Exception exception)
 		{
+			Error(exception.ToString());
 		}
 
 		public void Info(string message, int callStackDepth = 0)
