@@ -31,14 +31,14 @@ namespace HostServices
         }
 
         /// <summary>
-        /// The gateway hands the request body on as UTF-8 text, so the packet is turned back into
-        /// the bytes it came as.
+        /// The gateway hands the packet bytes on one char per byte (Latin-1), so the packet is turned
+        /// back into the bytes it came as.
         /// </summary>
         [ServiceEndPointUrl("collectors/send_hci_command_bytes")]
         internal void SendHciCommandBytes(string packet)
         {
             var hex = new StringBuilder();
-            foreach (var value in Encoding.UTF8.GetBytes(packet))
+            foreach (var value in Encoding.Latin1.GetBytes(packet))
                 hex.Append(value.ToString("X2"));
             lock (m_Lock) File.AppendAllText(HciCommandsFileName, hex + "\n");
         }

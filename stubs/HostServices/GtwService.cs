@@ -1,11 +1,12 @@
 // Stand-in for the gateway's ("gtw") own upload calls that the tray app (032 syrelia) makes: where
 // uploaded files go (upload/ in the host's working directory, the gateway's "upload_folder"
 // setting) and the upload itself, a multipart/form-data body whose file parts are stored there
-// under their file names. The runtime stand-in hands the body over as UTF-8 text, so text files
-// come through unchanged.
+// under their file names. The runtime stand-in hands the body over one char per byte (Latin-1),
+// so files of any kind come through unchanged.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using System.Text.RegularExpressions;
 using WtfPlugin.Net.Api.Service;
 using WtfPlugin.Net.Api.Service.Attributes;
@@ -48,7 +49,7 @@ namespace HostServices
                 var content = part.Substring(headersEnd + 4);
                 if (content.EndsWith("\r\n")) content = content.Substring(0, content.Length - 2);
                 Directory.CreateDirectory(UploadFolder);
-                File.WriteAllText(Path.Combine(UploadFolder, Path.GetFileName(fileName.Groups[1].Value)), content);
+                File.WriteAllBytes(Path.Combine(UploadFolder, Path.GetFileName(fileName.Groups[1].Value)), Encoding.Latin1.GetBytes(content));
                 stored.Add(Path.GetFileName(fileName.Groups[1].Value));
             }
 

@@ -4,7 +4,8 @@
 // gateway serves HTTP on 127.0.0.1 at the configured "gateway" port and routes
 // {prefix_api}{service}/{endpoint} to the actor's callback, a call by service name goes to the
 // same callbacks, and a published event is handed to every subscriber of its channel on the thread
-// pool.
+// pool. A typed body reaches the callback as UTF-8 text; one with no content type (raw bytes) or a
+// multipart upload as one char per byte (Latin-1), so the service gets the very bytes back.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -219,7 +220,8 @@ namespace Wtf.Net.Adapter
                     else
                     {
                         string body;
-                        using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                        var binary = string.IsNullOrEmpty(context.Request.ContentType) || context.Request.ContentType.StartsWith("multipart/");
+                        using (var reader = new StreamReader(context.Request.InputStream, binary ? Encoding.Latin1 : Encoding.UTF8, !binary))
                             body = reader.ReadToEnd();
                         status = Call(route[0], route[1], body, m_BusResponseTimeOut, out result);
                     }

@@ -93,15 +93,15 @@ namespace HostCommand.Tests
 
         /// <summary>
         /// The packet is {01, opcode, length, config type, config length, config bytes}; the BT
-        /// collector stand-in records what reached it.
+        /// collector stand-in records what reached it, byte for byte (vendor opcode 0xFC01).
         /// </summary>
         [Fact]
         public void HciCommandPacketReachesTheBtCollector()
         {
             var sent = m_Host.CallService("SendHciCommand",
-                "{\"OpCode\":3098,\"ConfigType\":1,\"Values\":{\"size\":16,\"fields\":[{\"size\":16,\"value\":513}]}}");
+                "{\"OpCode\":64513,\"ConfigType\":1,\"Values\":{\"size\":16,\"fields\":[{\"size\":16,\"value\":513}]}}");
             Assert.True((bool)sent["Result"], (string)sent["Message"]);
-            Assert.Contains("011A0C0401020102", File.ReadAllLines(Path.Combine(m_Host.Folder, "hci_commands.txt")));
+            Assert.Contains("0101FC0401020102", File.ReadAllLines(Path.Combine(m_Host.Folder, "hci_commands.txt")));
 
             var noValues = m_Host.CallService("SendHciCommand", "{\"OpCode\":3098,\"ConfigType\":1}");
             Assert.False((bool)noValues["Result"]);
