@@ -158,17 +158,16 @@ namespace PRINEREL.PcwService.Net.Service
         [ServiceEndPointUrl("stop_all_rt_sessions")]
         internal OperationMessage StopAllSessions()
         {
-            var operationMessage = new OperationMessage();
+            var operationMessage = new OperationMessage { Result = true };
             lock (this)
             {
                 // StopRTSession takes the same lock again, which Monitor allows on one thread.
                 // ConcurrentDictionary enumeration tolerates the removals made inside the loop.
                 foreach(var session in _rtSessions)
                 {
-                    StopRTSession(new SessionData() { SessionId = session.Key });
+                    operationMessage.Result &= StopRTSession(new SessionData() { SessionId = session.Key }).Result;
                 }
             }
-            // Result is never set here, whatever the outcome of each stop.
             return operationMessage;
         }
 

@@ -312,7 +312,6 @@ namespace PRINEREL.PcwService.Net.Service
                 TraceStop(null);
                 operation.Result = true;
                 operation.Message = "Success";
-                m_Active = true;
             }
             catch (Exception ex)
             {

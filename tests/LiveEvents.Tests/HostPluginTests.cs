@@ -75,6 +75,28 @@ namespace LiveEvents.Tests
         }
 
         [Fact]
+        public void HciCollectorGivesItsConfigTakesAPresetAndRecordsAnnouncedFolders()
+        {
+            using (var host = new LiveHost(LiveHost.FreePort()))
+            {
+                var config = new JObject { [BthPortProvider] = new JObject() }.ToString();
+                host.Call("hci_collector/SetConfig", config);
+                Assert.Equal(config, (string)JObject.Parse(host.Call("hci_collector/GetConfig"))["Message"]);
+                host.Call("hci_collector/Configure", "{\"preset\":\"P7\",\"is_enabled\":true}");
+                Assert.True(LiveHost.WaitFor(() => host.OutputText.Contains("preset: P7, is_enabled: True")), host.OutputText);
+
+                // 005 subscribes to the same channel; a folder named for 6050 is a manual dump.
+                var folder = Path.Combine(host.Folder, "dump_6050");
+                host.Call("events/publish", new JObject { ["channel"] = "debug_folder_created", ["data"] = folder }.ToString());
+                var log = Directory.GetFiles(host.Folder, "prinerel-msft-filter-*.log").Single();
+                Assert.True(LiveHost.WaitFor(() => File.ReadAllText(log).Contains("PrinerelFolderReady")), host.OutputText);
+                var record = JObject.Parse(File.ReadAllLines(log).Single(l => l.Contains("PrinerelFolderReady")));
+                Assert.Equal(folder, (string)record["Data"]["Folder"]);
+                Assert.Equal("manual", (string)record["Data"]["DumpType"]);
+            }
+        }
+
+        [Fact]
         public void BtCoExtSarCountsFirmwareUpdatesWhileOnline()
         {
             using (var host = new LiveHost(LiveHost.FreePort()))

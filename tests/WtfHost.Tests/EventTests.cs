@@ -38,7 +38,7 @@ namespace WtfHost.Tests
             host.Start();
             try
             {
-                // One more actor on the same runtime, bound the way the host binds a plug-in,
+                // One more actor on the same runtime, created the way the host creates a plug-in's actor,
                 // publishes like 005 and 034 do and also subscribes through its ISubscriber.
                 var service = WtfPluginLoader.CreateNew().LoadAllPlugins(plugins).First(s => s.GetType().Name == "DbService");
                 var publisher = NativeActorProxy.CreateNew(nativeProxy.Handle, service, nativeProxy.Logger,

@@ -39,13 +39,32 @@ namespace WtfHost.Tests
         [Fact]
         public void PcwServiceTakesItsOutputFolderFromDbByName()
         {
-            var started = m_Host.Post("pcwservice/start_session",
-                "{\"counters\":[{\"Category\":\"Processor\",\"Counter\":\"% Processor Time\",\"Instance\":\"_Total\"}],\"samplingInterval\":500,\"is_enabled\":true}");
-            Assert.True((bool)JObject.Parse(started.body)["Result"], started.body);
+            // Right after the start, before any configure: trace_stop copies the newest .pcw of its
+            // data folder (here one left by an earlier run) to stopFolder + '\' + name.
+            using var host = new HostProcess();
+            Directory.CreateDirectory(Path.Combine(host.Folder, "out"));
+            File.WriteAllText(Path.Combine(host.Folder, "out", "prinerel-pcw-left.pcw"), "Name, Timestamp");
+            host.Call("pcwservice/trace_stop", new JObject { ["stopFolder"] = Path.Combine(host.Folder, "kept") }.ToString());
+            Assert.True(File.Exists(Path.Combine(host.Folder, "kept\\prinerel-pcw-left.pcw")), host.OutputText);
+        }
+
+        [Fact]
+        public void PcwSessionsRestartAfterStopTakeNewCountersAndStopAll()
+        {
+            string Session(string category) =>
+                $"{{\"counters\":[{{\"Category\":\"{category}\",\"Counter\":\"1\"}},{{\"Category\":\"{category}\",\"Counter\":\"2\"}}],\"samplingInterval\":500,\"is_enabled\":true}}";
+            Assert.True((bool)JObject.Parse(m_Host.Call("pcwservice/start_session", Session("A")))["Result"]);
+            // As many counters at the same interval, but other ones: taken while collecting.
+            m_Host.Call("pcwservice/configure", Session("B"));
+            Assert.Equal("B", (string)JArray.Parse(m_Host.Call("pcwservice/active_counters"))[1]["Category"]);
+            Assert.Equal("Success", (string)JObject.Parse(m_Host.Call("pcwservice/stop_session"))["Message"]);
+            // Started again after its stop, the session collects into a new file.
+            m_Host.Call("pcwservice/start_session", Session("B"));
+            m_Host.Call("pcwservice/stop_session");
             var files = Directory.GetFiles(Path.Combine(m_Host.Folder, "out"), "prinerel-pcw-*.pcw");
-            Assert.Single(files);
-            Assert.Equal("Success", (string)JObject.Parse(m_Host.Post("pcwservice/stop_session").body)["Message"]);
-            Assert.StartsWith("Name, Timestamp", File.ReadAllText(files[0]));
+            Assert.Equal(3, files.Length);
+            Assert.All(files, file => Assert.StartsWith("Name, Timestamp", File.ReadAllText(file)));
+            Assert.True((bool)JObject.Parse(m_Host.Call("pcwrtservice/stop_all_rt_sessions"))["Result"]);
         }
 
         /// <summary>

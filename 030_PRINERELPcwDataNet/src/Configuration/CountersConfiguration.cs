@@ -8,7 +8,7 @@ namespace PRINEREL.PcwData.Net.Configuration
     public class CountersConfiguration : System.IEquatable<CountersConfiguration>
     {
         /// <summary>
-        /// Defaults to an empty sequence so Count() in Equals works when JSON omits "counters".
+        /// Defaults to an empty sequence so Equals works when JSON omits "counters".
         /// </summary>
         [JsonProperty("counters")]
         public IEnumerable<CounterData> Counters { get; set; } = Enumerable.Empty<CounterData>();
@@ -20,15 +20,15 @@ namespace PRINEREL.PcwData.Net.Configuration
         public bool IsEnabled { get; set; }
 
         /// <summary>
-        /// Only the flags and the counter count are compared, so two configurations with different
-        /// counters of equal number are equal. A null other throws.
+        /// The flags and the counters (category, counter and instance, in order) are compared. A null
+        /// other throws.
         /// </summary>
         public bool Equals(CountersConfiguration other)
         {
             bool result =
                 this.IsEnabled == other.IsEnabled &&
                 this.SamplingInterval == other.SamplingInterval &&
-                this.Counters.Count() == other.Counters.Count();
+                this.Counters.Select(c => c.ToString()).SequenceEqual(other.Counters.Select(c => c.ToString()));
 
             return result;
         }

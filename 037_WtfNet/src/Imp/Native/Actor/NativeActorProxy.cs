@@ -35,20 +35,26 @@ namespace Wtf.Net.Imp.Native.Actor
         /// </summary>
         private NativeActorData m_NativeActorData;
 
+        /// <summary>
+        /// Handed to the service when its actor is deployed, so its OnServiceBind can call the
+        /// services deployed ahead of it.
+        /// </summary>
+        private ServiceContext m_ServiceContext;
+
         internal static INativeActorProxy CreateNew(IntPtr wtfNativeHandle, IWtfService wtfService, ILogger logger,
             IWtfServiceContainer wtfServiceContainer)
         {
             ErrorHandleImp.ThrowIfInvalidHandle<ArgumentException>(wtfNativeHandle, "Wtf native handle is invalid");
             var actorName = new WtfServiceHandlersProvider(logger).GetWtfServiceName(wtfService);
             var actorProxy = new NativeActorProxy(wtfNativeHandle, wtfService, logger, actorName);
-            wtfService.OnServiceBind(new ServiceContext
+            actorProxy.m_ServiceContext = new ServiceContext
             {
                 Logger = logger,
                 ServiceProvider = new WtfServiceProvider(wtfNativeHandle),
                 Publisher = actorProxy,
                 Subscriber = actorProxy,
                 ServiceContainer = wtfServiceContainer
-            });
+            };
             return actorProxy;
         }
 
@@ -62,6 +68,7 @@ namespace Wtf.Net.Imp.Native.Actor
 
         public void DeployWtfService()
         {
+            m_WtfService.OnServiceBind(m_ServiceContext);
             m_NativeActorData = WtfServiceHandlersProvider.CreateNew(m_Logger).GetNativeActorDataFromWtfService(m_WtfService);
             var endPoints = new Dictionary<string, WtfCallBack>();
             foreach (var callBack in m_NativeActorData.InvokeVoidReturnAndVoidParamCallBacks)
