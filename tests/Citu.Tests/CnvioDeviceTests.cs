@@ -112,6 +112,9 @@ public class CnvioDeviceTests(CnvioBackend backend) : IClassFixture<CnvioBackend
         Assert.True(ulong.Parse(rgiRow[5]) > 0);
         Assert.Equal("3", rgiRow[7]);
         Assert.Equal(lines.Length - 1, lines.Skip(1).Count(line => line.Split(',').Length == lines[0].Split(',').Length));
+        // No margining was given, so the CNVIO row shows the device's defaults the flow applied: amplitude, D0/D1 and MAC.
+        var cnvioRow = lines.Skip(1).First(line => line.Split(',')[4] == "CNVIO").Split(',');
+        Assert.Equal("8,0,0,0,0,10,12,100,110,120,130", string.Join(',', cnvioRow[24..]));
     }
 
     [Fact]

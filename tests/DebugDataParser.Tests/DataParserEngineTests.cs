@@ -73,6 +73,9 @@ namespace DebugDataParser.Tests
             var table = File.ReadAllLines(Path.Combine(all.FullName, "system.txt"));
             Assert.Equal("Total Event Count 2", table.Last());
             Assert.Single(table, line => line.EndsWith("BranchLink1"));
+            // Each event's title and its text rows are written as well.
+            Assert.Contains("Time , Source , Id (5001) , NdisOutOfResource", table);
+            Assert.Single(table, line => line.EndsWith("NETwNB64 , 5001 , UcodeLoadFailureOutOfResource ,"));
 
             // Without top data the trace stays unparsed; each dump keeps its time as its identifier.
             Assert.Equal(3, parsedWifiOnly.Count);

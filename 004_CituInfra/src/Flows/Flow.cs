@@ -21,7 +21,7 @@ public class Flow : IFlow<CRFStatistics, FlowConfigurations>
 
     /// <summary>
     /// With DataPattern.All, each valid pattern runs a full start, read and stop cycle and the
-    /// results are summed; this overwrites DataPattern on the passed-in struct copy only.
+    /// results are summed; this overwrites DataPattern on the passed-in configuration.
     /// </summary>
     public CRFStatistics Execute(FlowConfigurations flowConfigurations)
     {
@@ -100,14 +100,13 @@ public class Flow : IFlow<CRFStatistics, FlowConfigurations>
                 {
                     // Empty sections are filled from the handler's cached defaults, so
                     // InitDefaultCnvioConfigurations must have run first or the defaults are
-                    // unset.
-                    if (flowConfig.CnvioMarginingCrfConfigurations.IsEmpty())
+                    // unset. A chip without margining has null defaults: its sections become null
+                    // and are filled (with null) again on every call, which the handler skips.
+                    if (flowConfig.CnvioMarginingCrfConfigurations?.IsEmpty() != false)
                     {
-                        // The fill-in changes only this method's copy, because FlowConfigurations
-                        // is a struct passed by value.
                         flowConfig.CnvioMarginingCrfConfigurations = _deviceHandler.GetDefaultCnvioMaginingConfigurations().Item1;
                     }
-                    if (flowConfig.CnvioMarginingMacConfigurations.IsEmpty())
+                    if (flowConfig.CnvioMarginingMacConfigurations?.IsEmpty() != false)
                     {
                         flowConfig.CnvioMarginingMacConfigurations = _deviceHandler.GetDefaultCnvioMaginingConfigurations().Item2;
                     }

@@ -4,10 +4,9 @@ using CituInfra.Configurations.CRF;
 namespace CituInfra.Flows;
 
 /// <summary>
-/// Value type: every method that receives it works on its own copy, and changes do not flow back to
-/// the caller.
+/// A reference type, so the margining defaults the flow fills in reach the caller's configuration.
 /// </summary>
-public struct FlowConfigurations()
+public class FlowConfigurations()
 {
     //configuration section
     private const uint TIME_TO_WAIT_FOR_CRF_STATISTICS_SECONDS = 2;

@@ -15,8 +15,6 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Events
 
         public override void Step(LogEntry entry)
         {
-            // Write and WriteLine in the base class do nothing, so only the table logger line
-            // produces output.
             Write($"{entry.Time,25:G} , {entry.Name} , {5006}");
             WriteLine($" , {"UcodeLoadFailureBadVersion"} ,");
 

@@ -22,15 +22,14 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Events
 
         public abstract void Title();
 
-        /// <summary>
-        /// Write and WriteLine discard their input, so text rows and titles produce nothing.
-        /// </summary>
         protected void Write(string format, params object[] args)
         {
+            TableLogger?.Write(format, args);
         }
 
         protected void WriteLine(string format, params object[] args)
         {
+            TableLogger?.WriteLine(format, args);
         }
     }
 }
