@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using Tulpep.NotificationWindow;
 using WtfPlugin.Net.Api.Service.Logger;
 using WinFormVersionNotifier;
+using VersionChecker;
 
 
 namespace syrelia
@@ -250,6 +251,8 @@ namespace syrelia
         protected void Exit(object sender = null, EventArgs e = null)
         {
             m_notifyPresetResetTimer.Stop();
+            notifyIcon.Visible = false;
+            notifyIcon.Dispose();
             Application.Exit();
         }
 
@@ -288,12 +291,15 @@ namespace syrelia
             {
                 var toolInfo = new ToolInfo { ToolName = "PRINEREL2G", LatestVersion = currentVersion };
                 UpdateVersionForm versionForm = new UpdateVersionForm(toolInfo);
-                // Closing the form with the do-not-show option asks the service to stop further
-                // update notifications; a failure is only logged.
+                // Closing the form with the do-not-show option records it for the version found, so
+                // the next start skips the form, and asks the service to stop further update
+                // notifications; a failure is only logged.
                 versionForm.OnWindowClosed += async (sender, doNotShowNotif) =>
                 {
                     if (doNotShowNotif)
                     {
+                        var checker = new VersionCheckerService();
+                        checker.DoNotShowAgain(checker.GetLatestVersion(toolInfo.ToolName).ToString(), toolInfo.ToolName);
                         string command = "VersionUpdaterService/stop_update_notification";
                         var ret = await m_handleR.GenericPostReq(command, new StringContent("true"), m_httpClient);
                         if (!ret.result)

@@ -54,7 +54,7 @@ namespace Syrelia.Tests
             m_LatestVersionText = File.ReadAllText(m_LatestVersionFile);
             File.WriteAllText(m_LatestVersionFile, new JObject
             {
-                ["LatestVersionPath"] = VersionsFolder, ["DoNotShowAgainFile"] = "DoNotShowAgain.txt"
+                ["LatestVersionPath"] = VersionsFolder, ["DoNotShowAgainFile"] = Path.Combine(Folder, "DoNotShowAgain.txt")
             }.ToString());
             var installFolder = Directory.CreateDirectory(Path.Combine(Folder, @"C:\Program Files\Intel\PRINEREL2\Systray")).FullName;
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReportDetails.json"), Path.Combine(installFolder, "ReportDetails.json"));

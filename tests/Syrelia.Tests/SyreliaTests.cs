@@ -85,7 +85,8 @@ namespace Syrelia.Tests
         {
             var attached = Path.Combine(m_Fixture.Folder, "attached.txt");
             var leftOut = Path.Combine(m_Fixture.Folder, "left-out.txt");
-            File.WriteAllText(attached, "trace of the failure");
+            var trace = new byte[] { 0x74, 0xFC, 0x80, 0xFF, 0x0A };
+            File.WriteAllBytes(attached, trace);
             File.WriteAllText(leftOut, "not to be sent");
 
             m_Fixture.Ui.Post(_ => MenuItem("Report an issue").PerformClick(), null);
@@ -119,7 +120,7 @@ namespace Syrelia.Tests
             Assert.Equal("Wi-Fi -> Throughput -> Low throughput", (string)data["problem"]);
             Assert.Equal("Drops every few minutes", (string)data["details"]);
             Assert.Equal(folder, (string)description["logs_name"]);
-            Assert.Equal("trace of the failure", File.ReadAllText(Path.Combine(folder, "attached_files", "attached.txt")));
+            Assert.Equal(trace, File.ReadAllBytes(Path.Combine(folder, "attached_files", "attached.txt")));
             Assert.False(File.Exists(Path.Combine(folder, "attached_files", "left-out.txt")));
         }
 
@@ -139,9 +140,13 @@ namespace Syrelia.Tests
         [Fact]
         public void HotKeyReachesItsCallback()
         {
-            // WM_HOTKEY for Ctrl+Alt+H: the key in the high word of lParam, the modifiers in the low.
-            SendToWindow(0x0312, new IntPtr(1), new IntPtr(((int)Keys.H << 16) | (int)(KeyModifiers.Control | KeyModifiers.Alt)));
-            SyreliaFixture.WaitFor(() => Toasts().Any(text => text.StartsWith("Alt, Control + H: last input at")), "the hot key's popup");
+            // Ctrl+Alt+H pressed on the X display; the popup tells the time of that input.
+            const string popup = "Alt, Control + H: last input at ";
+            var pressed = DateTime.Now;
+            Process.Start("xdotool", "key ctrl+alt+h").WaitForExit();
+            string text = null;
+            SyreliaFixture.WaitFor(() => (text = Toasts().FirstOrDefault(t => t.StartsWith(popup))) != null, "the hot key's popup");
+            Assert.InRange(DateTime.Parse(text.Substring(popup.Length)), pressed.AddSeconds(-1), DateTime.Now);
         }
 
         [Fact]
@@ -153,6 +158,19 @@ namespace Syrelia.Tests
             SyreliaFixture.WaitFor(() => File.Exists(state), "the stopped notifications");
             Assert.False((bool)JObject.Parse(File.ReadAllText(state))["update_notification"]);
             Assert.DoesNotContain(m_Fixture.OpenForms(), form => form is UpdateVersionForm);
+
+            // A later start that finds the same version shows no form.
+            var newer = Directory.CreateDirectory(Path.Combine(m_Fixture.VersionsFolder, "PRINEREL2G_99.1.0"));
+            SystrayApplicationContext again = null;
+            m_Fixture.Ui.Post(_ => again = new SystrayContextFactory().GetSystrayContext("syrelia", null, null, null, null, null), null);
+            SyreliaFixture.WaitFor(() => again != null || m_Fixture.OpenForms().Any(form => form is UpdateVersionForm), "the next start");
+            newer.Delete();
+            Assert.NotNull(again);
+            m_Fixture.OnUi(() =>
+            {
+                again.notifyIcon.Dispose();
+                return 0;
+            });
         }
 
         [Fact]
@@ -200,8 +218,11 @@ namespace Syrelia.Tests
         [Fact]
         public void ExitEndsTheProgram()
         {
+            var disposed = false;
+            m_Fixture.Context.notifyIcon.Disposed += (sender, e) => disposed = true;
             m_Fixture.Ui.Post(_ => MenuItem("Exit").PerformClick(), null);
             Assert.True(m_Fixture.UiThread.Join(10000));
+            Assert.True(disposed);
         }
 
         private MenuItem MenuItem(string text) =>

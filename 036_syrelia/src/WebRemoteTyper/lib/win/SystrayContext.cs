@@ -42,15 +42,18 @@ namespace WebRemoteTyper.lib.win
 
         /// <summary>
         /// Looks for a newer version of the tool with VersionChecker and, when one is found, shows
-        /// the update form, whose own message loop holds the start until it is closed. A check that
-        /// fails (no LatestVersion.json, an unreadable folder) shows nothing.
+        /// the update form, whose own message loop holds the start until it is closed, unless "Do not
+        /// show again" was chosen for that version. A check that fails (no LatestVersion.json, an
+        /// unreadable folder) shows nothing.
         /// </summary>
         private void CheckForNewerVersion()
         {
             try
             {
                 var version = typeof(SystrayContext).Assembly.GetName().Version;
-                if (new VersionCheckerService().IsLatestVersion(version, ToolName) == CheckerStatusEnum.UpdateAvailable)
+                var checker = new VersionCheckerService();
+                if (checker.IsLatestVersion(version, ToolName) == CheckerStatusEnum.UpdateAvailable &&
+                    !checker.IsDoNotShowAgain(checker.GetLatestVersion(ToolName).ToString(), ToolName))
                 {
                     CheckVersionUpdate(version);
                     // Mono leaves a plain context behind when a message loop ends and does not put
