@@ -159,5 +159,24 @@ namespace LdbgParser
             ldbgParserResult.IsSuccessful = true;
             return ldbgParserResult;
         }
+
+        internal LdbgParserResult RunAuxiliaryJsonFlow(ContextConfiguration contextConfiguration)
+        {
+            LdbgParserResult ldbgParserResult = new LdbgParserResult();
+            ILdbgDebugPacketProvider packetProvider = DebugPacketProvider.CreateNew();
+            var debugPackets = packetProvider.GetAuxiliaryDebugPackets(contextConfiguration);
+            DebugPacketPrinter.CreateNew().PrintJsonAuxiliaryDebugPackets(debugPackets);
+
+            if (!debugPackets.Any())
+            {
+                ldbgParserResult.Message = "No debug packets found\nMake sure the input is valid";
+                ldbgParserResult.IsSuccessful = false;
+                return ldbgParserResult;
+            }
+
+            ldbgParserResult.TimeSpan = packetProvider.GetDebugPacketsTimeSpan(debugPackets);
+            ldbgParserResult.IsSuccessful = true;
+            return ldbgParserResult;
+        }
     }
 }

@@ -104,6 +104,11 @@ namespace LdbgParser
           config.OutputFile = SetFileName(config.OutputFile, "_mfu");
           ldbgParserResult = flow.RunMfuartJsonFlow(config);
       }
+      else if (config.ParsingMode == LdbgParserCores.Auxiliary)
+      {
+          config.OutputFile = SetFileName(config.OutputFile, "_aux");
+          ldbgParserResult = flow.RunAuxiliaryJsonFlow(config);
+      }
 
       return ldbgParserResult ?? new LdbgParserResult() { IsSuccessful = false };
     }

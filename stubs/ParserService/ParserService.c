@@ -96,7 +96,7 @@ static DevTrace load_dev_trace(const wchar16 *path16)
     while (fgets(line, sizeof line, file)) {
         char *hash = strchr(line, '#');
         if (hash) *hash = 0;
-        char *id = strtok(line, " \t\r\n"), *name = strtok(NULL, " \t\r\n");
+        char *save, *id = strtok_r(line, " \t\r\n", &save), *name = strtok_r(NULL, " \t\r\n", &save);
         if (!id || !name) continue;
         dev.events = realloc(dev.events, (dev.count + 1) * sizeof(EventName));
         EventName *e = &dev.events[dev.count++];
@@ -104,7 +104,7 @@ static DevTrace load_dev_trace(const wchar16 *path16)
         e->name = strdup(name);
         e->field_count = 0;
         char *field;
-        while (e->field_count < MAX_FIELDS && (field = strtok(NULL, " \t\r\n"))) e->fields[e->field_count++] = strdup(field);
+        while (e->field_count < MAX_FIELDS && (field = strtok_r(NULL, " \t\r\n", &save))) e->fields[e->field_count++] = strdup(field);
     }
     fclose(file);
     return dev;

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Windows Native Wifi library (wlanapi.dll), which cannot be had here.
- * It exports the wlanapi functions that WiFi.Core (025) imports and behaves as a plain adapter
+ * It exports the wlanapi functions that WiFi.Core (025) calls and behaves as a plain adapter
  * described by a text file that the tester writes: the interfaces it lists, the reply of each
  * query/set/method OID, the host-command responses and the initial contents of the memories
  * that the debug OIDs and host commands reach. No answer is fixed here. The file is
@@ -35,7 +35,6 @@
 #define ERROR_INVALID_PARAMETER 87u
 #define ERROR_NOT_SUPPORTED 50u
 #define ERROR_INSUFFICIENT_BUFFER 122u
-#define ERROR_NOT_FOUND 1168u
 #define NDIS_STATUS_NOT_SUPPORTED 0xC00000BBu
 #define NDIS_STATUS_INVALID_LENGTH 0xC0010014u
 
@@ -499,90 +498,6 @@ EXPORT DWORD WlanSetInterface(void *clientHandle, const guid_t *interfaceGuid, i
     }
     pthread_mutex_unlock(&lock);
     return rc;
-}
-
-static DWORD known_interface(void *clientHandle, const guid_t *interfaceGuid)
-{
-    if (!clientHandle) return ERROR_INVALID_PARAMETER;
-    pthread_mutex_lock(&lock);
-    refresh();
-    DWORD rc = find_iface(interfaceGuid) ? 0 : ERROR_INVALID_PARAMETER;
-    pthread_mutex_unlock(&lock);
-    return rc;
-}
-
-/* A plain adapter with nothing in range: empty lists of 8-byte headers. */
-static DWORD empty_list(void *clientHandle, const guid_t *interfaceGuid, void **list, int bss)
-{
-    DWORD rc = known_interface(clientHandle, interfaceGuid);
-    if (rc || !list) return rc ? rc : ERROR_INVALID_PARAMETER;
-    *list = calloc(1, 8);
-    if (bss) wr32(*list, 8);
-    return 0;
-}
-
-EXPORT DWORD WlanScan(void *clientHandle, const guid_t *interfaceGuid, const void *ssid, const void *ieData, void *reserved)
-{
-    (void)ssid; (void)ieData; (void)reserved;
-    return known_interface(clientHandle, interfaceGuid);
-}
-
-EXPORT DWORD WlanGetAvailableNetworkList(void *clientHandle, const guid_t *interfaceGuid, DWORD flags, void *reserved, void **list)
-{
-    (void)flags; (void)reserved;
-    return empty_list(clientHandle, interfaceGuid, list, 0);
-}
-
-EXPORT DWORD WlanGetNetworkBssList(void *clientHandle, const guid_t *interfaceGuid, const void *ssid, int32_t bssType,
-                                   int32_t securityEnabled, void *reserved, void **list)
-{
-    (void)ssid; (void)bssType; (void)securityEnabled; (void)reserved;
-    return empty_list(clientHandle, interfaceGuid, list, 1);
-}
-
-EXPORT DWORD WlanGetProfileList(void *clientHandle, const guid_t *interfaceGuid, void *reserved, void **list)
-{
-    (void)reserved;
-    return empty_list(clientHandle, interfaceGuid, list, 0);
-}
-
-EXPORT DWORD WlanGetProfile(void *clientHandle, const guid_t *interfaceGuid, const uint16_t *profileName, void *reserved,
-                            uint16_t **profileXml, DWORD *flags, DWORD *grantedAccess)
-{
-    (void)profileName; (void)reserved; (void)flags; (void)grantedAccess;
-    if (profileXml) *profileXml = NULL;
-    DWORD rc = known_interface(clientHandle, interfaceGuid);
-    return rc ? rc : ERROR_NOT_FOUND;
-}
-
-EXPORT DWORD WlanSetProfile(void *clientHandle, const guid_t *interfaceGuid, DWORD flags, const uint16_t *profileXml,
-                            const uint16_t *security, int32_t overwrite, void *reserved, DWORD *reasonCode)
-{
-    (void)flags; (void)profileXml; (void)security; (void)overwrite; (void)reserved;
-    if (reasonCode) *reasonCode = 0;
-    DWORD rc = known_interface(clientHandle, interfaceGuid);
-    return rc ? rc : ERROR_NOT_SUPPORTED;
-}
-
-EXPORT DWORD WlanDeleteProfile(void *clientHandle, const guid_t *interfaceGuid, const uint16_t *profileName, void *reserved)
-{
-    (void)profileName; (void)reserved;
-    DWORD rc = known_interface(clientHandle, interfaceGuid);
-    return rc ? rc : ERROR_NOT_FOUND;
-}
-
-EXPORT DWORD WlanConnect(void *clientHandle, const guid_t *interfaceGuid, const void *parameters, void *reserved)
-{
-    (void)parameters; (void)reserved;
-    DWORD rc = known_interface(clientHandle, interfaceGuid);
-    return rc ? rc : ERROR_NOT_FOUND;
-}
-
-/* The managed import passes the GUID by value here. */
-EXPORT DWORD WlanDisconnect(void *clientHandle, guid_t interfaceGuid, void *reserved)
-{
-    (void)reserved;
-    return known_interface(clientHandle, &interfaceGuid);
 }
 
 EXPORT DWORD WlanReasonCodeToString(DWORD reasonCode, DWORD bufferSize, char *buffer, void *reserved)

@@ -218,6 +218,33 @@ namespace DebugDataParser.Tests
         }
 
         [Fact]
+        public void FoldersParsedAtOnceEachKeepTheDevTracesFieldNames()
+        {
+            using var host = StartHost();
+            Directory.CreateDirectory(TempFolder);
+            // Event e names each of its 127 fields "v<e>", so a name taken from another parse's line shows.
+            static string Fields(int e, string value) => string.Concat(Enumerable.Repeat($" v{e}{value}", 127));
+            File.WriteAllText(Path.Combine(TempFolder, "many.yaml"), string.Concat(Enumerable.Range(0, 256).Select(e => $"{e} E{e}{Fields(e, "")}\n")));
+            host.Call("ValvoTixParserService/SetDevTraceFiles", "[\"many.yaml\"]");
+            var folders = Enumerable.Range(0, 6).Select(i => DebugFolder("at_once" + i)).ToList();
+            for (var i = 0; i < folders.Count; i++)
+            {
+                var words = Enumerable.Range(0, 256).SelectMany(e => new[] { 0xEEA4007Fu | (uint)e << 8 }.Concat(Enumerable.Repeat((uint)i, 127)));
+                File.WriteAllBytes(Path.Combine(folders[i], "top.bin"), words.SelectMany(BitConverter.GetBytes).ToArray());
+                AnnounceFolder(host, folders[i]);
+            }
+
+            folders.AsParallel().WithDegreeOfParallelism(folders.Count).ForAll(folder => ParseFolder(host, folder, false));
+
+            WaitForWs(host, "Success", folders.Count);
+            for (var i = 0; i < folders.Count; i++)
+            {
+                var expected = string.Concat(Enumerable.Range(0, 256).Select(e => $"{e} TOP_4 E{e}{Fields(e, $"=0x{i:X8}")}\n"));
+                Assert.Equal(expected, File.ReadAllText(Path.Combine(folders[i], "top", "top_top_trace.txt")));
+            }
+        }
+
+        [Fact]
         public void AnUnknownFolderAndAFolderWithoutDebugDataGiveTheErrorNotification()
         {
             using var host = StartHost();

@@ -128,6 +128,19 @@ namespace LdbgParser.Tests
         }
 
         [Fact]
+        public void AuxiliaryJsonReportIsWrittenBesideTheTaggedOutputFile()
+        {
+            var config = Config(LdbgParserCores.Auxiliary, AuxiliaryInput);
+
+            var result = new LdbgParserImp().RunJson(config);
+
+            Assert.True(result.IsSuccessful, result.Message);
+            var packets = JArray.Parse(File.ReadAllText(Path.Combine(m_Root, "Auxiliary-out_aux.sysmon.json")));
+            Assert.Equal(new[] { "UMAC", "LMAC1" }, packets.Select(p => (string)p["SourceName"]));
+            Assert.Equal("0x2b", (string)packets[1]["Fields"][1]["SubFields"][0]["FieldValue"]);
+        }
+
+        [Fact]
         public void BatchRunsEachConfigurationAndRejectsIncompleteOnes()
         {
             var noOutput = Config(LdbgParserCores.Wifi, WifiInput);
