@@ -45,11 +45,12 @@ static void *(*thread_attach)(void *);
 static void (*thread_detach)(void *);
 static void *(*runtime_invoke)(void *, void *, void **, void **);
 
-/* Milliseconds since boot, the clock of GetTickCount and of Mono's Environment.TickCount. */
+/* Milliseconds since boot on the coarse clock that Mono's Environment.TickCount reads (the precise
+   one runs a few ms ahead of it, which would put the last input after the code's "now"). */
 static uint32_t tick_count(void)
 {
     struct timespec now;
-    clock_gettime(CLOCK_MONOTONIC, &now);
+    clock_gettime(CLOCK_MONOTONIC_COARSE, &now);
     return (uint32_t)((uint64_t)now.tv_sec * 1000u + (uint64_t)now.tv_nsec / 1000000u);
 }
 
