@@ -98,37 +98,14 @@ namespace TrinityContext
 		{
 			if (m_logLevel <= LogLevel.LOGLEVEL_DEBUG)
 			{
-				// While recursive mode is on, ordinary log output is suppressed and only CSV rows
-				// are written.
-				if (!m_isRecursiveMode)
-				{
-					string logMessage = string.Format("{0}: {1}", DateTime.Now.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture), message);
-
-					// In PRINEREL mode output goes only to the file, never the console.
-					if (!isPRINEREL)
-					{
-						Console.WriteLine(logMessage);
-					}
-					m_streamWriter.WriteLine(logMessage);
-					m_streamWriter.Flush();
-				}
+				WriteLog(message);
 			}
    
 		}
         public void Error(string message, int callStackDepth = 0)
 		{
 			// Errors are written at every log level.
-			if (!m_isRecursiveMode)
-			{
-				string logMessage = string.Format("{0}: {1}", DateTime.Now.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture), message);
-
-				if (!isPRINEREL)
-				{
-					Console.WriteLine(logMessage);
-				}
-				m_streamWriter.WriteLine(logMessage);
-				m_streamWriter.Flush();
-			}
+			WriteLog(message);
 		}
         public void Error(Exception exception)
 		{
@@ -139,17 +116,25 @@ namespace TrinityContext
 		{
 			if (m_logLevel <= LogLevel.LOGLEVEL_INFO)
 			{
-				if (!m_isRecursiveMode)
-				{
-					string logMessage = string.Format("{0}: {1}", DateTime.Now.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture), message);
+				WriteLog(message);
+			}
+		}
 
-					if (!isPRINEREL)
-					{
-						Console.WriteLine(logMessage);
-					}
-					m_streamWriter.WriteLine(logMessage);
-					m_streamWriter.Flush();
+		private void WriteLog(string message)
+		{
+			// While recursive mode is on, ordinary log output is suppressed and only CSV rows
+			// are written.
+			if (!m_isRecursiveMode)
+			{
+				string logMessage = string.Format("{0}: {1}", DateTime.Now.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture), message);
+
+				// In PRINEREL mode output goes only to the file, never the console.
+				if (!isPRINEREL)
+				{
+					Console.WriteLine(logMessage);
 				}
+				m_streamWriter.WriteLine(logMessage);
+				m_streamWriter.Flush();
 			}
 		}
 	}
