@@ -38,27 +38,6 @@ public class LoadTestConfiguration : TestConfigurationBase
         TestMode = testMode;
         TestDuration = testDuration;
         RefreshInterval = refreshInterval;
-        CrfConfigurations = CreateCrfConfiguration(briConfig, rgiConfig, cnvioConfig);
-    }
-
-    /// <summary>
-    /// Each bus option overwrites the bus config of its own bus type. If two options share a bus
-    /// type, the last one wins.
-    /// </summary>
-    private CrfConfigurations CreateCrfConfiguration(params BusOptions[] busesOptions)
-    {
-        var crfConfigurations = new CrfConfigurations
-        {
-            DataPattern = mDataPattern,
-            NumberOfPackets = MAX_PACKET_COUNT
-        };
-        foreach (var busConfiguration in busesOptions)
-        {
-            crfConfigurations[busConfiguration.BusType].BusConfig = busConfiguration.BusConfig;
-            crfConfigurations[busConfiguration.BusType].CorrectableErrors = busConfiguration.CorrectableErrors;
-            crfConfigurations[busConfiguration.BusType].NonCorrectableErrors = busConfiguration.NonCorrectableErrors;
-            crfConfigurations[busConfiguration.BusType].PayloadErrors = busConfiguration.PayloadErrors;
-        }
-        return crfConfigurations;
+        CrfConfigurations = CreateCrfConfiguration(mDataPattern, MAX_PACKET_COUNT, briConfig, rgiConfig, cnvioConfig);
     }
 }

@@ -32,18 +32,6 @@ public class RegularTestConfiguration : TestConfigurationBase
         RefreshInterval = refreshInterval;
         // Only the Packets mode limits the run; zero packets keeps the generator running.
         NumberOfPackets = testMode == TestMode.Packets ? numberOfPackets : 0;
-        CrfConfigurations = new CrfConfigurations
-        {
-            DataPattern = pattern,
-            NumberOfPackets = NumberOfPackets
-        };
-        foreach (var busConfiguration in new[] { briConfig, rgiConfig, cnvioConfig })
-        {
-            var busCrfConfigurations = CrfConfigurations[busConfiguration.BusType];
-            busCrfConfigurations.BusConfig = busConfiguration.BusConfig;
-            busCrfConfigurations.CorrectableErrors = busConfiguration.CorrectableErrors;
-            busCrfConfigurations.NonCorrectableErrors = busConfiguration.NonCorrectableErrors;
-            busCrfConfigurations.PayloadErrors = busConfiguration.PayloadErrors;
-        }
+        CrfConfigurations = CreateCrfConfiguration(pattern, NumberOfPackets, briConfig, rgiConfig, cnvioConfig);
     }
 }
