@@ -212,7 +212,8 @@ namespace DebugDataParser.Tests
 
                 Publish(host, "debug_data_cleared", new JObject());
 
-                WaitFor(host, () => !FindDevTrace(host, folder)["Result"].Value<bool>(), "cleared cache");
+                // The cache is emptied before it is saved, so the file is waited for too.
+                WaitFor(host, () => !FindDevTrace(host, folder)["Result"].Value<bool>() && File.ReadAllText(db) == "[]", "cleared cache");
                 Assert.Equal("[]", File.ReadAllText(db));
             }
         }
