@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using static EtwCore.Tests.EventFiles;
 
 namespace DebugDataParser.Tests
 {
@@ -29,25 +30,6 @@ namespace DebugDataParser.Tests
         internal const string WlanDevice =
             "interface 5f1c2a9e-0b7d-4c3e-9a21-6d4e8f0b1c2d 4 Intel(R) Wi-Fi 6E AX211 160MHz\n" +
             "oid FF40003D 0d0ce807010000005103000002531000000000000000000000000000000000000100000000000000613162326333\n";
-
-        private static byte[] Bytes(params object[] fields)
-        {
-            var bytes = new List<byte>();
-            foreach (var field in fields)
-            {
-                switch (field)
-                {
-                    case int value: bytes.AddRange(BitConverter.GetBytes(value)); break;
-                    case uint value: bytes.AddRange(BitConverter.GetBytes(value)); break;
-                    case long value: bytes.AddRange(BitConverter.GetBytes(value)); break;
-                    case short value: bytes.AddRange(BitConverter.GetBytes(value)); break;
-                    case byte value: bytes.Add(value); break;
-                    case byte[] value: bytes.AddRange(value); break;
-                    case string value: bytes.AddRange(Encoding.ASCII.GetBytes(value + "\0")); break;
-                }
-            }
-            return bytes.ToArray();
-        }
 
         private static byte[] Region(int type, byte[] data) => Bytes(type, data.Length, data);
 

@@ -30,7 +30,7 @@ namespace EtwCore.Tests
         }
 
         /// <summary>
-        /// Little-endian bytes of the fields: int, uint, short, ushort, byte, byte[] and strings
+        /// Little-endian bytes of the fields: int, uint, long, short, ushort, byte, byte[] and strings
         /// (ASCII with a terminating zero).
         /// </summary>
         internal static byte[] Bytes(params object[] fields)
@@ -42,6 +42,7 @@ namespace EtwCore.Tests
                 {
                     case int value: bytes.AddRange(BitConverter.GetBytes(value)); break;
                     case uint value: bytes.AddRange(BitConverter.GetBytes(value)); break;
+                    case long value: bytes.AddRange(BitConverter.GetBytes(value)); break;
                     case short value: bytes.AddRange(BitConverter.GetBytes(value)); break;
                     case ushort value: bytes.AddRange(BitConverter.GetBytes(value)); break;
                     case byte value: bytes.Add(value); break;
