@@ -127,8 +127,7 @@ internal class BtArtifactoryService : IBtArtifactoryService
             };
         }
 
-        // These are substring tests, so any URL containing ".h" is dropped, including ".hex" or a
-        // folder name with ".h" in it.
+        // The memory filter is a substring test; header files are matched by their file extension.
         if (!artifactoryDownLoadData.IncludeMemoryFiles)
         {
             slimResultUrls = slimResultUrls.Where(uri => !uri.Uri.Contains(".mem") && !uri.Uri.Contains(".axf"));
@@ -136,7 +135,7 @@ internal class BtArtifactoryService : IBtArtifactoryService
 
         if (!artifactoryDownLoadData.IncludeHeaderFiles)
         {
-            slimResultUrls = slimResultUrls.Where(uri => !uri.Uri.Contains(".h"));
+            slimResultUrls = slimResultUrls.Where(uri => Path.GetExtension(uri.Uri) != ".h");
         }
 
         // Success is reported without checking that the filters left any file to download.
@@ -211,10 +210,13 @@ internal class BtArtifactoryService : IBtArtifactoryService
                 }
             }
 
-            using var zipByteStreamReader = zipFile.GetInputStream(zipEntry);
-            using var outFileReader = File.Create(Path.Combine(downLoadDir.FullName, Path.GetFileName(zipEntry.Name)));
+            lock (zipFile)
+            {
+                using var zipByteStreamReader = zipFile.GetInputStream(zipEntry);
+                using var outFileReader = File.Create(Path.Combine(downLoadDir.FullName, Path.GetFileName(zipEntry.Name)));
 
-            zipByteStreamReader.CopyTo(outFileReader);
+                zipByteStreamReader.CopyTo(outFileReader);
+            }
         });
         // The zip is deleted afterwards, so on success the folder holds only the extracted trace
         // files.
