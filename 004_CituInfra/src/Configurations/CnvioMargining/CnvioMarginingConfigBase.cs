@@ -82,6 +82,7 @@ namespace CituInfra.Configurations.CnvioMargining
         {
             var updatedLines = new List<string>();
             bool found = false;
+            bool completed = false;
 
             try
             {
@@ -106,20 +107,25 @@ namespace CituInfra.Configurations.CnvioMargining
                     }
                 }
 
+                completed = true;
                 return;
             }
             catch (FileNotFoundException)
             {
+                completed = true;
                 return;
             }
             finally
             {
-                if (!found)
+                if (completed && !found)
                 {
                     updatedLines.Add(data);
                 }
 
-                File.WriteAllLines(csvPath, updatedLines);
+                if (completed)
+                {
+                    File.WriteAllLines(csvPath, updatedLines);
+                }
             }
         }
     }
