@@ -32,7 +32,7 @@ namespace CituInfra
 				return string.Empty;
 			}
 
-			return Data.ToString();
+			return string.Join(", ", Data);
 		}
 		#endregion
 	}
