@@ -7,6 +7,7 @@ using CituInfra.Statistics.CRF;
 using OEMToolsCore.Enums;
 using OEMToolsCore.Extensions;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Text;
 
 namespace CituInfra.DAL
@@ -196,7 +197,7 @@ namespace CituInfra.DAL
                     [ColumnByDirection(direction, CsvColumn.NonCorrectableErrorsMacToCrf, CsvColumn.NonCorrectableErrorsCrfToMac)] =
                         crfBusStatistics.NonCorrectableErrors.ToString(),
                     [ColumnByDirection(direction, CsvColumn.PerOrBerMacToCrf, CsvColumn.PerOrBerCrfToMac)] =
-                        crfBusStatistics.Per.ToString()
+                        crfBusStatistics.Per.ToString(CultureInfo.InvariantCulture)
                 };
 
                 parsedData.Append(partOfParsedData);
@@ -224,7 +225,7 @@ namespace CituInfra.DAL
                     [ColumnByDirection(direction, CsvColumn.CorrectableErrorsMacToCrf, CsvColumn.CorrectableErrorsCrfToMac)] =
                         crfBusStatistics.NumberOfErrors.ToString(),
                     [ColumnByDirection(direction, CsvColumn.PerOrBerMacToCrf, CsvColumn.PerOrBerCrfToMac)] =
-                        crfBusStatistics.Ber.ToString(),
+                        crfBusStatistics.Ber.ToString(CultureInfo.InvariantCulture),
                 };
 
                 parsedData.Append(partOfParsedData);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using CituInfra.Enums;
@@ -366,7 +367,7 @@ public readonly struct SweepStatisticsData
         $"{PmosCapOffset}," +
         $"{CurrentNumOfPackets}," +
         $"{ErrorBits}," +
-        $"{Ber}," +
+        $"{Ber.ToString(CultureInfo.InvariantCulture)}," +
         $"{PowerState}," +
         $"{Verdict}," +
         $"{Verditsum}," +
@@ -386,24 +387,24 @@ public readonly struct SweepStatisticsData
         $"{ReadHist25Lo}," +
         $"{ReadHist30Lo}," +
         $"{ReadHist35Lo}," +
-        $"{Hist0Hi}," +
-        $"{Hist1Hi}," +
-        $"{Hist2Hi}," +
-        $"{Hist3Hi}," +
-        $"{Hist0Lo}," +
-        $"{Hist1Lo}," +
-        $"{Hist2Lo}," +
-        $"{Hist3Lo}," +
-        $"{Hist0HiMargin}," +
-        $"{Hist1HiMargin}," +
-        $"{Hist2HiMargin}," +
-        $"{Hist3HiMargin}," +
-        $"{Hist0LoMargin}," +
-        $"{Hist1LoMargin}," +
-        $"{Hist2LoMargin}," +
-        $"{Hist3LoMargin}," +
-        $"{HistMargin}," +
-        $"{HistHiLoGap}," +
+        $"{Hist0Hi.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist1Hi.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist2Hi.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist3Hi.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist0Lo.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist1Lo.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist2Lo.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist3Lo.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist0HiMargin.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist1HiMargin.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist2HiMargin.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist3HiMargin.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist0LoMargin.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist1LoMargin.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist2LoMargin.ToString(CultureInfo.InvariantCulture)}," +
+        $"{Hist3LoMargin.ToString(CultureInfo.InvariantCulture)}," +
+        $"{HistMargin.ToString(CultureInfo.InvariantCulture)}," +
+        $"{HistHiLoGap.ToString(CultureInfo.InvariantCulture)}," +
         $"{IsPassOrFail}{Environment.NewLine}";
 
     /// <summary>
