@@ -376,6 +376,7 @@ namespace DebugData.Parser.Service
                     });
 
                 UpdateCachedDebugDataParserContextsFromManualFwParsingData(updateCacheDirectoryInfo);
+                SaveCachedDebugDataParserContextsToDb();
 
                 return new OperationReturnDataGeneric<string>
                 {
@@ -396,6 +397,7 @@ namespace DebugData.Parser.Service
                 // match against.
                 UpdateCachedDebugDataParserContextsFromAutoFwParsingData();
                 ClearManualDevTraceDataInternal();
+                SaveCachedDebugDataParserContextsToDb();
                 return new OperationReturnDataGeneric<bool>
                 {
                     Result = true,
