@@ -25,7 +25,13 @@ namespace Elf.Core.Imp.Service.ValvoTix.DataProviders.AddressMapper
 
             uint startPhysicalAddress = startSymbol.Address;
             uint endPhysicalAddress = startPhysicalAddress + sizeSymbol.Address - 1;
-            uint targetStartVirtualAddress = symbolTableSection.GetVariable(physicalStartAddress).Address;
+            var physicalStartSymbol = symbolTableSection.GetVariable(physicalStartAddress);
+            if (physicalStartSymbol == null)
+            {
+                return false;
+            }
+
+            uint targetStartVirtualAddress = physicalStartSymbol.Address;
 
             if (variableAddress < startPhysicalAddress || variableAddress >= endPhysicalAddress)
             {
