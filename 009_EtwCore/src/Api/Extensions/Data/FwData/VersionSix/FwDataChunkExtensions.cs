@@ -499,7 +499,7 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
             {
                 // A 4-byte chunk holds a start address and the next chunk holds the consecutive
                 // values. Other chunks that are not preceded by such an address chunk are skipped.
-                if (tmpChunks[tmpChunkIt].ChunkDataSize == 4)
+                if (tmpChunks[tmpChunkIt].ChunkDataSize == 4 && tmpChunkIt + 1 < tmpChunks.Count)
                 {
                     var address = BitConverter.ToUInt32(tmpChunks[tmpChunkIt].ChunkData.ToArray(), 0);
                     // The index advances past the data chunk so the outer loop resumes at the next
