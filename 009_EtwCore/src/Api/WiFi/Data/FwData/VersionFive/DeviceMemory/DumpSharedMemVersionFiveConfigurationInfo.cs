@@ -68,14 +68,11 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionFive.DeviceMemory
 
             // One config per LMAC. A negative count throws when the array is allocated.
             LmacSharedMem = new LmacSharedMemConfig[numberOfLmac];
-            // Only the first LMAC carries its own Tx FIFO count. Later LMACs reuse the previous
-            // count and have no count field in their data.
-            int? numOfTxFiFo = null;
+            // Each LMAC carries its own Tx FIFO count field in its data.
             for ( var i = 0; i < numberOfLmac; i++ )
             {
                 // LastIndex is passed by ref so each LMAC continues where the previous one ended.
-                LmacSharedMem[i] = new LmacSharedMemConfig(arr, ref LastIndex, numOfTxFiFo);
-                numOfTxFiFo = LmacSharedMem[i].NumOfTxFifo;
+                LmacSharedMem[i] = new LmacSharedMemConfig(arr, ref LastIndex);
             }
         }
 
@@ -114,6 +111,8 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionFive.DeviceMemory
         internal LmacSharedMemConfig(byte[] arr, ref int lastIndex, int? numOfTxFiFo = null)
         {
             TxFiFoAddress = (BitConverter.ToInt32(arr, lastIndex) & SharedMemMask);
+            IncrementFields(ref lastIndex);
+            // TxFiFoSize field.
             IncrementFields(ref lastIndex);
             RxFiFo1Address = (BitConverter.ToInt32(arr, lastIndex) & SharedMemMask);
             IncrementFields(ref lastIndex);
