@@ -21,12 +21,13 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionFive.HostEvents
     {
         /// <summary>
         /// The base class still parses the first 20 bytes as the diagnostic header, though this
-        /// payload starts with EventID. The six fields are read from offset 20 onward, so the
-        /// payload needs 44 bytes.
+        /// payload starts with EventID. The six fields are read from offset 0 onward, so the
+        /// payload needs 24 bytes.
         /// </summary>
         internal FwDebugHostEventVersionFive(byte[] arr)
             : base(arr)
         {
+            LastIndex = 0;
             EventId = BitConverter.ToUInt32(arr, LastIndex);
             LastIndex += sizeof (int);
             SystemTime = BitConverter.ToUInt32(arr, LastIndex);
