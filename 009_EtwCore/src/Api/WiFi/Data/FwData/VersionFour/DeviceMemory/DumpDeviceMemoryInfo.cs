@@ -27,19 +27,19 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionFour.DeviceMemory
     public class DumpDeviceMemoryInfo : GenericInfo
     {
         /// <summary>
-        /// The header ends at offset 20, but MemoryType is read from offset 24. The 4 bytes at
-        /// offsets 20 to 23 are skipped, unlike the payload layout this file's own notes list.
+        /// The header ends at offset 20, and MemoryType is read from offset 20, following
+        /// the payload layout this file's own notes list.
         /// </summary>
         internal DumpDeviceMemoryInfo(byte[] arr)
             :base(arr)
         {
-            var memoryType = BitConverter.ToInt32(arr, 24);
-            var memoryAddress = BitConverter.ToInt32(arr, 28);
-            var memorySize =  BitConverter.ToInt32(arr, 32);
+            var memoryType = BitConverter.ToInt32(arr, 20);
+            var memoryAddress = BitConverter.ToInt32(arr, 24);
+            var memorySize =  BitConverter.ToInt32(arr, 28);
             Header = new DeviceMemoryHeader(memoryType, memoryAddress, memorySize);
-            // DataBytes holds everything after offset 36, however large MemorySize says the data
+            // DataBytes holds everything after offset 32, however large MemorySize says the data
             // is.
-            DataBytes = arr.Skip(36).ToArray();
+            DataBytes = arr.Skip(32).ToArray();
         }
 
         public DeviceMemoryHeader Header { get; }
