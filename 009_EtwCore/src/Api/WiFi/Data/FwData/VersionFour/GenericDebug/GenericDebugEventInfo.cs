@@ -13,15 +13,15 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionFour.GenericDebug
     [EventType(100, 4)]
     public class GenericDebugEventInfo : GenericInfo
     {
-        public GenericDebugEventInfo(IEtwBuffer buffer) : base(buffer.Data)
+        public GenericDebugEventInfo(IEtwBuffer buffer) : this(buffer.Data)
         {
             SystemDateTime = buffer.SysDateTime;
         }
         public GenericDebugEventInfo(byte[] arr) : base(arr)
         {
-            // An empty array skips the fixed-offset reads. A non-empty array shorter than 28 bytes
-            // throws.
-            if (arr.Any())
+            // An array shorter than 28 bytes, such as a trigger or record buffer wrapped by the
+            // facade, skips the fixed-offset reads and leaves Info1 and Info2 at zero.
+            if (arr.Length >= 28)
             {
                 Info1 = BitConverter.ToInt32(arr, 20);
                 Info2 = BitConverter.ToInt32(arr, 24); 
