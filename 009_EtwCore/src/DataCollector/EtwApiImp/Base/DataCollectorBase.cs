@@ -62,9 +62,8 @@ namespace Etw.Core.DataCollector.EtwApiImp.Base
 
         ~DataCollectorBase()
         {
-            // The finalizer runs with disposing true, so it also stops the session and source even
-            // when Dispose was skipped.
-            Dispose(true);
+            // The finalizer runs with disposing false, so managed teardown is left to Dispose.
+            Dispose(false);
         }
 
         protected void Start()
@@ -242,6 +241,7 @@ namespace Etw.Core.DataCollector.EtwApiImp.Base
         {
             if (disposing)
             {
+                _bufferFlushTimer?.Dispose();
                 OnDisposing();
                 // The source is released before the session. StopProcessing ends the Process call
                 // running on the collection task.
