@@ -98,9 +98,8 @@ namespace Etw.Core.DataCollector.EtwApiImp.RealTime.Data
             unchecked
             {
                 var hashCode = EventId;
-                // Hashes the array by reference while Equals compares contents, so equal instances
-                // with separate arrays can hash differently.
-                hashCode = (hashCode * 397) ^ Data.GetHashCode();
+                // Hashes the array by contents, matching Equals.
+                hashCode = (hashCode * 397) ^ Data.Aggregate(0, (h, b) => unchecked(h * 31 + b));
                 hashCode = (hashCode * 397) ^ ProviderGuid.GetHashCode();
                 hashCode = (hashCode * 397) ^ SystemTime.GetHashCode();
                 return hashCode;
@@ -118,8 +117,8 @@ namespace Etw.Core.DataCollector.EtwApiImp.RealTime.Data
             // Treats the first two bytes as a little-endian length prefix. For example, 10 bytes
             // starting with 08 00 become the last 8 bytes. Any other payload is kept whole, prefix
             // included.
-            var messageSize = BitConverter.ToUInt16(eventData, 0);
-            if (eventData.Length - MessageHeaderSize == messageSize)
+            if (eventData.Length >= MessageHeaderSize &&
+                eventData.Length - MessageHeaderSize == BitConverter.ToUInt16(eventData, 0))
             {
                 eventData = eventData.Skip(MessageHeaderSize).ToArray();
             }
