@@ -95,6 +95,9 @@ namespace Etw.Core.DataCollector.EtwApiImp.RealTime.Proxy.Collector
             {
                 DynamicTraceEventParser.All -= CustomManifestEtwTraceEventSourceOnAllEvents;
             }
+
+            using (m_MessageQueue)
+            { }
         }
 
         protected override bool ProcessData()
