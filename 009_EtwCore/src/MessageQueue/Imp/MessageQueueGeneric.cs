@@ -36,10 +36,9 @@ namespace Etw.Core.MessageQueue.Imp
 
         public override void Dispose()
         {
-            // Cancellation is requested first so the consumer thread ends its loop; the remaining
-            // items are then flushed on the disposing thread when the configuration asks for it.
+            // Cancellation is requested first so the consumer thread ends its loop; that thread
+            // then flushes the remaining items when the configuration asks for it.
             base.Dispose();
-            EmptyQueue();
             // The signal is set once more to release a consumer thread still waiting, so it can
             // see the cancellation and return.
             _publishItemSync.Set();
@@ -87,13 +86,14 @@ namespace Etw.Core.MessageQueue.Imp
 
                     // Waiting on a disposed event throws, and the outer catch turns that into a
                     // normal thread exit.
-                    _publishItemSync.Wait();
+                    _publishItemSync.Wait(CancellationTokenSource.Token);
                 }
             }
             catch
             {
                 
             }
+            EmptyQueue();
         }
 
         protected override void StartConsumerThread()
