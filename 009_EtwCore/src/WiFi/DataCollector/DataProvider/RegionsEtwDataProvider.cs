@@ -73,6 +73,9 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
                 if (eventInfo == null) {
                     continue;
                 }
+                if (etwBuffer.Id != tlvDataId && lastGenericDebugEventInfo == null) {
+                    continue;
+                }
                 if (etwBuffer.Id == tlvDataId) {
                     if (lastGenericDebugEventInfo != null) {
                         // Once the expected number of TLV sources has been seen, the next TLV
@@ -87,6 +90,7 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
                             // A repeated TLV source means a new dump has begun; a different source
                             // belongs to the current one.
                             if (tlvData?.TlvSource == lastTlvData?.TlvSource) {
+                                m_TlvSourcesCount = TlvSourcesCount;
                                 createGenericDebugEventInfo();
                             }
                             else {
