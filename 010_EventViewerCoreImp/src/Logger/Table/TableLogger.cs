@@ -68,9 +68,8 @@ namespace EventViewer.Core.Imp.Logger.Table
             var date = logEntry.Time.ToString("dd/MM/yyyy");
             var time = logEntry.Time.ToString("HH:mm:ss");
 
-            // Trailing '0' characters are trimmed from the hex string, so zero nibbles at the end
-            // are lost.
-            var dataHexString = dataBytes.ToHexStringFlat().TrimEnd('0');
+            // The hex string is written whole, so zero nibbles at the end are kept.
+            var dataHexString = dataBytes.ToHexStringFlat();
 
             m_Stream.WriteLine(HexStringDataFormat, logEntry.Name, date, time, logEntry.Id & 0xFFFF, dataHexString, tag);
         }
