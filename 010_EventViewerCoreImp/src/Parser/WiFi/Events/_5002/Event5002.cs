@@ -311,6 +311,7 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Events._5002
             Write(DataFormat, lmacData.InterruptLink1);
             Write(DataFormat, lmacData.InterruptLink2);
             Write(DataFormat, lmacData.WaitEventBlink);
+            WriteLine(string.Empty);
 
             TableLogEntryWriteData(entry, lmacData);
          }
@@ -329,6 +330,7 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Events._5002
             Write(DataFormat, umacData.Major);
             Write(DataFormat, umacData.Minor);
             Write(DataFormat, umacData.CmdHeader);
+            WriteLine(string.Empty);
 
             TableLogEntryWriteData(entry, umacData);
         }
