@@ -90,7 +90,7 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Events._7021
                 {
                     var value = (sbyte)field.GetValue(genObject);
                     TableLogger.WriteLine(entry,
-                        (uint)Math.Abs(value), $"{field.Name} ({value})");
+                        (uint)Math.Abs((int)value), $"{field.Name} ({value})");
                     continue;
                 }
 
