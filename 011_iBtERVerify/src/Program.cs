@@ -22,6 +22,7 @@ namespace iBtERVerify
         static internal bool verbose = false;
         static internal bool useIbtpldr = false;
         static internal AutoResetEvent autoEvent = new AutoResetEvent(false);
+        static private NotifyCallback btCallback = new NotifyCallback(btNotifyCallback);
         /// <summary>
         /// Entry point. Each requested action (-p, -q, -c, -t, -r) runs in that fixed order,
         /// whatever order the switches were typed in. Any early return still passes through the
@@ -190,7 +191,6 @@ namespace iBtERVerify
                     else
                     {
                         Utils.Log("Query successful on the Reset method provided", true);
-                        return;
                     }
                     SetTestModeEnabled(false, false);
                 }
@@ -220,18 +220,18 @@ namespace iBtERVerify
                     }
 
                     Utils.Log("Configuring Reset Type...");
-                    // The value is the token right after -c. int.Parse throws if that token is
-                    // missing or is not a number; nothing here catches that, and the finally block
-                    // still runs. Only 0, 1 and 2 are accepted further on, as listed in the usage
-                    // text.
-                    if (!ConfigResetMethod(int.Parse(args[Array.IndexOf(args, "-c") + 1])))
+                    // The value is the token right after -c. A missing or non-numeric token counts
+                    // as a failed configuration. Only 0, 1 and 2 are accepted further on, as listed
+                    // in the usage text.
+                    int cValueIndex = Array.IndexOf(args, "-c") + 1;
+                    int resetMethodValue = 0;
+                    if (cValueIndex >= args.Length || !int.TryParse(args[cValueIndex], out resetMethodValue) || !ConfigResetMethod(resetMethodValue))
                     {
                         Utils.Log("Configuring Reset Type failed", true);
                     }
                     else
                     {
                         Utils.Log("Configured the Reset method provided", true);
-                        return;
                     }
                     SetTestModeEnabled(false, false);
                 }
@@ -375,13 +375,13 @@ namespace iBtERVerify
         }
         /// <summary>
         /// This registers for interface arrival and removal events of the given interface class
-        /// GUID. The callback and notification handle are local. The registration result is only
+        /// GUID. The notification handle is local; the callback is held in a static field. The registration result is only
         /// logged, so a failed registration shows up later as a wait timeout.
         /// </summary>
         internal static void RegisterBTNotification()
         {
             CM_NOTIFY_FILTER filter = new CM_NOTIFY_FILTER();
-            NotifyCallback callback = new NotifyCallback(btNotifyCallback);
+            NotifyCallback callback = btCallback;
             HCMNOTIFICATION hNotification = new HCMNOTIFICATION();
             uint ret = 0;
             Utils.Log("Registering device notification");
@@ -465,6 +465,7 @@ namespace iBtERVerify
             // The 4-byte input value selects the reset kind. This test sends 1; the product reset
             // test sends 2 through the same IOCTL code on the debug interface.
             Marshal.WriteInt32(pBuffer, 0x1);
+            autoEvent.Reset();
             UInt32 len = 0;
             NativeOverlapped overlapped = new NativeOverlapped();
             ManualResetEvent hEvent = new ManualResetEvent(false);
@@ -542,6 +543,7 @@ namespace iBtERVerify
                 return false;
             }
             Marshal.WriteInt32(pBuffer, 0x2);
+            autoEvent.Reset();
             UInt32 len = 0;
             NativeOverlapped overlapped = new NativeOverlapped();
             ManualResetEvent hEvent = new ManualResetEvent(false);
