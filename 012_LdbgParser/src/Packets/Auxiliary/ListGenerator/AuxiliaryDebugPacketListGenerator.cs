@@ -127,7 +127,7 @@ namespace LdbgParser.Packets.Auxiliary.ListGenerator
                 }
 
                 // get next valid logsignature
-                while (!string.IsNullOrEmpty(curLine) &&
+                while (curLine != null &&
                        !LineStartsWithValidSignature(curLine)
                 ) curLine = reader.ReadLine();
 
@@ -167,7 +167,8 @@ namespace LdbgParser.Packets.Auxiliary.ListGenerator
                     rawDebugPacket.Clear();
                     for (var i = 0U; i != dwordCount + 1; i++)
                     {
-                        rawDebugPacket.Add(Convert.ToUInt32(curLine, 16));
+                        if (curLine == null || curLine.IsHexString() || curLine.IsNumericString())
+                            rawDebugPacket.Add(Convert.ToUInt32(curLine, 16));
                         curLine = reader.ReadLine();
                     }
 
