@@ -156,7 +156,8 @@ namespace LdbgParser.Packets
         {
             // withTimestamp: true returns the raw size field, timestamp word included.
             var withTimestampInt = (header.HasTimestamp() && !withTimestamp) ? 1 : 0;
-            return GetValueFromHeader(header, SizeMsk, SizeShift) - (uint)withTimestampInt;
+            var size = GetValueFromHeader(header, SizeMsk, SizeShift);
+            return size > (uint)withTimestampInt ? size - (uint)withTimestampInt : 0u;
         }
         private static uint GetValueFromHeader(this uint val, uint mask, int shift)
         {
