@@ -109,7 +109,7 @@ namespace LdbgParser.Packets.Mfuart.ListGenerator
                 if (packet != null) debugPacketList.Add(packet);
 
                 // get next valid logsignature
-                while (!string.IsNullOrEmpty(curLine) &&
+                while (curLine != null &&
                        !LineStartsWithValidSignature(curLine)
                 ) curLine = reader.ReadLine();
 
@@ -148,9 +148,11 @@ namespace LdbgParser.Packets.Mfuart.ListGenerator
 
                     rawDebugPacket.Clear();
                     // Collects the header plus dwordCount payload words, reading blindly with no
-                    // signature checks.
+                    // signature checks; a line that is not a number ends the candidate.
                     for (var i = 0U; i != dwordCount + 1; i++)
                     {
+                        if (curLine != null && !curLine.IsHexString() && !curLine.IsNumericString())
+                            break;
                         rawDebugPacket.Add(Convert.ToUInt32(curLine, 16));
                         curLine = reader.ReadLine();
                     }
