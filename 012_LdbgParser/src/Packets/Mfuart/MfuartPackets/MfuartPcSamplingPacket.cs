@@ -22,8 +22,8 @@ namespace LdbgParser.Packets.Mfuart.MfuartPackets
         public static uint PcDirectFuncCnt;
         
         /// <summary>
-        /// Loads the layout once per process; a failed load switches to generic mode for good, and
-        /// later calls never retry with another path.
+        /// Loads the layout once per process; a failed load switches to generic mode until a later
+        /// call loads the layout, possibly from another path.
         /// </summary>
         private static void InitMemLayout(string devtracePath = "")
         {
@@ -33,6 +33,7 @@ namespace LdbgParser.Packets.Mfuart.MfuartPackets
             {
                 MemLayout = new MfuartMemoryLayout(Path.Combine(devtracePath, "mfuart.lst"),
                                                    Path.Combine(devtracePath, "mfuart.map"));
+                GenericMode = false;
             }
             catch
             {
