@@ -131,8 +131,8 @@ namespace LdbgParser.Packets.Wifi.ListGenerator
                     result.Add(debugPacket);
                 }
 
-                // Skips lines until the next valid header; an empty line also ends this scan.
-                while (!string.IsNullOrEmpty(curLine) && !LineStartsWithValidSignature(curLine, config.IsCdbSupported)) // EOF Check
+                // Skips lines, empty ones included, until the next valid header or the end of the file.
+                while (curLine != null && !LineStartsWithValidSignature(curLine, config.IsCdbSupported)) // EOF Check
                 {
                     curLine = reader.ReadLine();
                 }
@@ -164,7 +164,8 @@ namespace LdbgParser.Packets.Wifi.ListGenerator
                 // Reads the header and then size data words.
                 for (uint i = 0; i != size + 1; i++)
                 {
-                    result.Add(Convert.ToUInt32(curLine, 16));
+                    if (curLine == null || curLine.IsHexString() || curLine.IsNumericString())
+                        result.Add(Convert.ToUInt32(curLine, 16));
                     curLine = reader.ReadLine();
                 }
 
