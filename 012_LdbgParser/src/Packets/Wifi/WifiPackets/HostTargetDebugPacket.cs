@@ -79,21 +79,24 @@ namespace LdbgParser.Packets.Wifi.WifiPackets
                 }
             }
             // add sub filed of the relevant Periph read/write as Generic/regular fields
-            var addr = DataArray[0] << 2;
-            var name = debugPacketInfo.Parser.GetPeriphParser().GetRegisterName(addr, out var _);
-            debugPacketInfo.Parser.GetPeriphParser().MapNameToSubfields.TryGetValue(name, out SubFields);
-            Fields.Add(new GenericField(name, DataArray[1], Timestamp, "X8"));
-            // parse the fields and add them
-            var fieldsArr = debugPacketInfo.Parser.GetPeriphParser().GetSubFieldsDisplays(name, DataArray[1], true);
-            foreach (var field in fieldsArr)
+            if (DataArray.Length >= 2)
             {
-                // Each display string is "name value," with a hex value. Its prefix is stripped
-                // before it is stored.
-                var tmpArr = field.TrimEnd(',').Split(' ');
-                // If the arr legth < 2 then the filed isn't singular type (prefix, logical etc.)
-                if (tmpArr.Length >= 2)
+                var addr = DataArray[0] << 2;
+                var name = debugPacketInfo.Parser.GetPeriphParser().GetRegisterName(addr, out var _);
+                debugPacketInfo.Parser.GetPeriphParser().MapNameToSubfields.TryGetValue(name, out SubFields);
+                Fields.Add(new GenericField(name, DataArray[1], Timestamp, "X8"));
+                // parse the fields and add them
+                var fieldsArr = debugPacketInfo.Parser.GetPeriphParser().GetSubFieldsDisplays(name, DataArray[1], true);
+                foreach (var field in fieldsArr)
                 {
-                    Fields.Add(new GenericField(tmpArr[0], tmpArr[1].RemoveHexPrefix(), Timestamp));
+                    // Each display string is "name value," with a hex value. Its prefix is stripped
+                    // before it is stored.
+                    var tmpArr = field.TrimEnd(',').Split(' ');
+                    // If the arr legth < 2 then the filed isn't singular type (prefix, logical etc.)
+                    if (tmpArr.Length >= 2)
+                    {
+                        Fields.Add(new GenericField(tmpArr[0], tmpArr[1].RemoveHexPrefix(), Timestamp));
+                    }
                 }
             }
 
