@@ -32,7 +32,7 @@ namespace LdbgParser.Packets.Wifi.WifiPackets
                 // Analyzer index 5 carries 5 signal words; every other index carries 8.
                 int numberOfSignals = Index != 5 ? 8 : 5;
 
-                for (uint i = 0; i < numberOfSignals; i++)
+                for (uint i = 0; i < numberOfSignals && i < DataArray.Length; i++)
                 {
                     GenericField field = new GenericField(this, i, Timestamp, DataArray[i], debugPacketInfo.Parser.GetSignalAnalyzerNamesMap());
                     Fields.Add(field);
