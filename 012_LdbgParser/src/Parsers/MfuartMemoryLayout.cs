@@ -28,7 +28,7 @@ namespace LdbgParser.Parsers {
 
         private void InitMapPc2Asm(string lstPath) {
             //0000012c:  6309             strh r1, [r1, #0x18]
-            const string mapPc2AsmPatern = @"^([a-fA-F0-9]+):\s[a-fA-F0-9]{2}[a-fA-F0-9]*\s*(.*)$";
+            const string mapPc2AsmPatern = @"^([a-fA-F0-9]+):\s+[a-fA-F0-9]{2}[a-fA-F0-9]*\s*(.*)$";
             using (StreamReader reader = new StreamReader(lstPath)) {
                 string line;
                 while ((line = reader.ReadLine()) != null) {
