@@ -33,8 +33,12 @@ namespace LdbgParser.Parsers {
         }
 
         public static bool GetGlobalEnum(string name, out string body) {
-            // Throws if nothing has been stored since start or since Init, because the map is
+            // Returns false if nothing has been stored since start or since Init, because the map is
             // still null.
+            if (MapGlobalEnums == null) {
+                body = null;
+                return false;
+            }
             return MapGlobalEnums.TryGetValue(name, out body);
         }
 
