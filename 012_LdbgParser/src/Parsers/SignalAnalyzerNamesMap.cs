@@ -63,7 +63,7 @@ namespace LdbgParser.Parsers
                 }
                 for (uint enumIndex = 0; enumIndex < 32; ++enumIndex)
                 {
-                    Match match = Regex.Match(currLine, @"\s*(\d+)\s*(\S*)");
+                    Match match = Regex.Match(currLine, @"^\s*(\d+)\s*(\S*)");
 
                     if (!match.Success)
                     {
