@@ -288,7 +288,7 @@ namespace LdbgParser.Parsers
                 }
             }//foreach (string enumPair in enumPairs)
 
-            if (IsConditionalOnOtherSubfield)
+            if (IsConditionalOnOtherSubfield && conditionalValStr != null)
             {
                 // A repeated condition value makes Add throw, and so does a value that isn't a
                 // number.
