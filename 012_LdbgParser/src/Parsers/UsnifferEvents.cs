@@ -64,7 +64,7 @@ namespace LdbgParser.Parsers
                 string unknown = "generic";
                 if (printInfo.Debugpacket.HasTimestamp)
                 {
-                    if (fieldArray[0].Name.Equals("systime"))
+                    if (fieldArray.Length != 0 && fieldArray[0].Name.Equals("systime"))
                     {
                         sb.AppendLine("  " + fieldArray[0].Name.PadRight(25) + "0x" + printInfo.Debugpacket.Timestamp.ToString("x8") + "     " + fieldArray[0].GetFieldDisplay(printInfo.Debugpacket.Timestamp, printInfo.Config.DevtracePath));
                         PrintTraceArbiterSystemTimeString(sb, printInfo.Debugpacket);
@@ -81,9 +81,9 @@ namespace LdbgParser.Parsers
                         }
 
                         // Data words past the last named field are still printed as raw hex under
-                        // the "generic" label. The index still uses j - 1, so the word at the last
-                        // index of the data array is never reached by this loop.
-                        for (; j < printInfo.Debugpacket.DataArray.Length; j++)
+                        // the "generic" label. The index still uses j - 1, so the loop runs one
+                        // past the data length to reach the word at the last index.
+                        for (; j < printInfo.Debugpacket.DataArray.Length + 1; j++)
                         {
                             if (!shortVersion)
                                 sb.AppendLine("  " + Name + " " + printInfo.LastKnownTimestamp.GetTimestampInMsecString() + " \t" + unknown.PadRight(30) + " 0x" + printInfo.Debugpacket.DataArray[j - 1].ToString("x8"));
@@ -124,7 +124,7 @@ namespace LdbgParser.Parsers
                 else
                 {
                     //Do no timestamp stuff
-                    if (fieldArray[0].Name.Equals("systime"))
+                    if (fieldArray.Length != 0 && fieldArray[0].Name.Equals("systime"))
                     {
                         sb.AppendLine("  " + fieldArray[0].Name.PadRight(25) + "0x" + printInfo.Debugpacket.Timestamp.ToString("x8") + "     " + fieldArray[0].GetFieldDisplay(printInfo.Debugpacket.Timestamp, printInfo.Config.DevtracePath));
                         PrintTraceArbiterSystemTimeString(sb, printInfo.Debugpacket);
@@ -137,7 +137,7 @@ namespace LdbgParser.Parsers
                                 sb.AppendLine(" \t" + fieldArray[j].Name.PadRight(30) + " 0x" + printInfo.Debugpacket.DataArray[j - 1].ToString("x8") + " \t" + fieldArray[j].GetFieldDisplay(printInfo.Debugpacket.DataArray[j - 1], printInfo.Config.DevtracePath));
                         }
 
-                        for (; j < printInfo.Debugpacket.DataArray.Length; j++)
+                        for (; j < printInfo.Debugpacket.DataArray.Length + 1; j++)
                         {
                             if (!shortVersion)
                                 sb.AppendLine("  " + Name + " " + printInfo.LastKnownTimestamp.GetTimestampInMsecString() + " \t" + unknown.PadRight(30) + " 0x" + printInfo.Debugpacket.DataArray[j - 1].ToString("x8"));
@@ -146,10 +146,10 @@ namespace LdbgParser.Parsers
 
                         }
 
+                        return sb.ToString();
                     }
-                    // This runs after the systime branch above as well, so when the first field is
-                    // "systime" the system-time line and the fields are emitted a second time,
-                    // this time with one-to-one indexing.
+                    // The systime branch above returns early, so this runs only when the first
+                    // field is not "systime", and fields and data words line up one to one.
                     PrintTraceArbiterSystemTimeString(sb, printInfo.Debugpacket);
                     int i = 0;
                     for (; i < fieldArray.Length; i++)
@@ -249,8 +249,8 @@ namespace LdbgParser.Parsers
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(sourceName + " " + Name + GetLdbgPrintName(printInfo.Debugpacket));
             USnifferField[] fieldArray = Fields.ToArray();
-            // The alternate routine indexes fieldArray[0] without a length check, so a structure
-            // with no fields throws there. The guarded path below checks the length first.
+            // The alternate routine checks for a structure with no fields before indexing
+            // fieldArray[0]. The guarded path below checks the length first.
             if (m_IgnoreSizeCheck)
             {
                 sb.Append(GetWithoutSizeCheckString(printInfo, shortVersion));
