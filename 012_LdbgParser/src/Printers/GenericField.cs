@@ -39,8 +39,11 @@ namespace LdbgParser.Printers
                         {
                             var trimmedSubfieldShowStr = subfield.GetSubfieldDisplayWithConditionalStatement(value, conditionalOn.GetSubfieldVal(value), devTracePath)
                                 .Trim(charsToTrim);
-                            var sub = new GenericSubField(trimmedSubfieldShowStr);
-                            SubFields.Add(sub);
+                            if (trimmedSubfieldShowStr.Length != 0)
+                            {
+                                var sub = new GenericSubField(trimmedSubfieldShowStr);
+                                SubFields.Add(sub);
+                            }
                         }
                     }
                     continue;
