@@ -137,12 +137,15 @@ namespace Mvc.Core.Implementation.Container
         /// <inheritdoc />
         public TItem BindItem<TItem>(TItem item) where TItem : class, IMvcItem
         {
-            // Contains and Add are separate steps, so two threads binding the same new item at
-            // once could both call OnBind.
-            if (m_Items.Contains(item))
-                return item;
+            // Contains and Add run under one lock, so only one thread binding the same new item
+            // calls OnBind.
+            lock (m_Items)
+            {
+                if (m_Items.Contains(item))
+                    return item;
 
-            m_Items.Add(item);
+                m_Items.Add(item);
+            }
             // The item is added before OnBind, so anything inside OnBind that fetches the same
             // item finds it already bound.
             item.OnBind(this);

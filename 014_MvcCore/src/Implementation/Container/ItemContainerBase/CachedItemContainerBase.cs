@@ -33,22 +33,25 @@ namespace Mvc.Core.Implementation.Container.ItemContainerBase
         /// </summary>
         protected override TItemType GetMvcItemInstance<TItemType>(string mvcItemName, params object[] constructorArguments)
         {
-            // Check-then-create is not atomic, so concurrent first requests may each build an
-            // instance; the last one written wins.
-            if (ItemTypesMap.ContainsKey(mvcItemName))
+            // Check-then-create runs under one lock, so concurrent first requests share one
+            // instance.
+            lock (ItemTypesMap)
+            {
+                if (ItemTypesMap.ContainsKey(mvcItemName))
+                    return ItemTypesMap[mvcItemName] as TItemType;
+
+                var newInstance = base.GetMvcItemInstance<TItemType>(mvcItemName, constructorArguments);
+
+                // The instance is stored under all of its names, so fetching "A" also serves a later
+                // "B" on the same type without building a new one.
+                this.MvcTypeReflector.FindAllMcvItemNames(newInstance)
+                    .ToList()
+                    .ForEach(name => ItemTypesMap[name] = newInstance);
+
+                // This reads back from the map, so it throws if the instance's type does not carry the
+                // requested name.
                 return ItemTypesMap[mvcItemName] as TItemType;
-
-            var newInstance = base.GetMvcItemInstance<TItemType>(mvcItemName, constructorArguments);
-
-            // The instance is stored under all of its names, so fetching "A" also serves a later
-            // "B" on the same type without building a new one.
-            this.MvcTypeReflector.FindAllMcvItemNames(newInstance)
-                .ToList()
-                .ForEach(name => ItemTypesMap[name] = newInstance);
-
-            // This reads back from the map, so it throws if the instance's type does not carry the
-            // requested name.
-            return ItemTypesMap[mvcItemName] as TItemType;
+            }
         }
     }
 }
