@@ -20,6 +20,8 @@ namespace Mvc.Core.Implementation.Types.Cache
         /// </summary>
         private static IDictionary<List<Type>, Type> InterfacesToTypeMap;
 
+        private static readonly object MapLock = new object();
+
         static TypesCache()
         {
             // Subscribing before the scan means assemblies loaded during the scan or by
@@ -33,9 +35,12 @@ namespace Mvc.Core.Implementation.Types.Cache
         {
             // This is a linear scan over every cached type; ToList takes a snapshot so callers do
             // not enumerate the live dictionary.
-            return InterfacesToTypeMap.Where(pair => pair.Key.Contains(interfaceType))
-                                     .Select(pair => pair.Value)
-                                     .ToList();
+            lock (MapLock)
+            {
+                return InterfacesToTypeMap.Where(pair => pair.Key.Contains(interfaceType))
+                                         .Select(pair => pair.Value)
+                                         .ToList();
+            }
         }
 
         private static void RegisterToEvents()
@@ -56,6 +61,9 @@ namespace Mvc.Core.Implementation.Types.Cache
             // is kept only if its folder matches this assembly's folder segment for segment.
             if (!asm.IsDynamic)
             {
+                if (string.IsNullOrEmpty(asm.Location))
+                    return;
+
                 var asmPathArray = Path.GetDirectoryName(asm.Location).Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
                 var dependencyPathArrays = GetDependenciesPath().Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -63,7 +71,17 @@ namespace Mvc.Core.Implementation.Types.Cache
                     return;
             }
 
-            asm.GetTypes().Where(IsValidType).ToList().ForEach(PopulateType);
+            Type[] types;
+            try
+            {
+                types = asm.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                types = ex.Types.Where(t => t != null).ToArray();
+            }
+
+            types.Where(IsValidType).ToList().ForEach(PopulateType);
         }
 
         private static void PopulateType(Type type)
@@ -80,7 +98,10 @@ namespace Mvc.Core.Implementation.Types.Cache
            
             // The key is a fresh list each time, so duplicate keys cannot collide; the same type
             // loaded twice would simply get two entries.
-            InterfacesToTypeMap.Add(interfacesList, type);
+            lock (MapLock)
+            {
+                InterfacesToTypeMap.Add(interfacesList, type);
+            }
         }
 
         private static bool IsValidType(Type type)
