@@ -75,8 +75,8 @@ namespace NicIdentification.Imp.Data
         }
 
         /// <summary>
-        /// Only the first candidate directory is ever used, because the loop breaks
-        /// unconditionally. If the file is absent, it is written out from the embedded resource.
+        /// The first candidate directory that holds the file or accepts writing it is used.
+        /// If the file is absent, it is written out from the embedded resource.
         /// </summary>
         private static void DeployDatabaseFile()
         {
@@ -94,36 +94,47 @@ namespace NicIdentification.Imp.Data
                 mutex.WaitOne();
             }
 
-            // try to locate DB on:
-            //      1. current application path
-            //      2. calling assembly's directory
-            foreach (string dbLoc in databasePossibleLocations)
+            try
             {
-                string dbFile = Path.Combine(dbLoc, NicsDatabaseFileName);
-
-                if (!File.Exists(dbFile))
+                // try to locate DB on:
+                //      1. current application path
+                //      2. calling assembly's directory
+                foreach (string dbLoc in databasePossibleLocations)
                 {
-                    // The resource name is "NicIdentification.NicsDatabase.xml".
-                    // GetCallingAssembly inside this method is this library's own assembly.
-                    using (Stream resReader = Assembly.GetCallingAssembly().GetManifestResourceStream($"{nameof(NicIdentification)}.{NicsDatabaseFileName}"))
-                    using (BinaryReader reader = new BinaryReader(resReader))
-                    using (FileStream fileStream = new FileStream(dbFile, FileMode.OpenOrCreate))
-                    using (BinaryWriter writer = new BinaryWriter(fileStream))
+                    string dbFile = Path.Combine(dbLoc, NicsDatabaseFileName);
+
+                    if (!File.Exists(dbFile))
                     {
-                        // The whole resource is read in one pass, so its length must fit in an
-                        // int.
-                        writer.Write(reader.ReadBytes((int)resReader.Length));
+                        try
+                        {
+                            // The resource name is "NicIdentification.NicsDatabase.xml".
+                            // GetCallingAssembly inside this method is this library's own assembly.
+                            using (Stream resReader = Assembly.GetCallingAssembly().GetManifestResourceStream($"{nameof(NicIdentification)}.{NicsDatabaseFileName}"))
+                            using (BinaryReader reader = new BinaryReader(resReader))
+                            using (FileStream fileStream = new FileStream(dbFile, FileMode.OpenOrCreate))
+                            using (BinaryWriter writer = new BinaryWriter(fileStream))
+                            {
+                                // The whole resource is read in one pass, so its length must fit in an
+                                // int.
+                                writer.Write(reader.ReadBytes((int)resReader.Length));
+                            }
+                        }
+                        catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                        {
+                            continue;
+                        }
                     }
+
+                    NicsDatabaseFilePath = dbFile;
+                    break;
                 }
-
-                NicsDatabaseFilePath = dbFile;
-                break;
             }
-
-            // This release is skipped if any step above throws, leaving the mutex owned until the
-            // thread exits.
-            mutex.ReleaseMutex();
-            mutex.Dispose();
+            finally
+            {
+                // This release runs even if any step above throws.
+                mutex.ReleaseMutex();
+                mutex.Dispose();
+            }
         }
 
         private void InitHwTypeToHwName(NicsDataBaseBuilder builder)
