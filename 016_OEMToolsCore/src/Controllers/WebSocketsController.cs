@@ -92,7 +92,16 @@ namespace OEMToolsCore.Controllers
             // The buffer is empty, so the receive only shows the type of the frame and keeps none
             // of its payload.
             var receiveBuffer = new ArraySegment<byte>(Array.Empty<byte>());
-            var receiveResult = await webSocket.ReceiveAsync(receiveBuffer, CancellationToken.None);
+            WebSocketReceiveResult receiveResult;
+            try
+            {
+                receiveResult = await webSocket.ReceiveAsync(receiveBuffer, CancellationToken.None);
+            }
+            catch (Exception)
+            {
+                mConnectedClients.TryRemove(guid, out _);
+                throw;
+            }
 
             // On a close frame the server replies and removes the client. Any other frame type is
             // only logged, and the client stays registered.
