@@ -66,11 +66,18 @@ public static class HelperMethods
     /// <returns>Parsed command if succeeded, otherwise, <c>null</c>.</returns>    
     public static T? ParseCommand<T>(IList<string> args) where T : class
     {
-        // Joining and then re-splitting on spaces means an element that itself contains a space is
-        // split into several arguments.
-        var rawCommand = string.Join(ARGUMENTS_SEPARATOR, args);
+        // Each element is formatted and passed on as is, so an element that itself contains a space
+        // stays a single argument.
+        var formattedArgs = args.Select(x => Regex.IsMatch(x, @"^-\w{2,}") ? "-" + x : x).ToList();
 
-        return ParseRawCommand<T>(rawCommand);
+        var result = new CommandLine.Parser(x =>
+         {
+             x.CaseSensitive = false;
+             x.IgnoreUnknownArguments = true;
+             x.CaseInsensitiveEnumValues = true;
+         }).ParseArguments<T>(formattedArgs);
+
+        return result.Value;
     }
 
     /// <summary>
