@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Management;
 using System.Text;
@@ -87,7 +88,7 @@ namespace UltrasonicSensor
             {
                 double version;
                 //Check version if condition(s) are met
-                if (Double.TryParse(result.Replace("Ultrasonic Sensor version ","").ToString(), out version))
+                if (Double.TryParse(result.Replace("Ultrasonic Sensor version ","").ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out version))
                 {
                     //Checks if version is above minimum version supported
                     if (version < MinVersion)
@@ -218,10 +219,10 @@ namespace UltrasonicSensor
         private static void Setup(string port, int baudrate)
         {
             //Check if serial port connection is already open
-            if (MicroController.PortName == port)
+            if (MicroController.PortName == port && MicroController.IsOpen)
             {
-                // Only the port name is compared, so a second call for the same port keeps
-                // whatever settings and open state the first call left and does not reopen.
+                // A second call for the same open port keeps whatever settings the first call
+                // left.
                 return;
             }
 
@@ -262,9 +263,9 @@ namespace UltrasonicSensor
             {
                 foreach (ManagementObject out_port in portList)
                 {
-                    // Contains matches by substring, so "COM1" also matches a device named with
-                    // "COM10"; the first port in GetPortNames order that matches is returned.
-                    if (out_port.Properties["Name"].Value.ToString().Contains(port))
+                    // Matches the port name in parentheses, so "COM1" does not match a device named
+                    // with "COM10"; the first port in GetPortNames order that matches is returned.
+                    if (out_port.Properties["Name"].Value.ToString().Contains("(" + port + ")"))
                     {
                         return port;
                     }
