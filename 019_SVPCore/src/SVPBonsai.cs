@@ -222,15 +222,17 @@ namespace SVP.Core
             uint bytesInRxBuffer = 0;
             int n_dataBytesRead = 0;
             byte[] readBuf = new byte[FTDI_RXFIFO_SIZE];
-            // This loop polls with no delay or timeout and only ends once size bytes have arrived.
-            // The poll status is not checked, so a board that stops replying keeps this loop
-            // running.
+            // This loop ends once size bytes have arrived. When nothing is waiting, the read
+            // blocks up to the device read timeout, and a read that returns nothing raises an error.
             while (n_dataBytesRead < size)
             {
-                m_Dev.GetRxBytesAvailable(ref bytesInRxBuffer);
+                CheckFtdiStatus(m_Dev.GetRxBytesAvailable(ref bytesInRxBuffer));
+                if (bytesInRxBuffer == 0)
+                    bytesInRxBuffer = Math.Min(size - (uint)n_dataBytesRead, (uint)readBuf.Length);
                 if (bytesInRxBuffer != 0)
                 {
                     CheckFtdiStatus(m_Dev.Read(readBuf, bytesInRxBuffer, ref bytesRead));
+                    if (bytesRead == 0) throw new ApplicationException("timeout reading from FTDI in PSHardware::ReadFromHW");
 
                     // The bytes read are appended at the running offset; a reply longer than size
                     // would overrun dest_buffer.
@@ -389,6 +391,19 @@ namespace SVP.Core
                 return false;
             }
         }
+
+        private bool ReadDrain(uint size, byte[] dataBytes)
+        {
+            try
+            {
+                ReadBuffer(dataBytes, DBGI_BUFFER_ADDRESS, size, false);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
         public void ReadDBGI(out byte[] dbgi_buffer)
         {
             // check the DBGI FIFO status to see if a dump is available...
@@ -431,7 +446,12 @@ namespace SVP.Core
                 // loop reads and a 1024-byte tail.
                 for (i_loop = 0; ( i_loop + DBGI_BLOCK_SIZE) < (size * sizeof(UInt32)); i_loop += DBGI_BLOCK_SIZE)
                 {
-                    ReadMemory(DBGI_BUFFER_ADDRESS, DBGI_BLOCK_SIZE, buf);
+                    if (!ReadDrain(DBGI_BLOCK_SIZE, buf))
+                    {
+                        m_Model.StopProgress();
+                        dbgi_buffer = null;
+                        return;
+                    }
                     for (int j = 0; j < DBGI_BLOCK_SIZE; j++)
                     {
                         buffer[i_loop + j] = (byte)buf.GetValue(j);
@@ -443,7 +463,12 @@ namespace SVP.Core
                 // read any remaining data at the end of the dump...
                 int remaining = (int)(size * sizeof(UInt32)) - (int)i_loop;
                 // The tail is read even when remaining is 0.
-                ReadMemory(DBGI_BUFFER_ADDRESS, (uint)remaining, buf);
+                if (!ReadDrain((uint)remaining, buf))
+                {
+                    m_Model.StopProgress();
+                    dbgi_buffer = null;
+                    return;
+                }
                 for (int j = 0; j < (remaining); j++)
                 {
                     buffer[i_loop + j] = (byte)buf.GetValue(j);
