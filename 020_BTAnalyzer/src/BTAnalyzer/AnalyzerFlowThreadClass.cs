@@ -298,7 +298,13 @@ namespace BTAnalyzer
                         $"- Out of Order Event, Allow Event Defined - Discard it!!!" );
                         return;
                     }
-                    SwitchToNextState(ResetState.GetNextEvent(), timeElapse);
+                    ResetStateMachine();
+                    if (btMatchMacHandle.isTelemetryEventContainRSSI(eventName))
+                    {
+                        flowRssi = btMatchMacHandle.GetTelemetryEventRSSI(analyzerQueueInfo.eventJsonData, analyzerName, eventName, FLOW_RSSI_INIT);
+                    }
+                    btMatchMacHandle.setMacAddressAndHandle(analyzerQueueInfo.eventJsonData, analyzerName, eventName);
+                    SwitchToNextState(ResetState.GetNextEvent(), 0);
                     m_ServiceContext.Logger.Debug($"HandleEvent: Analyzer:{analyzerName}, " +
                         $"{stateInfoID} -> [1] State:{stateInfo} Event:{eventName} is the 1st in the flow -> move to state 1");
                     AnalyzerActionsSetStartFlowTime();
