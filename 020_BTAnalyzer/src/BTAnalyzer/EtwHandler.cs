@@ -10,6 +10,7 @@ namespace BTAnalyzer
     public class EtwHandler
     {
         private Thread listenThread;
+        private volatile TraceEventSession activeSession = null;
         private readonly Guid BTCombinedTelemetry = new Guid("c615dea3-e5e3-4009-9773-ea7b243a48fe");
         AppInit appInit = null;
         HandleJsonLineClient handleJsonLineClient = null;
@@ -43,6 +44,7 @@ namespace BTAnalyzer
             using (TraceEventSession traceEventSession = new TraceEventSession(currentSessionName, null, TraceEventSessionOptions.Create))
             {
                 appInit.Log("EtwStart: TraceEventSession");
+                activeSession = traceEventSession;
 
 
 
@@ -51,9 +53,9 @@ namespace BTAnalyzer
 
                 DynamicTraceEventParser dynamicTraceEventParser = new DynamicTraceEventParser(eventSource);
 
-                // The callback runs on the thread inside Process(). Stopping from here is what
-                // makes Process() return once an exit is requested, which happens on the next
-                // event to arrive.
+                // The callback runs on the thread inside Process(). Stopping from here makes
+                // Process() return if an event arrives after an exit is requested; the session
+                // is also stopped directly by EtwStopThread.
                 dynamicTraceEventParser.All += (data) =>
                 {
                     if (exitRequested)
@@ -62,10 +64,10 @@ namespace BTAnalyzer
                         return;
                     }
                     // The first payload field holds the JSON text. Short values are skipped
-                    // because they cannot be a full event, and a null first field would throw
-                    // here.
-                    object o = data.PayloadByName(data.PayloadNames[0]);
-                    if (o.ToString().Length > 10)
+                    // because they cannot be a full event, and a missing or null first field
+                    // is skipped too.
+                    object o = data.PayloadNames.Length > 0 ? data.PayloadByName(data.PayloadNames[0]) : null;
+                    if (o != null && o.ToString().Length > 10)
                     {
                         handleJsonLineClient.HandleJsonLine(o.ToString(), appInit.btAnalyzerConfig, appInit.parseEvent, appInit.analyzerQueueInfo, appInit.m_ServiceContext);
                     }
@@ -74,8 +76,8 @@ namespace BTAnalyzer
                 // The provider is enabled only after the handlers are attached, so no early events
                 // arrive unhandled. Every keyword bit is set to capture all events.
                 traceEventSession.EnableProvider(BTCombinedTelemetry, TraceEventLevel.Verbose, ulong.MaxValue);
-                // This call blocks until StopProcessing. Leaving the using block then disposes the
-                // session, which stops the trace.
+                // This call blocks until StopProcessing or the session's Stop. Leaving the using
+                // block then disposes the session, which stops the trace.
                 eventSource.Process();
             }
             appInit.Log("EtwStart: Exit");
@@ -102,8 +104,8 @@ namespace BTAnalyzer
             reset.ResetAnalyzers(appInit.btAnalyzerConfig, appInit.parseEvent, appInit.analyzerQueueInfo);
 
             SetExitRequest();
-            // Join returns only after one more event reaches the callback, because the flag is
-            // polled only there.
+            // Stopping the session makes Process() return even when no further events arrive.
+            activeSession?.Stop(true);
             listenThread.Join();
 
             appInit.Log("EtwStopThread: End");
