@@ -92,9 +92,9 @@ namespace BTAnalyzer
             queueInfo.parseEvent = parseEvent;
             queueInfo.analyzerQueueInfo = analyzerQueueInfo;
             queueInfo.m_ServiceContext = m_ServiceContext;
-            // Queue<T> is not thread-safe, so this may run only while no other thread is enqueuing
-            // at the same time as the worker dequeues.
-            jsonLineQueue.Enqueue(queueInfo);
+            // Queue<T> is not thread-safe, so every access to it is made under a lock on the queue.
+            lock (jsonLineQueue)
+                jsonLineQueue.Enqueue(queueInfo);
             jsonLineQueueNotEmptyEvent.Set();
         }
 
@@ -105,9 +105,15 @@ namespace BTAnalyzer
                 // AutoResetEvent can collapse several Sets into one wake-up, so the inner loop
                 // drains everything queued.
                 jsonLineQueueNotEmptyEvent.WaitOne();
-                while (jsonLineQueue.Count != 0)
+                while (true)
                 {
-                    JsonLineQueueInfo queueInfo = jsonLineQueue.Dequeue();
+                    JsonLineQueueInfo queueInfo;
+                    lock (jsonLineQueue)
+                    {
+                        if (jsonLineQueue.Count == 0)
+                            break;
+                        queueInfo = jsonLineQueue.Dequeue();
+                    }
                     HandleJsonLine(queueInfo.payload, queueInfo.btAnalyzerConfig, queueInfo.parseEvent, queueInfo.analyzerQueueInfo, queueInfo.m_ServiceContext);
                 }
                 // Exit is checked only after draining, so lines queued before the stop request are
