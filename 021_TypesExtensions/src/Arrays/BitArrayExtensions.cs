@@ -71,18 +71,17 @@ namespace Types.Extensions.Arrays
 
         public static void FromUint(this BitArray array, uint target)
         {
-            // Above index 31, 1 << ind wraps in C#, so those bits repeat the low bits.
-            array.ConvertFrom(target, (ind, v) => (int)(v & (1 << ind)) == (int)(1 << ind));
+            array.ConvertFrom(target, (ind, v) => ind < 32 && (int)(v & (1 << ind)) == (int)(1 << ind));
         }
 
         public static void FromUshort(this BitArray array, ushort target)
         {
-            array.ConvertFrom(target, (ind, v) => (ushort)(v & (ushort)(1 << ind)) == (ushort)(1 << ind));
+            array.ConvertFrom(target, (ind, v) => ind < 16 && (ushort)(v & (ushort)(1 << ind)) == (ushort)(1 << ind));
         }
 
         public static void FromByte(this BitArray array, byte target)
         {
-            array.ConvertFrom(target, (ind, v) => (byte)(v & (byte)(1 << ind)) == (byte)(1 << ind));
+            array.ConvertFrom(target, (ind, v) => ind < 8 && (byte)(v & (byte)(1 << ind)) == (byte)(1 << ind));
         }
 
         public static string ToBinaryString(this BitArray array)
@@ -110,9 +109,9 @@ namespace Types.Extensions.Arrays
 
         public static void CopyFrom(this BitArray array, BitArray fromArray)
         {
-            // Copies the shorter of the two lengths. If the source is empty, the full target
-            // length is used and indexing the source throws.
-            var count = fromArray.Count > 0 && array.Count > fromArray.Count ? fromArray.Count : array.Count;
+            // Copies the shorter of the two lengths. If the source is empty, nothing is copied
+            // and the target is left cleared.
+            var count = Math.Min(array.Count, fromArray.Count);
             array.SetAll(false);
             for (var i = 0; i < count; i++)
             {
@@ -122,8 +121,7 @@ namespace Types.Extensions.Arrays
 
         public static void CopyFrom(this BitArray array, bool[] fromArray)
         {
-            // An empty source array leads to the full length being used, so fromArray[0] throws.
-            var count = fromArray.Length != 0 && array.Count > fromArray.Length ? fromArray.Length : array.Count;
+            var count = Math.Min(array.Count, fromArray.Length);
             array.SetAll(false);
             for (var i = 0; i < count; i++)
             {
