@@ -13,9 +13,9 @@ namespace Types.Extensions.ByteExtensions
             var size = Marshal.SizeOf(inStruct);
             var resBytes = new byte[size];
             var ptr = Marshal.AllocHGlobal(size);
-            // Passing true to fDeleteOld frees the prior contents of the freshly allocated block
-            // before the copy.
-            Marshal.StructureToPtr(inStruct, ptr, true);
+            // Passing false to fDeleteOld leaves the prior contents of the freshly allocated block
+            // alone, as it holds no structure yet.
+            Marshal.StructureToPtr(inStruct, ptr, false);
             Marshal.Copy(ptr, resBytes, 0, size);
             Marshal.FreeHGlobal(ptr);
             return resBytes;
