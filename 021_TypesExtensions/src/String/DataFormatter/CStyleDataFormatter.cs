@@ -54,6 +54,9 @@ namespace Types.Extensions.String.DataFormatter
                 },
                 {
                     "%p", $"{{{DataIdentifier},{PaddingIdentifier}:X{PaddingZeroIdentifier}}}"
+                },
+                {
+                    "%s", $"{{{DataIdentifier},{PaddingIdentifier}}}"
                 }
             };
         }
@@ -65,6 +68,8 @@ namespace Types.Extensions.String.DataFormatter
             {
                 return data;
             }
+
+            data = data.Replace("{", "{{").Replace("}", "}}");
 
             while (true)
             {
