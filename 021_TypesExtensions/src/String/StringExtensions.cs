@@ -219,10 +219,10 @@ namespace Types.Extensions.String
                 }
                 else
                 {
-                    // The UNC branch adds the long prefix to a path that still starts with its own
-                    // "\\".
+                    // The UNC branch drops the path's own leading "\\" before adding the long
+                    // prefix.
                     return new Uri(validatedPath).IsUnc
-                        ? $"{UncLongPathSuffix}{validatedPath}"
+                        ? $"{UncLongPathSuffix}{validatedPath.Substring(UncPathSuffix.Length)}"
                         : $"{LongPathPrefix}{validatedPath}";
                 }
             }
