@@ -95,7 +95,9 @@ namespace VersionChecker {
         }
 
         latestVersion = dirNameParts[1];
-        var dirVersionNum = Version.Parse(latestVersion);
+        if (!Version.TryParse(latestVersion, out var dirVersionNum)) {
+          continue;
+        }
 
         // Starting from 0.0, only a version above 0.0 replaces the sentinel.
         if (dirVersionNum > latestVersionNum) {
@@ -111,7 +113,12 @@ namespace VersionChecker {
         return CheckerStatusEnum.FailedToCheck;
       }
 
-      // Ordinal text comparison; equal strings count as Latest.
+      if (Version.TryParse(currentVersion, out var currentVersionNum) &&
+          Version.TryParse(latestVersion, out var latestVersionNum)) {
+        return CompareVersionsObjects(currentVersionNum, latestVersionNum);
+      }
+
+      // Ordinal text comparison when either string is not a version; equal strings count as Latest.
       if (string.CompareOrdinal(currentVersion, latestVersion) >= 0) {
         return CheckerStatusEnum.Latest;
       }
