@@ -124,13 +124,13 @@ namespace WiFi.Core.Api.Command.Sender.Windows
 
             try
             {
-                // Any serialization failure, including a null result, falls back to an empty
-                // payload, so a command is still sent with CommandLength 0.
+                // Any serialization failure, including a null result, is passed on to the
+                // caller, so no command is sent.
                 cmdData = GetCommandDataArray(commandData) ?? throw new NullReferenceException(nameof(cmdData));
             }
             catch
             {
-                cmdData = new byte[0];
+                throw;
             }
 
             var command = FillCommandOidStructure(commandId, cmdData, responseRequired);
