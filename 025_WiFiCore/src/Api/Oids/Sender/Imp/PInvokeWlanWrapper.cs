@@ -200,7 +200,7 @@ namespace WiFi.Core.Api.Oids.Sender.Imp {
         [DllImport("wlanapi.dll")]
         public static extern int WlanDisconnect(
                                                 [In] IntPtr clientHandle,
-                                                Guid interfaceGuid,
+                                                [In, MarshalAs(UnmanagedType.LPStruct)] Guid interfaceGuid,
                                                 IntPtr pReserved);
 
         /// <summary>
@@ -290,9 +290,26 @@ namespace WiFi.Core.Api.Oids.Sender.Imp {
             readonly WlanDot11Ssid _wlanDot11Ssid;
 
             /// <summary>
+            /// Get BSS infrastructure type (infrastructure or adhoc).
+            /// </summary>
+            public WlanDot11BssType WlanDot11BssType { get; set; }
+
+            /// <summary>
             /// The number of BSSIDs in the network.
             /// </summary>
             readonly uint numberOfBssids;
+
+            /// <summary>
+            /// Get flag indicating if the network is connectable.
+            /// </summary>
+            public bool NetworkConnectable { get; set; }
+
+            /// <summary>
+            /// This reason only carries meaning when NetworkConnectable is false.
+            /// </summary>
+            public NativeWifiApiReasonCode NativeWifiApiNotConnectableReason { get; set; }
+
+            private uint NumberOfPhyTypes { get; set; }
 
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
             readonly WlanDot11PhyType[] _wlanDot11PhyTypes;
@@ -312,18 +329,10 @@ namespace WiFi.Core.Api.Oids.Sender.Imp {
             }
 
             /// <summary>
-            /// Get flag indicating if the network is connectable.
-            /// </summary>
-            public bool NetworkConnectable { get; set; }
-
-            /// <summary>
             /// Get flag indicating if there are more PHY types for this network.
             /// If flag is set then you need to call WlanGetProfile to get the complete list of PHY types.
             /// </summary>
             public bool MorePhyTypes { get; set; }
-
-
-            private uint NumberOfPhyTypes { get; set; }
 
             /// <summary>
             /// Get signal quality of wireless network.
@@ -339,16 +348,6 @@ namespace WiFi.Core.Api.Oids.Sender.Imp {
             /// Get default authentication algorithm.
             /// </summary>
             public WlanDot11AuthAlgorithm WlanDot11DefaultAuthAlgorithm { get; set; }
-
-            /// <summary>
-            /// Get BSS infrastructure type (infrastructure or adhoc).
-            /// </summary>
-            public WlanDot11BssType WlanDot11BssType { get; set; }
-
-            /// <summary>
-            /// This reason only carries meaning when NetworkConnectable is false.
-            /// </summary>
-            public NativeWifiApiReasonCode NativeWifiApiNotConnectableReason { get; set; }
 
             /// <summary>
             /// Get default cipher algorithm.
@@ -830,6 +829,7 @@ namespace WiFi.Core.Api.Oids.Sender.Imp {
             /// <summary>
             /// Indicates whether the network is connectable or not [only true if the network is connectable].
             /// </summary>
+            [MarshalAs(UnmanagedType.U1)]
             public readonly bool inRegDomain;
 
             /// <summary>
@@ -904,7 +904,7 @@ namespace WiFi.Core.Api.Oids.Sender.Imp {
         public struct NativeWifiConnectionNotificationData {
             readonly NativeWifiConnectionMode wlanWifiConnectionMode;
 
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
             readonly string profileName;
 
             readonly WlanDot11Ssid _wlanDot11Ssid;
@@ -918,6 +918,8 @@ namespace WiFi.Core.Api.Oids.Sender.Imp {
             /// ESuccess means the attempt did not fail.
             /// </summary>
             public readonly NativeWifiApiReasonCode nativeWifiApiReasonCode;
+
+            readonly uint flags;
 
             // (optional) XML presentation of the profile that is used for the connection
             // set to null if there is no profile XML
