@@ -1,3 +1,4 @@
+using System;
 using WiFi.Core.Api.Oids.Data;
 
 namespace WiFi.Core.Api.Oids.Sender.Imp
@@ -22,7 +23,9 @@ namespace WiFi.Core.Api.Oids.Sender.Imp
             dataResponse = null;
 
             m_PackOid.PackOid(oidId, dataToSend, out var data);
-            var statusSendOid = m_OidSender.SendOid(data, data.Length, out var getData, out var dataGetLength);
+            // The reply buffer holds the headers and dataLength bytes of reply data, and is never
+            // smaller than the request.
+            var statusSendOid = m_OidSender.SendOid(data, data.Length + Math.Max(0, dataLength - (dataToSend?.Length ?? 0)), out var getData, out var dataGetLength);
             // On a send failure the reply is not unpacked and dataResponse stays null.
             if (statusSendOid != 0)
             {

@@ -54,8 +54,7 @@ namespace WiFi.Core.Api.Oids.Sender.Imp
                 }
             }
             var adapterOpcodeReturn = 0;
-            // The reply buffer is as large as the request, so a reply longer than dataLength
-            // cannot fit.
+            // The reply buffer is dataLength bytes, so a longer reply cannot fit.
             var getOidData = new byte[dataLength];
             responseData = null;
             responseDataLength = 0;
