@@ -722,7 +722,8 @@ namespace WiFi.Core.Api.Oids.Sender.Imp
                     WlanConnectionNotificationHandler(dataNotify, connectionNotificationData);
                 }
 
-                if (dataNotify.notificationCode ==
+                if (dataNotify.NotificationSource == NativeWifiNotificationSource.EAcm &&
+                    dataNotify.notificationCode ==
                     (int)NativeWifiNotificationCodeAcm.EConnectionComplete)
                 {
                     m_connectEvent.Set();
@@ -1130,8 +1131,8 @@ namespace WiFi.Core.Api.Oids.Sender.Imp
             var sizeOut = new IntPtr(actualOutSize);
             var outBuff = new byte[outBufferSize];
 
-            var inSize = bufferToSend.Length;
-            var outSize = outBuffer.Length;
+            var inSize = bufferSize;
+            var outSize = outBufferSize;
             Marshal.Copy(bufferToSend, 0, pnt, bufferSize);
 
             result = PInvokeWlanWrapper.WlanIhvControl(m_ClientHandle, clientsGuid,
