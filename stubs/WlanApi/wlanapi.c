@@ -372,7 +372,7 @@ static uint32_t handle_oid(uint32_t oid, uint16_t command, const uint8_t *data, 
 static int is_wrapped(uint32_t oid)
 {
     uint32_t type = oid & 0x00FF0000u, group = oid & 0xFF000000u;
-    return type == 0 || (group == 0xFF000000u && (type == 0x00100000u || type == 0x00A00000u));
+    return type == 0 || type == 0x00100000u || (group == 0xFF000000u && type == 0x00A00000u);
 }
 
 EXPORT DWORD WlanOpenHandle(DWORD clientVersion, void *reserved, DWORD *negotiatedVersion, void **clientHandle)

@@ -14,9 +14,9 @@ namespace WiFi.Core.Api.Service.Windows.Data.Extensions
         private static readonly uint OidTypeWfdDevice = 0x0000000;
         private static readonly uint OidTypeWfdRole = 0x0000000;
         /// <summary>
-        /// This value has no bits inside OidTypeMask, so the masked type can never equal it.
+        /// This value is the type byte 0x10 placed inside OidTypeMask.
         /// </summary>
-        private static readonly uint OidTypePan = 0x10000000;
+        private static readonly uint OidTypePan = 0x00100000;
         private static readonly uint OidIWlanMask = 0xFF000000;
         private static readonly uint OidTypeAppOp = 0x00100000;
         private static readonly uint OidTypeQos = 0x00A00000;
