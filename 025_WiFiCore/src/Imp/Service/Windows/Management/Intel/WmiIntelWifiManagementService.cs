@@ -253,8 +253,8 @@ namespace WiFi.Core.Imp.Service.Windows.Management.Intel
         }
 
         /// <summary>
-        /// Without an index, the index comes from the adapter lookup. That throws if no adapter
-        /// matches, because the lookup result is not null-checked.
+        /// Without an index, the index comes from the adapter lookup. That returns null if no
+        /// adapter matches.
         /// </summary>
         private static ManagementObject GetWiFiConfigurationManagementObject(int? cardIndex = null)
         {
@@ -265,6 +265,11 @@ namespace WiFi.Core.Imp.Service.Windows.Management.Intel
             {
                 if (cardIndex == null)
                 {
+                    if (networkAdapterConfigManagementObject == null)
+                    {
+                        return null;
+                    }
+
                     cardIndex = int.Parse(networkAdapterConfigManagementObject["Index"].ToString());
                 }
 
