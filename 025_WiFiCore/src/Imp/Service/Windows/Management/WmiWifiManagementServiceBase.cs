@@ -117,7 +117,7 @@ namespace WiFi.Core.Imp.Service.Windows.Management
                    .Select(property => new WifiDeviceAdvancedProperty
                    {
                        DisplayName = property["DisplayName"].ToString(),
-                       DefaultValue = property["DefaultDisplayValue"].ToString(),
+                       DefaultValue = property["DefaultDisplayValue"]?.ToString(),
                        ActualValue = property["DisplayValue"].ToString()
                    })
                    .ToList();
