@@ -45,7 +45,7 @@ namespace PRINEREL.BiosTool.Net.Service
                         break;
                     }
                 }
-                else if (value == (int)scopeEntry)
+                else if (scopeEntry is int intEntry && value == intEntry)
                 {
                     isInScope = true;
                     break;
