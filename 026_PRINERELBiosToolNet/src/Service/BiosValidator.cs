@@ -185,8 +185,8 @@ namespace PRINEREL.BiosTool.Net.Service
 
             m_logger.Debug("ValidateAcpiMethod " + acpiMethod.Name);
 
-            // A matching mandatory revision is the only way this method returns true, apart from
-            // the skip above.
+            // A matching mandatory revision, or a valid current revision of an optional method,
+            // makes this method return true, apart from the skip above.
             if (mandatoryRev?.Revision == acpiMethod.CurrentRevision) //Mandatory revision meet current
             {
                m_logger.Debug($"Mandatory revision meet current {acpiMethod.CurrentRevision}");
@@ -247,9 +247,8 @@ namespace PRINEREL.BiosTool.Net.Service
 
             tableJObject = acpiMethodRet;
             // Whenever the mandatory revision does not match the current one, the method returns
-            // false. This happens even when only a warning was set and the current revision's
-            // fields all validated, so the report's isValid and the returned value can disagree.
-            return false;
+            // the isValid value recorded in the report, which follows the current revision's fields.
+            return (bool)acpiMethodRet[IS_VALID_FIELD];
         }
 
         private bool ValidateFields(IEnumerable<TableField> tableFields, out JArray validatedFields)
