@@ -890,6 +890,7 @@ namespace PRINEREL.HciService.Net.Host
                 }
 
                 m_OutputFile = null;
+                m_OutputWriter = null;
                 m_ServiceContext?.Logger.Debug("done");
             }
         }
