@@ -14,6 +14,8 @@ namespace syrelia
         public PopupForm()
         {
             popup.Image = Properties.Resources.success_icon;
+            // Create the handle on the constructing (UI) thread so InvokeRequired can marshal later calls.
+            CreateHandle();
         }
 
         public void ShowPopup(string notifyIconText, bool status, string message = "")

@@ -17,6 +17,9 @@ namespace syrelia.AppContext.PRINEREL
             try
             {
                 InitializeComponent();
+                // Create the handle on the constructing (UI) thread so InvokeRequired can marshal later calls.
+                if (!this.IsHandleCreated)
+                    this.CreateHandle();
                 // Initialize the notification window
 
                 popup = new PopupNotifier();
