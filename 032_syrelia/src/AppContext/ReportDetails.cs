@@ -217,7 +217,7 @@ namespace syrelia.AppContext
                                 {
                                     // A failure on one file is logged and the rest are still
                                     // tried.
-                                    UploadFile(file, dirName, UploadFolder.upload_folder);
+                                    await UploadFile(file, dirName, UploadFolder.upload_folder);
                                 }
                                 catch (Exception ex)
                                 {
@@ -270,7 +270,7 @@ namespace syrelia.AppContext
                     return true;
                 count++;
                 // The one-second pause comes before each poll, including the first.
-                Thread.Sleep(1000);
+                await Task.Delay(1000);
                 ResponseModel res = await m_handleR.GenericGetReq(command, m_httpClient);
                 if (!res.result)
                     break;
@@ -287,7 +287,7 @@ namespace syrelia.AppContext
         /// The file is posted to the local service, which stores it in tmpPath; the copy there is
         /// then moved into destPath under the same bare name.
         /// </summary>
-        private async void UploadFile(string file, string destPath, string tmpPath)
+        private async Task UploadFile(string file, string destPath, string tmpPath)
         {
             string actionRequest = "gtw/upload";
             try
