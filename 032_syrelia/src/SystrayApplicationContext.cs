@@ -177,12 +177,12 @@ namespace syrelia
                 bool isDumpInProgress = true;
                 command = "actors/get_dump_in_progress";
                 int count = 0;
-                // Up to 41 polls three seconds apart, roughly two minutes in total. Thread.Sleep
-                // blocks the calling thread for each wait, unlike the awaited requests.
+                // Up to 41 polls three seconds apart, roughly two minutes in total. Each wait is
+                // awaited like the requests, so the calling thread is not blocked.
                 while (isDumpInProgress && count <= 40)
                 {
                     count++;
-                    System.Threading.Thread.Sleep(3000);
+                    await System.Threading.Tasks.Task.Delay(3000);
                     ret = await m_handleR.GenericGetReq(command, m_httpClient);
                     // A failed poll leaves isDumpInProgress true, so the failure message is kept
                     // and ret.result is false in the final popup.
