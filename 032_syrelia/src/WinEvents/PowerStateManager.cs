@@ -131,9 +131,9 @@ namespace syrelia.WinEvents
             while (isFirstUpdate && !response.result && num_retries <=  max_retries)
             {
                 num_retries++;
-                // Blocks the calling thread for a second, which can be the window's message
-                // thread, rather than yielding.
-                Thread.Sleep(1000);
+                // Waits a second between retries, yielding the calling thread, which can be the
+                // window's message thread.
+                await Task.Delay(1000);
                 response = await m_handleR.GenericPostReq(command_id, new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented)), m_httpClient, quiet: true);
             }
             // Cleared whether or not a post succeeded, and shared with the power source post, so
@@ -156,7 +156,7 @@ namespace syrelia.WinEvents
             while (isFirstUpdate && !response.result && num_retries <= max_retries)
             {
                 num_retries++;
-                Thread.Sleep(1000);
+                await Task.Delay(1000);
                 response = await m_handleR.GenericPostReq(command_id, new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented)), m_httpClient, quiet: true);
             }
             isFirstUpdate = false;
