@@ -120,6 +120,8 @@ namespace PRINEREL.TrinityPlugin.Net
                     // Failures are returned as a result message rather than thrown to the caller.
                     m_ServiceContext?.Logger.Error("Failed to start collecting", 0);
                     m_ServiceContext?.Logger.Error(e.Message, 0);
+                    m_RealTimeDataCollector?.Dispose();
+                    m_RealTimeDataCollector = null;
                     return new OperationMessage { Message = "Failed to start collecting", Result = false };
                 }
             }
