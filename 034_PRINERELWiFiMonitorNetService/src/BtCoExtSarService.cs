@@ -300,6 +300,10 @@ namespace PRINEREL.WiFiMonitor.Net.Service
         private void HandleBtCoExtSarData(IRealTimeData data)
         {
             GCHandle pinnedPacket = default;
+            if (data.Data.Length < Marshal.SizeOf(typeof(BtCoExtSarData)))
+            {
+                return;
+            }
             try
             {
                 pinnedPacket = GCHandle.Alloc(data.Data, GCHandleType.Pinned);
@@ -309,8 +313,7 @@ namespace PRINEREL.WiFiMonitor.Net.Service
                 // Updates of any other version are dropped without logging.
                 if (btCoExtSarUpdate.btCoexSarUpdateVersion == BT_COEXT_SAR_UPDATE_VER)
                 {
-                    // The size field must be at least 8 before the counters are taken. The check
-                    // covers that field only, not the length of the payload.
+                    // The size field must be at least 8 before the counters are taken.
                     if (btCoExtSarUpdate.btCoexSarUpdateSize >= BT_COEXT_SAR_UPDATE_SIZE_VER_1)
                     {
                         updateBtCoExtSarCnt(btCoExtSarUpdate);
