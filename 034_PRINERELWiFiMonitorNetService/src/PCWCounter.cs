@@ -103,9 +103,13 @@ namespace PRINEREL.WiFiMonitor.Net.Service
                             {
                                 foreach (var counter in counterTypes)
                                 {
-                                    // First throws when no instance name contains "Wifi" or
-                                    // "Wi-Fi", and that exception leaves this method.
-                                    var counterInstance = counter.Value.First(c => { return (c.InstanceName.Contains("Wifi") || c.InstanceName.Contains("Wi-Fi")); });
+                                    // Counters with no instance name containing "Wifi" or
+                                    // "Wi-Fi" are left out.
+                                    var counterInstance = counter.Value.FirstOrDefault(c => { return (c.InstanceName.Contains("Wifi") || c.InstanceName.Contains("Wi-Fi")); });
+                                    if (counterInstance == null)
+                                    {
+                                        continue;
+                                    }
                                     PCWCounterData pCounter = new PCWCounterData
                                     {
                                         CounterName = counter.Key,
