@@ -45,7 +45,7 @@ namespace Prinerel.YoyoHostCommands.Data.Layouts.DropdownFieldLayout
         /// </summary>
         public void SetValue(uint value)
         {
-            _currentVal = DataInternal.FirstOrDefault(i => i.Value.ToObject<uint>() == value);
+            _currentVal = DataInternal.FirstOrDefault(i => i.Value?.ToObject<uint>() == value);
         }
     }
 }
