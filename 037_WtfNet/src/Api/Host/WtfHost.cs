@@ -66,6 +66,7 @@ namespace Wtf.Net.Api.Host
         {
             lock (SyncObject)
             {
+                var nativeStarted = false;
                 try
                 {
                     // A second Start while running is a no-op.
@@ -76,6 +77,7 @@ namespace Wtf.Net.Api.Host
                     AppDomain.CurrentDomain.DomainUnload += CurrentAppDomainUnload;
                     // The handle returned here is shared by every actor proxy created below.
                     var nativeHandle = m_NativeProxy.StartWtf(m_WtfFileConfiguration.ConfigFilePath);
+                    nativeStarted = true;
                     // The logger is taken after StartWtf, as it comes from the started native
                     // proxy.
                     m_PluginLoader.SetLogger(m_NativeProxy.Logger);
@@ -107,6 +109,14 @@ namespace Wtf.Net.Api.Host
                 }
                 catch (Exception)
                 {
+                    if (nativeStarted)
+                    {
+                        DisposeSafe(m_PluginLoader);
+                        m_NativeActorProxies.ForEach(DisposeSafe);
+                        m_NativeActorProxies.Clear();
+                        m_NativeProxy.StopWtf();
+                    }
+                    AppDomain.CurrentDomain.DomainUnload -= CurrentAppDomainUnload;
                     throw;
                 }
             }
