@@ -1,11 +1,12 @@
+using System;
 using System.Linq;
 using System.Reflection;
 
 namespace Wtf.Net.Api.Validator
 {
     /// <summary>
-    /// Treats a deserialized object as valid when at least one of its public properties is
-    /// non-null.
+    /// Treats a deserialized object as valid when at least one of its public properties that can
+    /// hold null is non-null.
     /// </summary>
     public class JsonValidator<TJsonObjectType> : IJsonValidator<TJsonObjectType> where TJsonObjectType : class
     {
@@ -20,7 +21,7 @@ namespace Wtf.Net.Api.Validator
             // Deserializing empty or "null" JSON gives null, which is reported as invalid.
             if (jsonObject is null) return false;
 
-            var properties = jsonObject.GetType().GetProperties().Where(p => !p.DeclaringType.IsPrimitive);
+            var properties = jsonObject.GetType().GetProperties().Where(p => !p.PropertyType.IsValueType || Nullable.GetUnderlyingType(p.PropertyType) != null);
             var hasAnyNestedObject = properties.Any(p => p.GetValue(jsonObject) != null);
             return hasAnyNestedObject;
         }
