@@ -221,9 +221,22 @@ namespace Evdaren.Data.DbgBuffer
                 hashCode = (hashCode * 397) ^ (SramBufferConfig != null ? SramBufferConfig.GetHashCode() : 0);
                 // The cast wraps large values: 0x80000000 becomes int.MinValue, with no exception.
                 hashCode = (hashCode * 397) ^ (int)SramBufferWrpCnt;
-                hashCode = (hashCode * 397) ^ (DbgcIfBufferCfgs != null ? DbgcIfBufferCfgs.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (DramPtrs != null ? DramPtrs.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (DbgcIfBufferCfgs != null ? GetSequenceHashCode(DbgcIfBufferCfgs) : 0);
+                hashCode = (hashCode * 397) ^ (DramPtrs != null ? GetSequenceHashCode(DramPtrs) : 0);
                 return hashCode;
+            }
+        }
+
+        private static int GetSequenceHashCode<T>(IEnumerable<T> items)
+        {
+            unchecked
+            {
+                var hash = 0;
+                foreach (var item in items)
+                {
+                    hash = (hash * 397) ^ (item != null ? item.GetHashCode() : 0);
+                }
+                return hash;
             }
         }
 
