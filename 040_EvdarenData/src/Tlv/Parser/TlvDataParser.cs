@@ -75,6 +75,11 @@ namespace Evdaren.Data.Tlv.Parser
 					int size = BitConverter.ToInt32(bytes, index);
 					index += 4;
 
+					if (size < 0)
+					{
+						break;
+					}
+
 					void IncreaseSize()
 					{
 						index += size;
