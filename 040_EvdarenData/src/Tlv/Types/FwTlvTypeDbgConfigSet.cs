@@ -26,9 +26,9 @@ namespace Evdaren.Data.Tlv.Types
             ParsingIndex += 4;
 
             // Extract all addresses
-            var numOfAddresses = (byteArray.Length - ParsingIndex) / 4;
+            var numOfAddresses = Math.Max(0, (byteArray.Length - ParsingIndex) / 4);
             // For a 28-byte payload, (28 - 20) / 4 gives 2 addresses; a payload shorter than 20
-            // bytes gives a negative count and the allocation throws.
+            // bytes gives no addresses.
             Addresses = new uint[numOfAddresses];
             for (int i = 0; i < numOfAddresses; i++)
             {
