@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using Mvc.Core.API.Control;
@@ -26,6 +27,30 @@ namespace Base.Tests
             Assert.Equal(10u, "10".ToUint());
             Assert.Equal(0xA0u, "A0".ToUint());
             Assert.Throws<ArgumentException>(() => "ABC".FromHexString().ToArray());
+        }
+
+        [Fact]
+        public void CStyleFormatWithStringsAndBraces()
+        {
+            Assert.Equal("name=abc, n=5", "name=%s, n=%d".FromCStyleFormat("abc", 5));
+            Assert.Equal("{ 5 }", "{ %d }".FromCStyleFormat(5));
+        }
+
+        [Fact]
+        public void BitsBeyondTheSourceStayClear()
+        {
+            var bits = new BitArray(32);
+            bits.FromUshort(0xFFFF);
+            Assert.Equal(0xFFFFu, bits.ToUint());
+            bits.FromByte(0x81);
+            Assert.Equal(0x81u, bits.ToUint());
+            var wide = new BitArray(64);
+            wide.FromUint(1);
+            Assert.Equal(1ul, wide.ToUlong());
+
+            bits.CopyFrom(new BitArray(0));
+            bits.CopyFrom(new bool[0]);
+            Assert.Equal(0u, bits.ToUint());
         }
     }
 
@@ -55,6 +80,23 @@ namespace Base.Tests
             Assert.Equal(new Version(1, 10, 1), service.GetLatestVersion());
             Assert.Equal(CheckerStatusEnum.UpdateAvailable, service.IsLatestVersion(new Version(1, 2, 0)));
             Assert.Equal(CheckerStatusEnum.Latest, service.IsLatestVersion(new Version(1, 10, 1)));
+        }
+
+        [Fact]
+        public void FoldersWithoutAVersionAreSkipped()
+        {
+            foreach (var dir in new[] { "UtilityPackage_5", "UtilityPackage_beta_2.0", "UtilityPackage_1.3" })
+                Directory.CreateDirectory(Path.Combine(m_Root, dir));
+
+            Assert.Equal(new Version(1, 3), CreateService().GetLatestVersion());
+        }
+
+        [Fact]
+        public void VersionStringsCompareByNumber()
+        {
+            var service = CreateService();
+            Assert.Equal(CheckerStatusEnum.Latest, service.CompareVersionsStrings("1.10", "1.9"));
+            Assert.Equal(CheckerStatusEnum.UpdateAvailable, service.CompareVersionsStrings("1.9", "1.10"));
         }
 
         [Fact]
