@@ -1,14 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using CituInfra;
+using CituInfra.Configurations.CnvioMargining;
 using CituInfra.Enums;
 using CituInfra.Exceptions;
 using CituInfra.Flows;
 using CituInfra.Modules;
 using CituInfra.Statistics.CRF;
 using CituInfra.Statistics.STEP;
+using CituInfra.Tests.Marginal.STEP;
 using CituInfra.Tests.Mpbr;
+using Microsoft.VisualBasic.FileIO;
 using HelperMethods = OEMToolsCore.HelperMethods;
 using OEMToolsCore.Enums;
 using OEMToolsCoreUnitTests.DummyClasses;
@@ -74,6 +79,49 @@ public class RulesTests
         }
         Assert.Contains(messages, message => message.StartsWith("Mpbr I2R") && message.EndsWith("Fail"));
         Assert.Equal(2, flow.Requests.Count(request => request.TxControl.TxSource == XvtCommandsDotNetWrapper.WifiCommands.Enums.XvtMarginTestTxSourceV1.XvtMarginTestTxSourceMpbr));
+    }
+
+    [Fact]
+    public void SweepCsvRowIsTheSameUnderACommaCulture()
+    {
+        var response = new XvtCmdRspMarginStepStatsApiV1
+        {
+            Lfsr = new XvtLfsrResultsApiV1 { NumOf16BtuPackets = 1000, ErrorBits = 1 },
+            Histograms = Enumerable.Range(1, 16).Select(count => (uint)count).ToArray()
+        };
+        var statistics = new StepStatistics(response, BusTrafficDirectionStep.I2R);
+        string RowIn(string culture)
+        {
+            var current = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            try
+            {
+                return new SweepStatisticsData("RxDelaySweep", default, default, statistics).ToCsvRow();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = current;
+            }
+        }
+
+        Assert.Equal(RowIn(""), RowIn("de-DE"));
+    }
+
+    [Fact]
+    public void SavingMarginingKeepsEveryRowWhenALineCannotBeRead()
+    {
+        var csvPath = Path.GetTempFileName();
+        try
+        {
+            string[] lines = { "00:11:22:33:44:55,1,2,3,4", "00:11:22:33:44:66,\"5\"6,7,8", "00:11:22:33:44:77,9,10,11,12" };
+            File.WriteAllLines(csvPath, lines);
+            Assert.Throws<MalformedLineException>(() => new CnvioMarginingMacConfigurations().SaveToCsv("00:11:22:33:44:77", csvPath));
+            Assert.Equal(lines, File.ReadAllLines(csvPath));
+        }
+        finally
+        {
+            File.Delete(csvPath);
+        }
     }
 
     /// <summary>A STEP flow whose device counts one BTU error in every run.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Reflection;
@@ -112,6 +113,31 @@ namespace Devices.Tests
 
             Connect("2.5");
             Assert.Equal(2, Call(Sensor.UltrasonicStart));
+        }
+
+        [Fact]
+        public void UltrasonicStart_ReadsTheVersionUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Connect("2.5");
+                Assert.Equal(2, Call(Sensor.UltrasonicStart));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void Setup_ReopensTheSamePortOnceClosed()
+        {
+            Connect("3.0");
+            Port.Close();
+            typeof(Sensor).GetMethod("Setup", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Port.PortName, 921600 });
+            Assert.True(Port.IsOpen);
         }
 
         [Fact]
