@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Etw.Core.Api.DataCollector.EtlFile;
 using Etw.Core.Api.DataCollector.Factory;
 using Etw.Core.Api.DataCollector.Generic.Configuration;
@@ -23,8 +24,18 @@ namespace EtwCore.Tests
         private class Consumer : IRealTimeDataConsumer
         {
             internal readonly BlockingCollection<IRealTimeData> Received = new BlockingCollection<IRealTimeData>();
+            internal readonly ManualResetEventSlim Started = new ManualResetEventSlim();
+            internal TimeSpan FirstDelay;
 
-            public void ConsumeData(IRealTimeData data) => Received.Add(data);
+            public void ConsumeData(IRealTimeData data)
+            {
+                if (!Started.IsSet)
+                {
+                    Started.Set();
+                    Thread.Sleep(FirstDelay);
+                }
+                Received.Add(data);
+            }
 
             internal IRealTimeData Next()
             {
@@ -151,6 +162,31 @@ namespace EtwCore.Tests
                 collector.StopCollecting();
             }
             Assert.Empty(consumer.Received);
+        }
+
+        [Fact]
+        public void RealTimeCollector_StopFlushesQueuedEventsInOrderAfterTheOneInProgress()
+        {
+            var feed = Path.Combine(NewDirectory(), "live.jsonl");
+            File.WriteAllLines(feed, new[] { Line(ProviderA, 1, data: "07"), Line(ProviderA, 2), Line(ProviderA, 3) });
+            var configuration = new RealTimeDataConfiguration
+            {
+                ProvidersConfiguration = new[] { new NonManifestProviderConfiguration { ProviderId = ProviderA } },
+                SessionConfiguration = { SessionName = feed },
+            };
+            var consumer = new Consumer { FirstDelay = TimeSpan.FromSeconds(1) };
+            var collector = DataCollectorFactory.CreateNew().GetRealTimeDataCollector(configuration);
+
+            collector.StartCollecting(consumer);
+            Assert.True(consumer.Started.Wait(TimeSpan.FromSeconds(10)), "no event arrived");
+            // Events 2 and 3 reach the queue while the consumer still holds event 1.
+            Thread.Sleep(200);
+            collector.StopCollecting();
+
+            var received = new[] { consumer.Next(), consumer.Next(), consumer.Next() };
+            Assert.Equal(new[] { 1, 2, 3 }, received.Select(d => d.EventId));
+            // A one-byte payload is too short for a length prefix and is kept whole.
+            Assert.Equal(new byte[] { 7 }, received[0].Data);
         }
 
         [Fact]

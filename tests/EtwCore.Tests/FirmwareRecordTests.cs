@@ -7,6 +7,7 @@ using Etw.Core.Api.WiFi.Data.FwData.General;
 using Etw.Core.Api.WiFi.Data.FwData.VersionFive.Dbg;
 using Etw.Core.Api.WiFi.Data.FwData.VersionFive.DeviceMemory;
 using Etw.Core.Api.WiFi.Data.FwData.VersionFour.Dbg;
+using Etw.Core.Api.WiFi.Data.FwData.VersionFour.DeviceMemory;
 using Etw.Core.Api.WiFi.Data.FwData.VersionFour.GenericDebug;
 using Etw.Core.Api.WiFi.Data.FwData.VersionFour.Scan;
 using Etw.Core.Api.WiFi.Data.FwData.VersionSeven.Region;
@@ -95,6 +96,41 @@ namespace EtwCore.Tests
         }
 
         [Fact]
+        public void VersionFour_ReadsDeviceMemoryFieldsRightAfterTheHeader()
+        {
+            var buffers = new[]
+            {
+                Buffer(100, 4, Header(5), 0, 0),
+                Buffer(6, 4, Header(5), 2, 0x2000, 4, new byte[] { 1, 2, 3, 4 }),
+            };
+
+            var group = Assert.Single(EtwDataProviderFactory.CreateNew().GetEtwDataProviderVersionFour(buffers).GetAllEvents()).Value;
+
+            var memory = Assert.IsType<DumpDeviceMemoryInfo>(Assert.Single(group[6]));
+            Assert.Equal((MemoryType.Smem, 4), (memory.Header.MemoryType, memory.Header.MemorySize));
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, memory.DataBytes);
+        }
+
+        [Fact]
+        public void VersionFive_SharedMemoryReadsEachLmacsTxFifoSizeAndCount()
+        {
+            var buffers = new[]
+            {
+                Buffer(100, 4, Header(5), 0, 0),
+                // Per LMAC: Tx FIFO address and size, Rx FIFO 1 address and size, Tx FIFO count, Tx FIFO sizes.
+                Buffer(10, 5, Header(5), 0x1000, 0x100, 0, 0, 0, 0, 0, 0, 2,
+                    0x1010, 0x10, 0x1020, 0x20, 1, 0x30,
+                    0x1040, 0x10, 0x1050, 0x20, 2, 0x60, 0x70),
+            };
+
+            var group = Assert.Single(EtwDataProviderFactory.CreateNew().GetEtwDataProviderVersionFive(buffers).GetAllEvents()).Value;
+
+            var lmacs = Assert.IsType<DumpSharedMemVersionFiveConfigurationInfo>(Assert.Single(group[10])).LmacSharedMem;
+            Assert.Equal(new[] { (0x1010, 0x1020, 0x20), (0x1040, 0x1050, 0x20) }, lmacs.Select(l => (l.TxFiFoAddress, l.RxFiFo1Address, l.RxFiFo1Size)));
+            Assert.Equal(new[] { new[] { 0x30 }, new[] { 0x60, 0x70 } }, lmacs.Select(l => l.TxFifosAddrArray));
+        }
+
+        [Fact]
         public void VersionSix_OpensARecordPerTlvSourceSetAndGathersItsRegions()
         {
             var buffers = new[]
@@ -126,6 +162,16 @@ namespace EtwCore.Tests
             Assert.Equal(("tag", 0x10, 0x20, true, 77), (software.SwInfoData.BuildTag, software.SwInfoData.HwType, software.SwInfoData.RfIdType, software.SwInfoData.PhyJacket, software.SwInfoData.TriggerReason));
             Assert.IsType<SharedMemVersionSixConfigurationInfo>(Assert.Single(record[10]));
             Assert.Single(events[1].Value[20]);
+        }
+
+        [Fact]
+        public void VersionSix_ARepeatedTlvSourceOpensARecordThatTakesTheNextSource()
+        {
+            var buffers = new[] { Tlv(6, 1, 5u, 0u), Tlv(6, 1, 6u, 0u), Tlv(6, 2, 7u, 0u) };
+
+            var events = EtwDataProviderFactory.CreateNew().GetEtwDataProviderVersionSix(buffers).GetAllEvents();
+
+            Assert.Equal(new[] { 1, 2 }, events.Select(e => e.Value[20].Count()));
         }
 
         [Fact]
