@@ -114,6 +114,12 @@ namespace Artifactory.Tests
             Assert.True(zip.HasPassed, zip.ErrorMessage);
             Assert.Equal(Path.Combine(m_Destination, "X1_" + Sha1), zip.DownLoadDirectory.FullName);
             Assert.Equal(new[] { "t.h" }, FileNames(zip.DownLoadDirectory));
+
+            // Without headers only the ".h" files go; "fw.hex" merely contains ".h".
+            AddFile(BtRepository, "s/Layout/E/X1/dev_trace/fw.hex", "COMMITID=" + slimSha1.ToUpper(), new byte[] { 1 });
+            var noHeaders = service.DownLoadArtifacts(new BtArtifactoryDownLoadData { BuildSha1 = slimSha1, HwToken = "X1", DestinationFolder = m_Destination, IncludeHeaderFiles = false });
+            Assert.True(noHeaders.HasPassed, noHeaders.ErrorMessage);
+            Assert.Equal(new[] { "fw.hex", "log.bin" }, FileNames(noHeaders.DownLoadDirectory));
         }
 
         [Fact]

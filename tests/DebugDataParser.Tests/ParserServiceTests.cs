@@ -200,10 +200,13 @@ namespace DebugDataParser.Tests
                 manualFolder = (string)set["Data"];
                 Assert.True(File.Exists(Path.Combine(manualFolder, "manual.yaml")));
                 Assert.Equal(manualFolder, (string)FindDevTrace(host, folder)["Data"]);
+                // The redirect is saved too, not only made in memory.
+                Assert.Contains(manualFolder, File.ReadAllText(db));
 
                 Assert.True((bool)JToken.Parse(host.Call("ValvoTixParserService/ClearManualDevTraceData"))["Result"]);
                 Assert.False(Directory.Exists(manualFolder));
                 Assert.Equal(DevTraceFolder, (string)FindDevTrace(host, folder)["Data"]);
+                Assert.DoesNotContain(manualFolder, File.ReadAllText(db));
             }
 
             using (var host = StartHost())

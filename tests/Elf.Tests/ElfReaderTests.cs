@@ -102,5 +102,27 @@ namespace Elf.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void MissingPhysicalStartSymbol_GivesNoOffset()
+        {
+            // Same image with the symbol g_physicalLmac1DccmStart renamed; its start and size symbols stay.
+            var bytes = File.ReadAllBytes(ElfPath);
+            var at = Encoding.Latin1.GetString(bytes).IndexOf("\0g_physicalLmac1DccmStart\0", StringComparison.Ordinal);
+            Assert.True(at >= 0);
+            bytes[at + 1] = (byte)'X';
+            var path = Path.Combine(Path.GetTempPath(), $"fw-nophysicalstart-{Guid.NewGuid():N}.elf");
+            File.WriteAllBytes(path, bytes);
+            try
+            {
+                using var elfService = ValvoTixElfServiceFactory.CreateNew().GetValvoTixElfService(path);
+
+                Assert.Equal(0u, elfService.GetDataProvider(ElfImageType.Lmac).GetVariableOffset(0x800000u));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
