@@ -29,17 +29,33 @@ namespace LiveEvents.Tests
             Event("Encryption_Change", start + 300), Event("Read_Remote_Version_Complete", start + 400)
         };
 
-        private string Run(params string[] args)
+        /// <summary>
+        /// The ETW stand-in's file: one event per line, its first payload the telemetry JSON line.
+        /// </summary>
+        private static string EtwLine(JObject e) => new JObject
+        {
+            ["ProviderGuid"] = "c615dea3-e5e3-4009-9773-ea7b243a48fe", ["EventName"] = "BTCombinedTelemetry",
+            ["Payloads"] = new JObject { ["Json"] = e.ToString(Newtonsoft.Json.Formatting.None) }
+        }.ToString(Newtonsoft.Json.Formatting.None);
+
+        private string Run(params string[] args) => Run(null, args);
+
+        /// <summary>
+        /// whileRunning gets the started process; a realtime run reads the live session from events.jsonl.
+        /// </summary>
+        private string Run(Action<Process> whileRunning, params string[] args)
         {
             var startInfo = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
                 WorkingDirectory = m_Folder, RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false
             };
+            startInfo.Environment["TRACEEVENT_SESSION_FILE"] = Path.Combine(m_Folder, "events.jsonl");
             startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "BTAnalyzer.dll"));
             foreach (var arg in args) startInfo.ArgumentList.Add(arg);
             using (var process = Process.Start(startInfo))
             {
                 var output = process.StandardOutput.ReadToEndAsync();
+                whileRunning?.Invoke(process);
                 if (!process.WaitForExit(60000))
                 {
                     process.Kill(true);
@@ -112,17 +128,46 @@ namespace LiveEvents.Tests
         [Fact]
         public void EtlFileIsReadThroughTheEtwSource()
         {
-            // The ETW stand-in's file: one event per line, its first payload the telemetry JSON line.
-            var lines = CompleteFlow(0).Select(e => new JObject
-            {
-                ["ProviderGuid"] = "c615dea3-e5e3-4009-9773-ea7b243a48fe", ["EventName"] = "BTCombinedTelemetry",
-                ["Payloads"] = new JObject { ["Json"] = e.ToString(Newtonsoft.Json.Formatting.None) }
-            }.ToString(Newtonsoft.Json.Formatting.None));
-            var log = Run("-etl", WriteFile("trace.etl", string.Join("\n", lines)));
+            var log = Run("-etl", WriteFile("trace.etl", string.Join("\n", CompleteFlow(0).Select(EtwLine))));
 
             Assert.Contains("elapsedMilliseconds:400, From:100 to:10000 -> Trigger PRINEREL", log);
             // The default log level hides Info lines.
             Assert.DoesNotContain("ParseEventCheck: No overrided Event for", log);
+        }
+
+        [Fact]
+        public void RealtimeRunEndsOnEnterWhenNoFurtherEventArrives()
+        {
+            var logPath = Path.Combine(m_Folder, "BTAnalyzer.log");
+            string ReadLog()
+            {
+                using (var reader = new StreamReader(new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd();
+            }
+            WriteFile("events.jsonl", EtwLine(Event("Create_Connection", 0)) + "\n");
+            var log = Run(process =>
+            {
+                // Once the event is handled, Enter stops the run while the session stays quiet.
+                System.Threading.SpinWait.SpinUntil(() => File.Exists(logPath) &&
+                    ReadLog().Contains("ParseEventCheck: No overrided Event for Create_Connection"), 30000);
+                process.StandardInput.WriteLine();
+            }, "-loglvl", "INFO");
+
+            Assert.Contains("ParseEventCheck: No overrided Event for Create_Connection", log);
+            Assert.Contains("EtwStart: Exit", log);
+        }
+
+        [Fact]
+        public void FirstEventMidFlowStartsTheFlowAfresh()
+        {
+            // Create_Connection again after Encryption_Change: the new flow needs its own Encryption_Change.
+            var log = Run("-json", WriteFile("events.json", new JArray(
+                Event("Create_Connection", 0), Event("Connection_Complete", 150), Event("Encryption_Change", 250),
+                Event("Create_Connection", 1000), Event("Connection_Complete", 1150),
+                Event("Read_Remote_Version_Complete", 1250), Event("Encryption_Change", 1400)).ToString()));
+
+            Assert.Contains("elapsedMilliseconds:400, From:100 to:10000 -> Trigger PRINEREL", log);
+            Assert.Equal(1, Count(log, "Trigger PRINEREL"));
         }
 
         [Fact]

@@ -101,19 +101,10 @@ namespace LiveEvents.Tests
         {
             using (var host = new LiveHost(LiveHost.FreePort()))
             {
-                // The collector starts with the plug-in; version 1, 8 bytes, limits A/B, step up/down, dictate.
-                JObject Update(byte stepUp) => new JObject
-                {
-                    ["ProviderGuid"] = BtCoExtSarProvider, ["ID"] = 7,
-                    ["Data"] = Convert.ToHexString(new byte[0]
-                        .Concat(BitConverter.GetBytes(1u)).Concat(BitConverter.GetBytes(DateTime.UtcNow.Ticks))
-                        .Concat(BitConverter.GetBytes(8u)).Concat(BitConverter.GetBytes((ushort)20)).Concat(BitConverter.GetBytes((ushort)21))
-                        .Concat(new byte[] { stepUp, 0, 1 }).ToArray())
-                };
                 int StepUps() => (int)JArray.Parse((string)JObject.Parse(host.Received("ws").Last())["Data"]["NotificationData"])
                     .Single(c => (string)c["CounterName"] == "BT step-up")["RawValue"];
 
-                host.WriteEvents(Update(2));
+                host.WriteEvents(BtCoExtSarUpdate(2));
                 Assert.True(LiveHost.WaitFor(() => host.Received("ws").Count == 1), host.OutputText);
                 var notification = JObject.Parse(host.Received("ws")[0])["Data"];
                 Assert.Equal("FW_NTFY_BT_COEX_SAR_UPDATE_REPORT", (string)notification["NotificationType"]);
@@ -122,7 +113,7 @@ namespace LiveEvents.Tests
                 host.Publish("/device/init", new JObject());
                 host.Publish("go_offline", new JObject());
                 Assert.True(LiveHost.WaitFor(() => host.OutputText.Contains("unRegisterBtCoExtEtwEvent")), host.OutputText);
-                host.WriteEvents(Update(1));
+                host.WriteEvents(BtCoExtSarUpdate(1));
                 System.Threading.Thread.Sleep(1000);
                 Assert.Single(host.Received("ws"));
 
@@ -131,6 +122,34 @@ namespace LiveEvents.Tests
                 host.Publish("go_online", new JObject());
                 Assert.True(LiveHost.WaitFor(() => host.Received("ws").Count == 3), host.OutputText);
                 Assert.Equal(3, StepUps());
+            }
+        }
+
+        /// <summary>
+        /// The collector starts with the plug-in; version 1, 8 bytes, limits A/B, step up/down, dictate (23 bytes).
+        /// </summary>
+        private static JObject BtCoExtSarUpdate(byte stepUp) => new JObject
+        {
+            ["ProviderGuid"] = BtCoExtSarProvider, ["ID"] = 7,
+            ["Data"] = Convert.ToHexString(new byte[0]
+                .Concat(BitConverter.GetBytes(1u)).Concat(BitConverter.GetBytes(DateTime.UtcNow.Ticks))
+                .Concat(BitConverter.GetBytes(8u)).Concat(BitConverter.GetBytes((ushort)20)).Concat(BitConverter.GetBytes((ushort)21))
+                .Concat(new byte[] { stepUp, 0, 1 }).ToArray())
+        };
+
+        [Fact]
+        public void BtCoExtSarDropsAPayloadShorterThanAnUpdate()
+        {
+            using (var host = new LiveHost(LiveHost.FreePort()))
+            {
+                // The first event lacks the three counts (20 of 23 bytes).
+                var truncated = BtCoExtSarUpdate(2);
+                truncated["Data"] = ((string)truncated["Data"]).Substring(0, 40);
+                host.WriteEvents(truncated, BtCoExtSarUpdate(2));
+
+                Assert.True(LiveHost.WaitFor(() => host.Received("ws").Count >= 1), host.OutputText);
+                System.Threading.Thread.Sleep(1000);
+                Assert.Single(host.Received("ws"));
             }
         }
 
