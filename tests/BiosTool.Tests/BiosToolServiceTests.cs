@@ -94,6 +94,23 @@ namespace BiosTool.Tests
             Assert.StartsWith("Error! UEFI Variable", (string)tree.SelectToken("UEFI[0].Error"));
         }
 
+        /// <summary>
+        /// An optional method whose revision is not mandatory gets a warning, and its valid fields
+        /// keep the whole configuration valid.
+        /// </summary>
+        [Fact]
+        public void ValidateConfigKeepsAnOptionalMethodWithValidFieldsValid()
+        {
+            var spec = WriteSpec("OptionalRevision.json", s => s.SelectToken("ACPI[0].Tables[1].Revisions[0].IsMandatory").Replace("N"));
+
+            var tree = m_Host.CallService("ValidateConfig", new JObject { ["specFile"] = spec }.ToString())["Data"];
+
+            var splc = tree.SelectToken("ACPI[0].Tables[1]");
+            Assert.Equal("Warning! Revision $SPLC not Exist or Invalid Revision", (string)splc["Warning"]);
+            Assert.True((bool)splc["isValid"]);
+            Assert.True((bool)tree["isValid"]);
+        }
+
         [Fact]
         public void GenerateReportGivesTheValidatedTableAsText()
         {
@@ -169,6 +186,15 @@ namespace BiosTool.Tests
             Assert.False(scope.IsInScope(8));
             Assert.False(scope.IsInScope(9));
             Assert.False(scope.IsInScope(21));
+        }
+
+        [Fact]
+        public void AVariableNameInTheScopeMatchesNoValueAndLeavesTheOthersChecked()
+        {
+            var scope = new BiosFieldScope(JArray.Parse("[\"Var\", 7]"));
+
+            Assert.True(scope.IsInScope(7));
+            Assert.False(scope.IsInScope(8));
         }
 
         private string WriteSpec(string name, Action<JObject> change)

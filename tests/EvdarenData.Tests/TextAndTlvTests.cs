@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Evdaren.Data.Dbg;
 using Evdaren.Data.Defs;
 using Evdaren.Data.Fifo;
@@ -101,6 +102,30 @@ namespace EvdarenData.Tests
             Assert.Equal("0x1000005", flat["type"]);
             Assert.Equal("0x00000003", flat["imageType"]);
             Assert.Empty(TlvDataParser.CreateNew().GetAllTlvStructs(new byte[0]));
+        }
+
+        /// <summary>
+        /// A config set of header and one field has no addresses; a record with a negative length
+        /// ends the parse with the records read before it.
+        /// </summary>
+        [Fact]
+        public void ParsesAShortConfigSetAndStopsAtANegativeLength()
+        {
+            var tlv = new List<byte>();
+            tlv.AddRange(BitConverter.GetBytes(0x0100000A));
+            tlv.AddRange(BitConverter.GetBytes(12));
+            tlv.AddRange(BitConverter.GetBytes(1u));
+            tlv.AddRange(BitConverter.GetBytes(0u));
+            tlv.AddRange(BitConverter.GetBytes(7u));
+            tlv.AddRange(BitConverter.GetBytes(0x7ABC0000));
+            tlv.AddRange(BitConverter.GetBytes(-8));
+
+            var parse = Task.Run(() => TlvDataParser.CreateNew().GetAllTlvStructs(tlv));
+
+            Assert.True(parse.Wait(10000));
+            var configSet = Assert.IsType<FwTlvTypeDbgConfigSet>(parse.Result.Single());
+            Assert.Equal(7u, configSet.TimePoint);
+            Assert.Empty(configSet.Addresses);
         }
     }
 }

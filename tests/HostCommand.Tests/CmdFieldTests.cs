@@ -76,5 +76,13 @@ namespace HostCommand.Tests
             field.SetValue("0005");
             Assert.Equal(0u, ((DropdownFieldLayout)Children(field)[1].LayoutInstance).GetValue());
         }
+
+        [Fact]
+        public void DropdownEntryWithoutValueIsPassedOverWhenAValueIsSet()
+        {
+            var field = Field("{'Type':'DROPDOWN','Size':8,'Layout':{'Data':[{'Text':'None'},{'Text':'Five','Value':5}]}}");
+            field.SetValue("05");
+            Assert.Equal("Five", ((DropdownFieldLayout)field.LayoutInstance).GetStringValue());
+        }
     }
 }
