@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using LdbgParser;
+using LdbgParser.Parsers;
 using LdbgParser.Parsers.MemoryLayoutData;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -171,6 +172,69 @@ namespace LdbgParser.Tests
             Assert.Equal("bl lmac_init", data.LmacMemoryLayoutDataMaps.Pc2AsmLine[0x81]);
             Assert.Equal("umac_main", data.UmacMemoryLayoutDataMaps.Pc2Func[0x101]);
             Assert.Empty(data.UmacMemoryLayoutDataMaps.LowAddressToGlobalVarName);
+        }
+
+        [Fact]
+        public void BlankLinesBetweenPacketsAreSkipped()
+        {
+            var wifi = Config(LdbgParserCores.Wifi, WifiInput + "EEC58183\n00002000\n00000006\n00070008\n\nEEC58183\n00003000\n00000007\n00070008\n\n");
+            var mfuart = Config(LdbgParserCores.Mfuart, MfuartInput + "\nEEAE1082\n00004000\n00000509\n");
+            var auxiliary = Config(LdbgParserCores.Auxiliary, AuxiliaryInput + "\nEEA42002\n10020018\n0000002C\n");
+
+            var wifiResult = new LdbgParserImp().Run(wifi);
+            var mfuartResult = new LdbgParserImp().Run(mfuart);
+            var auxiliaryResult = new LdbgParserImp().Run(auxiliary);
+
+            Assert.True(wifiResult.IsSuccessful, wifiResult.Message + wifiResult.Exception);
+            Assert.Equal(3, wifiResult.PacketTypeCountDict["LMAC uSniffer"]);
+            Assert.True(mfuartResult.IsSuccessful, mfuartResult.Message + mfuartResult.Exception);
+            Assert.Equal(3, mfuartResult.PacketTypeCountDict["MFUART SW"]);
+            Assert.Equal(3, auxiliaryResult.PacketTypeCountDict["AUX I PERIPH"]);
+        }
+
+        [Fact]
+        public void BlankLineInsideTheFirstPacketDoesNotStopTheParse()
+        {
+            var wifi = Config(LdbgParserCores.Wifi, "EEC58183\n00000800\n\n00000004\nEEC58183\n00001000\n00000005\n00070008\n");
+            var mfuart = Config(LdbgParserCores.Mfuart, "EEAE1082\n00001000\n\n" + MfuartInput);
+            var auxiliary = Config(LdbgParserCores.Auxiliary, "EEA42002\n10020010\n\n" + AuxiliaryInput);
+
+            var wifiResult = new LdbgParserImp().Run(wifi);
+            var mfuartResult = new LdbgParserImp().Run(mfuart);
+            var auxiliaryResult = new LdbgParserImp().Run(auxiliary);
+
+            Assert.True(wifiResult.IsSuccessful, wifiResult.Message + wifiResult.Exception);
+            Assert.Equal(2, wifiResult.PacketTypeCountDict["LMAC uSniffer"]);
+            Assert.True(mfuartResult.IsSuccessful, mfuartResult.Message + mfuartResult.Exception);
+            Assert.Equal(2, mfuartResult.PacketTypeCountDict["MFUART SW"]);
+            Assert.True(auxiliaryResult.IsSuccessful, auxiliaryResult.Message + auxiliaryResult.Exception);
+            Assert.Equal(3, auxiliaryResult.PacketTypeCountDict["AUX I PERIPH"]);
+        }
+
+        [Fact]
+        public void IgnoreSizeCheckPrintsEverySurplusWord()
+        {
+            File.WriteAllText(Path.Combine(m_DevTrace, "usniffer_larc.h"), WifiHeader.Replace("} EVT_TEST_S;", "} EVT_TEST_S; //ignore_size_check"));
+            // Timestamp, one word for the declared field and two words past it.
+            var config = Config(LdbgParserCores.Wifi, "EEC58184\n00001000\n00000005\n000000A1\n000000A2\n");
+
+            var result = new LdbgParserImp().Run(config);
+
+            Assert.True(result.IsSuccessful, result.Message + result.Exception);
+            var report = File.ReadAllText(config.OutputFile);
+            Assert.Contains("generic                        0x000000a1", report);
+            Assert.Contains("generic                        0x000000a2", report);
+        }
+
+        [Fact]
+        public void MfuartListingWithWideGapAfterTheAddressIsRead()
+        {
+            var lst = Path.Combine(m_DevTrace, "mfuart.lst");
+            var map = Path.Combine(m_DevTrace, "mfuart.map");
+            File.WriteAllText(lst, "0000012c:  f000f800         bl lmac_init\n");
+            File.WriteAllText(map, "");
+
+            Assert.Equal("lmac_init()", new MfuartMemoryLayout(lst, map).GetDestFunc(0x12c));
         }
 
         [Fact]
