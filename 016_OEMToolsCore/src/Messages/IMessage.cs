@@ -1,23 +1,15 @@
-namespace OEMToolsCore.Messages;
-
-/// <summary>
-/// Message interface.
-/// </summary>
-public interface IMessage
+namespace OEMToolsCore.Messages
 {
-    #region Public Methods
-
     /// <summary>
-    /// Get the message type.
+    /// ToJson produces the text that is posted to the queue and then sent to clients as a text
+    /// frame.
     /// </summary>
-    /// <returns></returns>
-    string GetMessageType();
+    public interface IMessage
+    {
+        string MessageType { get; set; }
 
-    /// <summary>
-    /// Get the message as a string.
-    /// </summary>
-    /// <returns></returns>
-    string ToString();
+        string ToJson();
 
-    #endregion
+        string ToString();
+    }
 }
