@@ -20,7 +20,7 @@ typedef void (*error_callback)(const char *message);
 typedef void (*app_log_callback)(int level, const char *message);
 typedef void (*fw_log_callback)(const char *key, const char *message);
 
-/* ---- structures, laid out as in WifiCommands.2.cs ---- */
+/* ---- structures, laid out as in WifiCommandsStructures.cs ---- */
 typedef struct { uint8_t RxClockDelay, RxDataDelay, RxClockCommonLevel, TxClockDelay; uint32_t TxClockAmplitude;
                  uint8_t TxClockCommonLevel; uint8_t Reserved[3]; } XvtDphyMargining;
 typedef struct { uint8_t RxClockDelayD0, RxClockDelayD1; uint8_t Reserved[2]; uint32_t TxClockAmplitude; } XvtDphyMarginingV1;
