@@ -10,9 +10,9 @@ namespace LdbgParser.Provider.DebugPacketContainers
   /// </summary>
   internal class MfuartDebugPacketContainer : DebugPacketContainer<IMfuartDebugPacket>
   {
-    internal MfuartDebugPacketContainer(IEnumerable<IMfuartDebugPacket> wifiDebugPackets,
+    internal MfuartDebugPacketContainer(IEnumerable<IMfuartDebugPacket> mfuartDebugPackets,
       ContextConfiguration contextConfiguration, MfuartParser mfuartParser)
-      : base(wifiDebugPackets, contextConfiguration, mfuartParser)
+      : base(mfuartDebugPackets, contextConfiguration, mfuartParser)
     {
     }
   }
