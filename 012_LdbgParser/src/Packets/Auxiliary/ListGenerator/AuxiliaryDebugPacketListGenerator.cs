@@ -21,19 +21,19 @@ namespace LdbgParser.Packets.Auxiliary.ListGenerator
             if (!curLine.IsHexString())
                 return false;
 
-            var tmp = Convert.ToUInt32(curLine, 16);
-            var temp = tmp.GetSignature();
+            var header = Convert.ToUInt32(curLine, 16);
+            var signature = header.GetSignature();
             // 0xEEC and 0xEEB headers count as starts only when they carry the 0xE0 event id.
-            if (temp == 0xEEC || temp == 0xEEB)
+            if (signature == 0xEEC || signature == 0xEEB)
             {
-                return tmp.GetEventId() == AuxiliaryDebugPacketFactory
+                return header.GetEventId() == AuxiliaryDebugPacketFactory
                                            .AuxiliaryRUsnifferIndicator;
             }
 
-            return tmp.GetSignature() == 0xEEA &&
+            return header.GetSignature() == 0xEEA &&
                    AuxiliaryDebugPacketFactory
                        .AuxiliaryDebugPacketsInitiatorIds
-                       .Contains(tmp.GetInitiatorId());
+                       .Contains(header.GetInitiatorId());
         }
 
         public IEnumerable<IAuxiliaryDebugPacket> GenerateDebugPacketsList(
