@@ -21,20 +21,20 @@ namespace LdbgParser.Packets.Auxiliary.Factory
                         new AuxiliaryIUsnifferDebugPacket(debugPacketInfo),
                     [9] = (debugPacketInfo) =>
                     {
-                        var packet = debugPacketInfo.RawDebugPacket[0];
-                        if (packet.GetEventId() !=
+                        var header = debugPacketInfo.RawDebugPacket[0];
+                        if (header.GetEventId() !=
                             AuxiliaryRUsnifferIndicator)
                             return null;
                         // The wrapped word sits after the header, or after the timestamp when one
                         // is present.
-                        var tmpId = packet.HasTimestamp()
+                        var wrappedWord = header.HasTimestamp()
                             ? debugPacketInfo.RawDebugPacket[2]
                             : debugPacketInfo.RawDebugPacket[1];
-                        if (tmpId.GetInitiatorId() == 13)
+                        if (wrappedWord.GetInitiatorId() == 13)
                             return new AuxiliaryRUsnifferDebugPacket(
                                 debugPacketInfo);
                         
-                        if (tmpId.GetInitiatorId() == 11)
+                        if (wrappedWord.GetInitiatorId() == 11)
                             return new AuxiliaryRNcfUsnifferDebugPacket(
                                 debugPacketInfo);
 
