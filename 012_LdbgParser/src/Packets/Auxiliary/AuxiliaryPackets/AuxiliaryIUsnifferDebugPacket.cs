@@ -82,8 +82,7 @@ namespace LdbgParser.Packets.Auxiliary.AuxiliaryPackets
             // a source name.
             if (string.IsNullOrEmpty(SourceName))
             {
-                var sourceName = AuxMasterIds.NotDefined;
-                SourceName = sourceName.ToString().ToUpper();
+                SourceName = AuxMasterIds.NotDefined.ToString().ToUpper();
             }
         }
     }

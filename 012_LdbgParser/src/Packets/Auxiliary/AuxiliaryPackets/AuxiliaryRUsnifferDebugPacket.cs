@@ -96,8 +96,7 @@ namespace LdbgParser.Packets.Auxiliary.AuxiliaryPackets
                 // a null source.
                 if (string.IsNullOrEmpty(SourceName))
                 {
-                    var sourceName = AuxMasterIds.NotDefined;
-                    SourceName = sourceName.ToString().ToUpper();
+                    SourceName = AuxMasterIds.NotDefined.ToString().ToUpper();
                 }
             }
         }
