@@ -91,11 +91,11 @@ namespace LdbgParser.Packets.Wifi.WifiPackets
                 {
                     // Each display string is "name value," with a hex value. Its prefix is stripped
                     // before it is stored.
-                    var tmpArr = field.TrimEnd(',').Split(' ');
+                    var nameAndValue = field.TrimEnd(',').Split(' ');
                     // If the arr legth < 2 then the filed isn't singular type (prefix, logical etc.)
-                    if (tmpArr.Length >= 2)
+                    if (nameAndValue.Length >= 2)
                     {
-                        Fields.Add(new GenericField(tmpArr[0], tmpArr[1].RemoveHexPrefix(), Timestamp));
+                        Fields.Add(new GenericField(nameAndValue[0], nameAndValue[1].RemoveHexPrefix(), Timestamp));
                     }
                 }
             }

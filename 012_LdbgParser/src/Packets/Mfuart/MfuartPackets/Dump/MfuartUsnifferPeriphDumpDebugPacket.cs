@@ -11,19 +11,19 @@ namespace LdbgParser.Packets.Mfuart.MfuartPackets.Dump
             DebugPacketInfo debugPacketInfo)
             : base(debugPacketInfo)
         {
-            var tmpList = new List<PeriphDumpData>();
+            var dumpDataList = new List<PeriphDumpData>();
 
             // The DataArray contains address + value pairs
             for (var i = 0; i < DataArray.Length - 1/*assert address-value pair*/; i += 2)
             {
-                tmpList.Add(new PeriphDumpData()
+                dumpDataList.Add(new PeriphDumpData()
                 {
                     Address = DataArray[i],
                     Value = DataArray[i + 1]
                 });
             }
 
-            PeriphDumpData = tmpList;
+            PeriphDumpData = dumpDataList;
         }
     }
 
