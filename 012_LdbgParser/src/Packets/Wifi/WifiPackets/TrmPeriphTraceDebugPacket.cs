@@ -1,5 +1,4 @@
 using LdbgParser.Packets.Attributes;
-using LdbgParser.Parsers;
 using LdbgParser.Printers;
 using Newtonsoft.Json;
 
@@ -39,7 +38,7 @@ namespace LdbgParser.Packets.Wifi.WifiPackets
             PerAddresses.Add(((DataArray[0] & 0xFFFFF) | 0xA00000));
             Data = DataArray[1];
             EventName = Source + GetLdbgPrintName();
-            SetFields((WifiParser)debugPacketInfo.Parser);
+            SetFields(debugPacketInfo.Parser);
 
             // IsWrite is read here and is set only by CalculateOperation.
             WriteOrRead = IsWrite ? "WR" : "RD";
