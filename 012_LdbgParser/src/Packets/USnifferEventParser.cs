@@ -197,17 +197,17 @@ namespace LdbgParser.Packets
                 var match = Regex.Match(line, "^\\s(.*)EVT_(\\w*)\\s*=\\s*0x([\\da-fA-F]*),");
                 if (match.Success)
                 {
-                    var enumName = match.Groups[1].Value;
+                    var linePrefix = match.Groups[1].Value;
                     // Skips entries that sit after "//" on the line, so commented-out enum values
                     // are ignored.
-                    if (!enumName.Contains("//"))
+                    if (!linePrefix.Contains("//"))
                     {
-                        var enumValue = match.Groups[2].Value;
+                        var eventName = match.Groups[2].Value;
                         var enumId    = Convert.ToUInt32(match.Groups[3].Value.ToString(), 16);
                         try
                         {
                             // Duplicate ids are ignored, so the first file parsed wins.
-                            m_MapEventIdToName.Add(enumId, enumValue);
+                            m_MapEventIdToName.Add(enumId, eventName);
                         }
                         catch (Exception)
                         {
