@@ -151,27 +151,27 @@ namespace LdbgParser.Printer
 
         private void CopyDevTraceInfo(TextWriter textWriter, ContextConfiguration contextConfiguration)
         {
-            string result;
-            if (ExtractFromDevTrace("#define VERSION_MINOR", "version.h", out result, contextConfiguration.DevtracePath))
+            string versionMinorLine;
+            if (ExtractFromDevTrace("#define VERSION_MINOR", "version.h", out versionMinorLine, contextConfiguration.DevtracePath))
             {
-                result = result.Replace("#define VERSION_MINOR", "CHANGE_LIST =");
-                textWriter.WriteLine(result);
+                versionMinorLine = versionMinorLine.Replace("#define VERSION_MINOR", "CHANGE_LIST =");
+                textWriter.WriteLine(versionMinorLine);
             }
-            string result2;
-            if (ExtractFromDevTrace("#define STREAM_NAME", "version.h", out result2, contextConfiguration.DevtracePath))
+            string streamNameLine;
+            if (ExtractFromDevTrace("#define STREAM_NAME", "version.h", out streamNameLine, contextConfiguration.DevtracePath))
             {
-                result2 = result2.Replace("#define STREAM_NAME", "STREAM_NAME =");
-                textWriter.WriteLine(result2);
+                streamNameLine = streamNameLine.Replace("#define STREAM_NAME", "STREAM_NAME =");
+                textWriter.WriteLine(streamNameLine);
             }
             // The first list file that holds a BUILD_CFG line wins; later ones are not searched.
             foreach (string item in m_AuxInfoFileList)
             {
-                string result3;
-                if (ExtractFromDevTrace("@BUILD_CFG", item, out result3, contextConfiguration.DevtracePath))
+                string buildCfgLine;
+                if (ExtractFromDevTrace("@BUILD_CFG", item, out buildCfgLine, contextConfiguration.DevtracePath))
                 {
                     // Drops the text before BUILD_CFG, so "@BUILD_CFG x" prints as "BUILD_CFG x".
-                    result3 = result3.Substring(result3.IndexOf("BUILD_CFG", StringComparison.Ordinal));
-                    textWriter.WriteLine(result3);
+                    buildCfgLine = buildCfgLine.Substring(buildCfgLine.IndexOf("BUILD_CFG", StringComparison.Ordinal));
+                    textWriter.WriteLine(buildCfgLine);
                     break;
                 }
             }
@@ -185,22 +185,22 @@ namespace LdbgParser.Printer
         private bool ExtractFromDevTrace(string keyLine, string file, out string result, string devtracePath)
         {
             result = string.Empty;
-            string text = Path.Combine(devtracePath, file).AlignFilePathToLongPath();
-            if (!File.Exists(text))
+            string filePath = Path.Combine(devtracePath, file).AlignFilePathToLongPath();
+            if (!File.Exists(filePath))
             {
                 return false;
             }
-            using (StreamReader streamReader = new StreamReader(text))
+            using (StreamReader streamReader = new StreamReader(filePath))
             {
-                string text2 = streamReader.ReadLine();
-                while (text2 != null)
+                string line = streamReader.ReadLine();
+                while (line != null)
                 {
-                    if (text2.Contains(keyLine))
+                    if (line.Contains(keyLine))
                     {
-                        result = text2;
+                        result = line;
                         return true;
                     }
-                    text2 = streamReader.ReadLine();
+                    line = streamReader.ReadLine();
                 }
                 return false;
             }
@@ -412,17 +412,17 @@ namespace LdbgParser.Printer
 
         private void PrintPacket(int index, TextWriter textWriter, PacketStringBuilderInfo packetStringBuilderInfo)
         {
-            var strpkt = index.ToString();
+            var indexText = index.ToString();
             // Index column is at least 6 wide and a 6-digit index gets 7, so an index always has a
             // trailing space: "123456 ".
-            var len = strpkt.Length < 6 ? 6 : strpkt.Length == 6 ? 7 : strpkt.Length;
-            textWriter.Write((strpkt.PadRight(len)) ?? "");
+            var len = indexText.Length < 6 ? 6 : indexText.Length == 6 ? 7 : indexText.Length;
+            textWriter.Write((indexText.PadRight(len)) ?? "");
 
-            var arg = packetStringBuilderInfo.Debugpacket.DebugpacketStringbuilder.GetDebugPacketString(packetStringBuilderInfo);
+            var packetString = packetStringBuilderInfo.Debugpacket.DebugpacketStringbuilder.GetDebugPacketString(packetStringBuilderInfo);
 
             // An empty or null packet string still produces a line naming the event id in hex.
-            textWriter.Write(!string.IsNullOrEmpty(arg)
-                    ? arg
+            textWriter.Write(!string.IsNullOrEmpty(packetString)
+                    ? packetString
                     : $"Error parsing data for eventId: 0x{packetStringBuilderInfo.Debugpacket.EventId:x}.");
 
             textWriter.WriteLine();
