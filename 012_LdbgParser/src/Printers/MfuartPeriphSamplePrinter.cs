@@ -16,8 +16,8 @@ namespace LdbgParser.Printers
             var stringBuilder = new StringBuilder();
             // A new timestamp gets a space and an old one '+'; no prefix when no timestamp is
             // known.
-            var timestamp = printInfo.IsTimestampNew ? " " : "+";
-            timestamp = printInfo.LastKnownTimestamp == 0 ? "" : timestamp;
+            var prefix = printInfo.IsTimestampNew ? " " : "+";
+            prefix = printInfo.LastKnownTimestamp == 0 ? "" : prefix;
 
             var ahbPeriphDebugPacket = (AhbPeriphTraceDebugPacket)printInfo.Debugpacket;
 
@@ -25,7 +25,7 @@ namespace LdbgParser.Printers
             var indexReg = index > 0 ? registerName + "[" + index.ToString() + "]" : registerName;
             var arrow = ahbPeriphDebugPacket.IsWrite ? "<--" : "-->";
 
-            var timestampString = "(" + timestamp + printInfo.LastKnownTimestamp.GetTimestampInMsecString(1).PadLeft(6) + ") ";
+            var timestampString = "(" + prefix + printInfo.LastKnownTimestamp.GetTimestampInMsecString(1).PadLeft(6) + ") ";
 
             if (printInfo.Config.IsUseCmprsFormat)
             {
@@ -33,8 +33,8 @@ namespace LdbgParser.Printers
                                    ahbPeriphDebugPacket.Source.PadRight(21) + indexReg.PadRight(26) + arrow + " 0x" + ahbPeriphDebugPacket.Data.ToString("x8"));
                 // Each subfield display ends in a comma, so the last split element is dropped as
                 // the trailing empty piece.
-                var splitF = GetSubfieldsDisplay(registerName, ahbPeriphDebugPacket.Data, printInfo.Parser).Split(',');
-                var splitLength = splitF.Length - 1;
+                var subfieldDisplays = GetSubfieldsDisplay(registerName, ahbPeriphDebugPacket.Data, printInfo.Parser).Split(',');
+                var splitLength = subfieldDisplays.Length - 1;
                 var pos = 0;
                 while (splitLength > 0)
                 {
@@ -44,7 +44,7 @@ namespace LdbgParser.Printers
                     stringBuilder.Append(new string(' ', 20));
                     for (var i = 0; i < maxFields; i++)
                     {
-                        stringBuilder.Append(splitF[pos + i] + ", ");
+                        stringBuilder.Append(subfieldDisplays[pos + i] + ", ");
                     }
 
                     pos += maxFields;
@@ -55,7 +55,7 @@ namespace LdbgParser.Printers
             else
             {
                 stringBuilder.AppendLine("WIFI_LMAC " + ahbPeriphDebugPacket.Source);
-                stringBuilder.AppendLine("  " + "systime".PadRight(26) + "0x" + printInfo.LastKnownTimestamp.ToString("x8") + "   systime " + timestamp + printInfo.LastKnownTimestamp.GetTimestampInMsecString(1) + ",");
+                stringBuilder.AppendLine("  " + "systime".PadRight(26) + "0x" + printInfo.LastKnownTimestamp.ToString("x8") + "   systime " + prefix + printInfo.LastKnownTimestamp.GetTimestampInMsecString(1) + ",");
                 stringBuilder.AppendLine("  " + "periph_addr".PadRight(26) + "0x" + ahbPeriphDebugPacket.PerAddress.ToString("x8"));
                 stringBuilder.AppendLine("  " + "periph_data".PadRight(26) + "0x" + ahbPeriphDebugPacket.Data.ToString("x8") + "   " + indexReg.PadRight(26) + arrow + " 0x" + ahbPeriphDebugPacket.Data.ToString("x8"));
                 stringBuilder.AppendLine("  " + "REG_PARSE:  " + GetSubfieldsDisplay(registerName, ahbPeriphDebugPacket.Data, printInfo.Parser));
