@@ -137,11 +137,11 @@ namespace LdbgParser.Parsers
         private void CreateUsnifferParser(string parserType, string mainParseFile, string debugStringsFileName,
             ContextConfiguration config, string trmStringsFile = null, IEnumerable<string> additionalIncludeFiles = null)
         {
-            USnifferEventParser USniffer = new USnifferEventParser();
+            USnifferEventParser usnifferParser = new USnifferEventParser();
             // These two parser types print the short form.
             if (parserType == "RxfcDebugParser" || parserType == "LmacDebugParser")
             {
-                USniffer.PrintShortVersion = true;
+                usnifferParser.PrintShortVersion = true;
             }
 
             //Determine CPU to calling the right address translate function
@@ -154,8 +154,8 @@ namespace LdbgParser.Parsers
 
             if (!UsnifferParsersDict.ContainsKey(parserType))
             {
-                USniffer.Init(mainParseFile, debugStringsFileName, config, trmStringsFile, additionalIncludeFiles);
-                UsnifferParsersDict.Add(parserType, USniffer);
+                usnifferParser.Init(mainParseFile, debugStringsFileName, config, trmStringsFile, additionalIncludeFiles);
+                UsnifferParsersDict.Add(parserType, usnifferParser);
             }
 
         }
@@ -163,9 +163,9 @@ namespace LdbgParser.Parsers
         private void CreatePeriphParser(ContextConfiguration config)
         {
             if (PeriphParser != null) return;
-            // Prefix and file names handed to the register map.
-            var parsers = new List<string> {"mfu_", "pcieClinkCsrRegs.h"};
-            PeriphParser = new PeriphRegistersMap(config, parsers, "");
+            // Register headers whose paths contain one of these words are not loaded.
+            var wordsToIgnore = new List<string> {"mfu_", "pcieClinkCsrRegs.h"};
+            PeriphParser = new PeriphRegistersMap(config, wordsToIgnore, "");
         }
 
         private void CreateSignalAnalyzerNamesMap(ContextConfiguration config)
