@@ -32,10 +32,10 @@ namespace LdbgParser.Parsers
         /// </summary>
         public void AddField(string fieldName, string comment)
         {
-            USnifferField temp = new USnifferField(fieldName, comment);
-            if (temp != null)
+            USnifferField field = new USnifferField(fieldName, comment);
+            if (field != null)
             {
-                this.Fields.Add(temp);
+                this.Fields.Add(field);
             }
         }
 
@@ -365,13 +365,13 @@ namespace LdbgParser.Parsers
         }
 
         private void PrintTraceArbiterSystemTimeString(StringBuilder builder, IDebugPacket usnifferDebugPacket) {
-            string tmpStr = GetTraceArbiterSystemTimeString(usnifferDebugPacket);
+            string systemTimeString = GetTraceArbiterSystemTimeString(usnifferDebugPacket);
             // Packets without a system-time string produce no line, rather than an empty one.
-            if (string.IsNullOrEmpty(tmpStr))
+            if (string.IsNullOrEmpty(systemTimeString))
             {
                 return;
             }
-            builder.AppendLine(tmpStr);
+            builder.AppendLine(systemTimeString);
         }
 
 
@@ -383,7 +383,7 @@ namespace LdbgParser.Parsers
         public List<USnifferSubfield> Subfields;
         private bool m_ContainsConditionalSubfield;
 
-        private bool CheckConditionalSunfieldPresence(string stringBody)
+        private bool CheckConditionalSubfieldPresence(string stringBody)
         {
             // A body counts as conditional when it contains an '=' followed later by ':'. Only the
             // presence of that pattern is recorded here.
@@ -394,7 +394,7 @@ namespace LdbgParser.Parsers
         public USnifferField(string fieldName, string stringBody)
         {
            
-            m_ContainsConditionalSubfield = CheckConditionalSunfieldPresence(stringBody);
+            m_ContainsConditionalSubfield = CheckConditionalSubfieldPresence(stringBody);
             Subfields = new List<USnifferSubfield>();
             Name = fieldName;
             //delimit the string
