@@ -24,7 +24,7 @@ namespace LdbgParser.Parsers
         /// Tried in dictionary order; the first header that defines its name sets the GP2 address
         /// and the rest are skipped.
         /// </summary>
-        private static readonly Dictionary<string, string> FileDefinWithePriority = new Dictionary<string, string>()
+        private static readonly Dictionary<string, string> FileDefineWithPriority = new Dictionary<string, string>()
         {
             { "sharedTimerRegs.h", "TIM_GP2" },
             { "timersRegs.h", "TIM_GP2" },
@@ -50,13 +50,13 @@ namespace LdbgParser.Parsers
 
             // Both the name table and the pairings come from this one header, and a failure in
             // either stops preprocessing.
-            String TimeMeasureFilePath = Path.Combine(config.DevtracePath, "sub_usniffer_time_measure.h").AlignFilePathToLongPath();
-            if (!FindNameToNum(TimeMeasureFilePath))
+            String timeMeasureFilePath = Path.Combine(config.DevtracePath, "sub_usniffer_time_measure.h").AlignFilePathToLongPath();
+            if (!FindNameToNum(timeMeasureFilePath))
             {
                 return false;
             }
             // Must run after FindNameToNum, because pairings are resolved through NameToNum.
-            if (!FindPairings(TimeMeasureFilePath))
+            if (!FindPairings(timeMeasureFilePath))
             {
                 return false;
             }
@@ -65,7 +65,7 @@ namespace LdbgParser.Parsers
             GetHexValFromFile(headersFullPath, "usniffer_larc.h", "USNIFFER_EVT_TIME_MEASURE", ref eventId, valLen: 2, searchConstraint: "=");
             GetHexValFromFile(headersFullPath, "hbusPeripheryRegs.h", "#define HBUS_LARC_MBX_C ", ref mboxCAddr, valLen: 8);
             var timeStampCalc = new TimeStampCalc(mboxCAddr);
-            timeStampCalc.CalcGp2Address(headersFullPath, FileDefinWithePriority);
+            timeStampCalc.CalcGp2Address(headersFullPath, FileDefineWithPriority);
 
             var sb = new StringBuilder();
             var lmacProbeResps = new List<string>();
@@ -202,14 +202,14 @@ namespace LdbgParser.Parsers
                 {
                     // An end id that is missing from FlowNumToBeginNum throws here, and the catch
                     // in Run then fails the whole preprocessing.
-                    var currentPairBeginvent = FlowNumToBeginNum[endId];
+                    var currentPairBeginEvent = FlowNumToBeginNum[endId];
                     // An end flow is only emitted once its own begin has been seen, and at most
                     // once per begin.
-                    if (BeginNumToFlowsSinceBegin.ContainsKey(currentPairBeginvent))
+                    if (BeginNumToFlowsSinceBegin.ContainsKey(currentPairBeginEvent))
                     {
-                        if (!BeginNumToFlowsSinceBegin[currentPairBeginvent].Contains(endId))
+                        if (!BeginNumToFlowsSinceBegin[currentPairBeginEvent].Contains(endId))
                         {
-                            BeginNumToFlowsSinceBegin[currentPairBeginvent].Add(endId);
+                            BeginNumToFlowsSinceBegin[currentPairBeginEvent].Add(endId);
 
                             // And now add the pair flow
                             timeStampCalc.AppendEventWithTimeStamp("EEC5", eventId, sb);
