@@ -23,8 +23,7 @@ namespace LdbgParser
         fileNameParts[0] = fileNameParts[0] + tag;
         var parts = string.Join(".", fileNameParts);
             var dirName = Path.GetDirectoryName(fileName);
-      var Filename =  Path.Combine(dirName , parts);
-      return Filename;
+      return Path.Combine(dirName , parts);
 
     }
 

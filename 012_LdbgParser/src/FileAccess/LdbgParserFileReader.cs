@@ -18,11 +18,11 @@ namespace LdbgParser.FileAccess
         /// <summary>
         /// Any open failure, including a missing file, surfaces as FileLoadException with the path.
         /// </summary>
-        internal LdbgParserFileReader(string inputFilePath, string preSuff = "")
+        internal LdbgParserFileReader(string inputFilePath, string preprocessSuffix = "")
         {
             try
             {
-                m_PreprocessSuffix = preSuff;
+                m_PreprocessSuffix = preprocessSuffix;
                 m_TextReader = new StreamReader(inputFilePath);
                 m_InputFilePath = inputFilePath;
             }

@@ -81,12 +81,12 @@ namespace LdbgParser.Parsers {
                             // Registers in the 0xA00000 window are also mapped as the LMAC2 copy
                             // at 0xB00000 and as aliases at 0xD00000 and 0xE00000.
                             if ((curAddr & RegsMask) >> RegsPos == 10) {
-                                var val = curAddr | (1u << RegsPos);
+                                var aliasAddress = curAddr | (1u << RegsPos);
                                 regValue.Image = "LMAC1";
                                 // Existing entries at alias addresses win; only the main address
                                 // is overwritten.
-                                if (!MapAddresToRegister.ContainsKey(val)) {
-                                    MapAddresToRegister[val] = new PeriphReg {
+                                if (!MapAddresToRegister.ContainsKey(aliasAddress)) {
+                                    MapAddresToRegister[aliasAddress] = new PeriphReg {
                                         Image = "LMAC2",
                                         Index = regValue.Index,
                                         Name = regValue.Name
@@ -95,14 +95,14 @@ namespace LdbgParser.Parsers {
 
                                 // Unlike the OR lines, this clears the window nibble first, since
                                 // 13 shares no bits with 10 only after clearing.
-                                val = (curAddr & (uint)~RegsMask) | (13u << RegsPos);
-                                if (!MapAddresToRegister.ContainsKey(val)) {
-                                    MapAddresToRegister[val] = regValue;
+                                aliasAddress = (curAddr & (uint)~RegsMask) | (13u << RegsPos);
+                                if (!MapAddresToRegister.ContainsKey(aliasAddress)) {
+                                    MapAddresToRegister[aliasAddress] = regValue;
                                 }
 
-                                val = curAddr | (4u << RegsPos);
-                                if (!MapAddresToRegister.ContainsKey(val)) {
-                                    MapAddresToRegister[val] = regValue;
+                                aliasAddress = curAddr | (4u << RegsPos);
+                                if (!MapAddresToRegister.ContainsKey(aliasAddress)) {
+                                    MapAddresToRegister[aliasAddress] = regValue;
                                 }
                             }
                         }

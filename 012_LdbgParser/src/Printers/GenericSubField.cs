@@ -32,15 +32,15 @@ namespace LdbgParser.Printers
                 throw new ArgumentException();
             }
 
-            var indexOf = sub.IndexOf(' ');
-            if (indexOf == -1)
+            var spaceIndex = sub.IndexOf(' ');
+            if (spaceIndex == -1)
             {
                 Name = sub;
                 FieldValue = "0x1";
             }
             else
             {
-                Name = sub.Substring(0, indexOf);
+                Name = sub.Substring(0, spaceIndex);
                 var subFieldVal = sub.Substring(Name.Length + 1);
 
                 FieldValue = !string.IsNullOrEmpty(subFieldVal) ? subFieldVal : "0x1";
@@ -73,8 +73,8 @@ namespace LdbgParser.Printers
         /// </summary>
         private void FillValuesFromValueString(string sub)
         {
-            var subFiledSplitValues = new[] { " " };
-            var fieldInfoSplit = sub.Split(subFiledSplitValues, StringSplitOptions.None);
+            var subFieldSplitValues = new[] { " " };
+            var fieldInfoSplit = sub.Split(subFieldSplitValues, StringSplitOptions.None);
             if (fieldInfoSplit.Length == 1)
             {
                 Value = 1;
