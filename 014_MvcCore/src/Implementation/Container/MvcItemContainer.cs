@@ -96,8 +96,8 @@ namespace Mvc.Core.Implementation.Container
         /// <inheritdoc />
         public TViewType GetViewItem<TViewType>(string viewName, params object[] constructorArguments) where TViewType : class, IView
         {
-            var controlInstance = m_ViewItemContainer.GetView<TViewType>(viewName, constructorArguments);
-            return BindItem(controlInstance);
+            var viewInstance = m_ViewItemContainer.GetView<TViewType>(viewName, constructorArguments);
+            return BindItem(viewInstance);
         }
 
         /// <inheritdoc />

@@ -44,7 +44,7 @@ namespace Mvc.Core.Implementation.Container.ItemContainerBase
 
                 // The instance is stored under all of its names, so fetching "A" also serves a later
                 // "B" on the same type without building a new one.
-                this.MvcTypeReflector.FindAllMcvItemNames(newInstance)
+                this.MvcTypeReflector.FindAllMvcItemNames(newInstance)
                     .ToList()
                     .ForEach(name => ItemTypesMap[name] = newInstance);
 

@@ -100,7 +100,7 @@ namespace Mvc.Core.Implementation.Types.Allocation
         {
             // Only the first declared name is used; a type with no item attribute passes null as
             // the name.
-            var mvcItemName = m_MvcItemReflector.FindAllMcvItemNames(type).FirstOrDefault();
+            var mvcItemName = m_MvcItemReflector.FindAllMvcItemNames(type).FirstOrDefault();
             MethodInfo method = null;
 
             var containerType = m_MvcItemContainer.GetType();

@@ -23,13 +23,13 @@ namespace Mvc.Core.Implementation.Types.Reflector
         /// </summary>
         /// <param name="item">The item instance to reflect the names from.</param>
         /// <returns>Return value of the all of the names given to an item</returns>
-        IEnumerable<string> FindAllMcvItemNames(IMvcItem item);
+        IEnumerable<string> FindAllMvcItemNames(IMvcItem item);
 
         /// <summary>
         /// Finds all of the names given to an item.
         /// </summary>
         /// <param name="mvcType">The mvc type which to reflect the names from.</param>
         /// <returns>Return value of the all of the names given to an item</returns>
-        IEnumerable<string> FindAllMcvItemNames(Type mvcType);
+        IEnumerable<string> FindAllMvcItemNames(Type mvcType);
     }
 }

@@ -29,13 +29,13 @@ namespace Mvc.Core.Implementation.Types.Reflector
         }
 
         /// <inheritdoc />
-        public IEnumerable<string> FindAllMcvItemNames(IMvcItem mvcItem)
+        public IEnumerable<string> FindAllMvcItemNames(IMvcItem mvcItem)
         {
-            return this.FindAllMcvItemNames(mvcItem.GetType());
+            return this.FindAllMvcItemNames(mvcItem.GetType());
         }
 
         /// <inheritdoc />
-        public IEnumerable<string> FindAllMcvItemNames(Type mvcType)
+        public IEnumerable<string> FindAllMvcItemNames(Type mvcType)
         {
             // Guards callers that pass a raw Type; the instance overload always satisfies this
             // check.
