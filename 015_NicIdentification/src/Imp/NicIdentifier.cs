@@ -68,8 +68,8 @@ namespace NicIdentification.Imp
             }
 
             // 65 + 2 = 67 gives 'C', so step 2 yields "C0".
-            int convertStepToHex = 65; // 'A' is the 0th step
-            return string.Format("{0}0", Convert.ToChar(convertStepToHex + step));
+            int firstStepCharCode = 65; // 'A' is the 0th step
+            return string.Format("{0}0", Convert.ToChar(firstStepCharCode + step));
         }
 
         public string FindStep(BuildMetadata metadata)
