@@ -88,7 +88,7 @@ namespace UltrasonicSensor
             {
                 double version;
                 //Check version if condition(s) are met
-                if (Double.TryParse(result.Replace("Ultrasonic Sensor version ","").ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out version))
+                if (Double.TryParse(result.Replace("Ultrasonic Sensor version ",""), NumberStyles.Float, CultureInfo.InvariantCulture, out version))
                 {
                     //Checks if version is above minimum version supported
                     if (version < MinVersion)
@@ -178,16 +178,16 @@ namespace UltrasonicSensor
             WriteSerialText(MicroController, MeasureCommand);
 
             //Amount of data in bytes
-            int dataLegnth = buffer_size * 8;
+            int dataLength = buffer_size * 8;
 
             //create array to hold all data
-            byte[] measurements = new byte[dataLegnth];
+            byte[] measurements = new byte[dataLength];
 
             //Index for filling up data array
             int i = 0;
 
             //Wait for all data to arrive
-            while (i < dataLegnth)
+            while (i < dataLength)
             {
                 // This polls BytesToRead without sleeping or timing out, so it blocks and spins a
                 // core until every expected byte has arrived.
@@ -195,17 +195,17 @@ namespace UltrasonicSensor
                 if (numberOfBytes != 0)
                 {
                     //Specify of many bytes safe to read
-                    int binBytes = Math.Min(numberOfBytes, dataLegnth - i);
+                    int bytesToRead = Math.Min(numberOfBytes, dataLength - i);
                     //Read safe bytes and increment frame counter
-                    int readBytes = MicroController.Read(measurements, i, binBytes);
+                    int readBytes = MicroController.Read(measurements, i, bytesToRead);
                     i += readBytes;
                 }
             }
 
             //Allocate memory for all data
-            data = System.Runtime.InteropServices.Marshal.AllocHGlobal(dataLegnth);
+            data = System.Runtime.InteropServices.Marshal.AllocHGlobal(dataLength);
             //Store data on given memory location
-            System.Runtime.InteropServices.Marshal.Copy(measurements, 0, data, dataLegnth);
+            System.Runtime.InteropServices.Marshal.Copy(measurements, 0, data, dataLength);
 
             return AllOk;
         }
@@ -261,11 +261,11 @@ namespace UltrasonicSensor
             //Search through all serial ports (port variable) in all serial ports in use (porList varible), check if any of the serial ports are the microcontroller
             foreach (string port in portNames)
             {
-                foreach (ManagementObject out_port in portList)
+                foreach (ManagementObject pnpEntity in portList)
                 {
                     // Matches the port name in parentheses, so "COM1" does not match a device named
                     // with "COM10"; the first port in GetPortNames order that matches is returned.
-                    if (out_port.Properties["Name"].Value.ToString().Contains("(" + port + ")"))
+                    if (pnpEntity.Properties["Name"].Value.ToString().Contains("(" + port + ")"))
                     {
                         return port;
                     }
@@ -277,29 +277,29 @@ namespace UltrasonicSensor
         /// <summary>
         /// Writes a string into byte and to serial port to microcontroller with specified command.
         /// </summary>
-        /// <param name="com">Serial port where the microcontroller is connected</param>
+        /// <param name="serialPort">Serial port where the microcontroller is connected</param>
         /// <param name="command">String command that should be sent</param>
-        private static void WriteSerialText(SerialPort com, string command)
+        private static void WriteSerialText(SerialPort serialPort, string command)
         {
             // convert command string to byte array
             byte[] packet = Encoding.UTF8.GetBytes(command);
             // send back to Arduino
-            com.Write(packet, 0, packet.Length);
+            serialPort.Write(packet, 0, packet.Length);
         }
 
         /// <summary>
         /// Reads serial port and sets it into a string
         /// </summary>
-        /// <param name="com">Serial port where the microcontroller is connected</param>
+        /// <param name="serialPort">Serial port where the microcontroller is connected</param>
         /// <returns>Returns string from serial port</returns>
-        private static string ReadSerialText(SerialPort com)
+        private static string ReadSerialText(SerialPort serialPort)
         {
             // Wait for data to arrive
-            do { } while (com.BytesToRead == 0);
+            do { } while (serialPort.BytesToRead == 0);
 
             // read from Arduino
-            byte[] data = new byte[com.BytesToRead];
-            com.Read(data, 0, data.Length);
+            byte[] data = new byte[serialPort.BytesToRead];
+            serialPort.Read(data, 0, data.Length);
             return Encoding.UTF8.GetString(data);
         }
 
