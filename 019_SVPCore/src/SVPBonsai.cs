@@ -48,7 +48,7 @@ namespace SVP.Core
         private const uint DBGI_FIFO_DATA_CNT0_REG   = 0x202;
         private const uint DBGI_BUFFER_ADDRESS       = 0x02600000;
 
-        private const uint DONSAI_CTRL_REG = 0x1670;
+        private const uint BONSAI_CTRL_REG = 0x1670;
 
         /// <summary>
         /// 11 bytes is the three-word command (12 bytes) with its first byte dropped: 3 header
@@ -204,7 +204,7 @@ namespace SVP.Core
         private void ReadFromHW(Array dest_buffer, uint addr, uint size, uint auto_inc)
         {
             uint bytesRead = 0;
-            uint bytesToWrote = 0;
+            uint bytesWritten = 0;
 
             // Assume data comes back in 32-bit chunks
             int length = HEADER_SIZE;
@@ -216,7 +216,7 @@ namespace SVP.Core
             // The copy starts at byte 1 of the command words, so the header's low byte, which is
             // always 0x00, is skipped on little-endian hosts.
             Buffer.BlockCopy(command, 1, Cmd, 0, HEADER_SIZE);
-            CheckFtdiStatus(m_Dev.Write(Cmd, length, ref bytesToWrote));
+            CheckFtdiStatus(m_Dev.Write(Cmd, length, ref bytesWritten));
 
             // Now read back data from the HW and store it in a user-allocated buffer
             uint bytesInRxBuffer = 0;
@@ -267,7 +267,7 @@ namespace SVP.Core
         private void WriteToHW(uint addr, Array buffer, int offset, uint size, uint auto_inc)
         {
             int nDataBytesWritten = 0;
-            uint bytesToWrite = 0;
+            uint bytesWritten = 0;
             int bytesInPacket = 0;
             uint bytesAvailable = 0;
 
@@ -318,11 +318,11 @@ namespace SVP.Core
                     Buffer.BlockCopy(buffer, offset + nDataBytesWritten, writeBuf, HEADER_SIZE, (int) bytesAvailable);
 
                     // Write the message to the SVP, blocks until all data is taken out of the buffer
-                    CheckFtdiStatus(m_Dev.Write(writeBuf, bytesInPacket, ref bytesToWrite));
-                    if (bytesInPacket != bytesToWrite) throw new ApplicationException("error writing to FTDI in PSHardware::WriteToHW");
+                    CheckFtdiStatus(m_Dev.Write(writeBuf, bytesInPacket, ref bytesWritten));
+                    if (bytesInPacket != bytesWritten) throw new ApplicationException("error writing to FTDI in PSHardware::WriteToHW");
 
                     // Update the number of bytesWritten (remove the overhead due to the header)
-                    nDataBytesWritten += (int)(bytesToWrite - HEADER_SIZE);
+                    nDataBytesWritten += (int)(bytesWritten - HEADER_SIZE);
                 }
             }
         }
@@ -333,8 +333,8 @@ namespace SVP.Core
         {
             // Writing 0x81 and then 0x80 toggles the control register; this order re-arms the
             // capture.
-            WriteReg(DONSAI_CTRL_REG, 0x81);       // disable DBGI
-            WriteReg(DONSAI_CTRL_REG, 0x80);       // enable DBGI
+            WriteReg(BONSAI_CTRL_REG, 0x81);       // disable DBGI
+            WriteReg(BONSAI_CTRL_REG, 0x80);       // enable DBGI
         }
 
         /// <summary>
@@ -425,7 +425,7 @@ namespace SVP.Core
                 {
                     for (int i = 0; i < 3; i++)
                     {
-                        reversedCount[i] = (byte)dbgi_count.GetValue(i);
+                        reversedCount[i] = dbgi_count[i];
                     }
                 }
 
@@ -454,14 +454,14 @@ namespace SVP.Core
                     }
                     for (int j = 0; j < DBGI_BLOCK_SIZE; j++)
                     {
-                        buffer[i_loop + j] = (byte)buf.GetValue(j);
+                        buffer[i_loop + j] = buf[j];
                     }
 
                     m_Model.UpdateProgress(DBGI_BLOCK_SIZE);
                 }
 
                 // read any remaining data at the end of the dump...
-                int remaining = (int)(size * sizeof(UInt32)) - (int)i_loop;
+                int remaining = (int)(size * sizeof(UInt32)) - i_loop;
                 // The tail is read even when remaining is 0.
                 if (!ReadDrain((uint)remaining, buf))
                 {
@@ -471,7 +471,7 @@ namespace SVP.Core
                 }
                 for (int j = 0; j < (remaining); j++)
                 {
-                    buffer[i_loop + j] = (byte)buf.GetValue(j);
+                    buffer[i_loop + j] = buf[j];
                 }
 
                 dbgi_buffer = buffer;

@@ -107,8 +107,7 @@ namespace SVP.Core
                     Int32 value = BitConverter.ToInt32( readBuffer, 0);
 
 
-                    string entry = "0x" + value.ToString("X8");
-                    stream.WriteLine(entry);
+                    stream.WriteLine("0x" + value.ToString("X8"));
                 }
             }
             catch
