@@ -36,8 +36,8 @@ namespace Types.Extensions.String
         internal static readonly int MaxDirectoryPathSize = 247;
         internal static readonly int MaxFilePathSize = 260;
         internal static readonly string LongPathPrefix = @"\\?\";
-        internal static readonly string UncLongPathSuffix = @"\\?\UNC\";
-        internal static readonly string UncPathSuffix = @"\\";
+        internal static readonly string UncLongPathPrefix = @"\\?\UNC\";
+        internal static readonly string UncPathPrefix = @"\\";
 
         static StringExtensions()
         {
@@ -222,7 +222,7 @@ namespace Types.Extensions.String
                     // The UNC branch drops the path's own leading "\\" before adding the long
                     // prefix.
                     return new Uri(validatedPath).IsUnc
-                        ? $"{UncLongPathSuffix}{validatedPath.Substring(UncPathSuffix.Length)}"
+                        ? $"{UncLongPathPrefix}{validatedPath.Substring(UncPathPrefix.Length)}"
                         : $"{LongPathPrefix}{validatedPath}";
                 }
             }
@@ -259,11 +259,11 @@ namespace Types.Extensions.String
             // "\\?\UNC\" prefix is added. For example, "\\srv\share" becomes "\\?\UNC\srv\share".
             if (new Uri(filePath).IsUnc)
             {
-                var unsizedFilePath = filePath.Replace(UncPathSuffix, string.Empty);
-                return $"{UncLongPathSuffix}{unsizedFilePath}";
+                var unsizedFilePath = filePath.Replace(UncPathPrefix, string.Empty);
+                return $"{UncLongPathPrefix}{unsizedFilePath}";
             }
 
-            return $"{@"\\?\"}{filePath}";
+            return $"{LongPathPrefix}{filePath}";
         }
 
         private static bool IsPathCompatibleFilePath(string path)
@@ -284,8 +284,8 @@ namespace Types.Extensions.String
             {
                 // Long prefixes are stripped before GetFullPath so that the length checks apply to
                 // the plain path. A "\\?\UNC\" prefix becomes "\\" again.
-                var path = Path.GetFullPath(filePath.StartsWith(UncLongPathSuffix)
-                    ? filePath.Replace(UncLongPathSuffix,
+                var path = Path.GetFullPath(filePath.StartsWith(UncLongPathPrefix)
+                    ? filePath.Replace(UncLongPathPrefix,
                         $"{Path.DirectorySeparatorChar}{Path.DirectorySeparatorChar}")
                     : filePath.StartsWith(LongPathPrefix) ? filePath.Replace(LongPathPrefix, string.Empty) : filePath);
                 isValid = IsPathCompatibleFilePath(path);
