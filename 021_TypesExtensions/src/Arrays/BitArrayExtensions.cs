@@ -89,8 +89,7 @@ namespace Types.Extensions.Arrays
             var builder = new StringBuilder();
             for (var i = 0; i < array.Count; i++)
             {
-                char singleBit = array[i] ? '1' : '0';
-                builder.Append(singleBit);
+                builder.Append(array[i] ? '1' : '0');
             }
             return builder.ToString();
         }

@@ -11,11 +11,11 @@ namespace Types.Extensions.Arrays
         {
             var stringBuilder = new StringBuilder();
 
-            foreach (var buffer in inDwordArr)
+            foreach (var dword in inDwordArr)
             {
                 // Every value, including the last, is followed by a space, so non-empty output
                 // ends with one; an empty array gives an empty string.
-                stringBuilder.Append(UintExtensions.ToHexString(buffer) + " ");
+                stringBuilder.Append(UintExtensions.ToHexString(dword) + " ");
             }
 
             return stringBuilder.ToString();

@@ -37,7 +37,7 @@ namespace Types.Extensions.Integer
         {
             if (length % 4 != 0)
             {
-                length += (int)(4 - (length) % 4 );
+                length += 4 - (length) % 4;
             }
             return length;
         }
