@@ -307,27 +307,25 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
         private static IFwRxFifoRegionData GetFwRxFifoRegion(this IEnumerable<FwDataChunk> chunks)
         {
             var fiFoDataEntries = new List<FiFoDataEntry>();
-            var drData = new FwRxFiFoRegionData {FiFoDataEntries = fiFoDataEntries};
+            var regionData = new FwRxFiFoRegionData {FiFoDataEntries = fiFoDataEntries};
 
             // Only a single-chunk receive queue is parsed; any other chunk count yields a region
             // with an empty entry list rather than null.
-            if (chunks.Count() != 1) return drData;
+            if (chunks.Count() != 1) return regionData;
 
-            var dbgItem = chunks.First();
+            new[] { chunks.First() }.FillFifoDataCollection(ref fiFoDataEntries);
             
-            new[] { dbgItem }.FillFifoDataCollection(ref fiFoDataEntries);
-            
-            return drData;
+            return regionData;
         }
 
         private static IFwTxFifoRegionData GetFwTxFifoRegion(this IEnumerable<FwDataChunk> chunks)
         {
             var fiFoDataEntries = new List<FiFoDataEntry>();
-            var drData = new FwTxFiFoRegionData {FiFoDataEntries = fiFoDataEntries};
+            var regionData = new FwTxFiFoRegionData {FiFoDataEntries = fiFoDataEntries};
 
             chunks.FillFifoDataCollection(ref fiFoDataEntries);
 
-            return drData;
+            return regionData;
         }
 
         private static void FillFifoDataCollection(this IEnumerable<FwDataChunk> chunks,
@@ -418,14 +416,12 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
             var dbgmDataBytes = chunks.Skip(i)
                 .SelectMany(c => c.ChunkData).ToArray();
 
-            var drData = new DbgmFwRegionData
+            return new DbgmFwRegionData
             {
                 HeaderData = new DbgmHeaderData(headerDataDescriptor, dbgmDataBytes.Length),
                 DbgmDataBytes = dbgmDataBytes,
                 EventReason = zeroChunk.EventReason
             };
-
-            return drData;
         }
 
         private static IDbgmFwRegionData GetFwDbgmRegionFromDbgiSram(this IEnumerable<FwDataChunk> chunks)
@@ -437,7 +433,7 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
             var dbgmDataBytes = chunks.Skip(1)
                 .SelectMany(c => c.ChunkData).ToArray();
 
-            var drData = new DbgmFwRegionData
+            return new DbgmFwRegionData
             {
                 HeaderData = new DbgmHeaderData(0, 0, 0, dbgmDataBytes.Length, 0,0, 1)
                 {
@@ -446,8 +442,6 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
                 DbgmDataBytes = dbgmDataBytes,
                 EventReason = zeroChunk.EventReason,
             };
-
-            return drData;
         }
 
         private static List<MapDataEntry> GetFwDataEntries(this IEnumerable<FwDataChunk> chunks)
@@ -477,12 +471,10 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
         {
             var mapData = chunks.GetFwDataEntries();
 
-            var mapRegion = new FwMapRegionData
+            return new FwMapRegionData
             {
                 MapData = mapData
             };
-
-            return mapRegion;
         }
 
         private static IFwMapRegionData GetFwMapRegionCsr(this IEnumerable<FwDataChunk> chunks)
@@ -494,18 +486,18 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
                 MapData = mapData
             };
 
-            var tmpChunks = chunks.ToList();
-            for (int tmpChunkIt = 0; tmpChunkIt < tmpChunks.Count; ++tmpChunkIt)
+            var chunkList = chunks.ToList();
+            for (int chunkPosition = 0; chunkPosition < chunkList.Count; ++chunkPosition)
             {
                 // A 4-byte chunk holds a start address and the next chunk holds the consecutive
                 // values. Other chunks that are not preceded by such an address chunk are skipped.
-                if (tmpChunks[tmpChunkIt].ChunkDataSize == 4 && tmpChunkIt + 1 < tmpChunks.Count)
+                if (chunkList[chunkPosition].ChunkDataSize == 4 && chunkPosition + 1 < chunkList.Count)
                 {
-                    var address = BitConverter.ToUInt32(tmpChunks[tmpChunkIt].ChunkData.ToArray(), 0);
+                    var address = BitConverter.ToUInt32(chunkList[chunkPosition].ChunkData.ToArray(), 0);
                     // The index advances past the data chunk so the outer loop resumes at the next
                     // address chunk.
-                    tmpChunkIt++;
-                    var dataBytes = tmpChunks[tmpChunkIt].ChunkData.ToArray();
+                    chunkPosition++;
+                    var dataBytes = chunkList[chunkPosition].ChunkData.ToArray();
 
                     for (int dataItr = 0; dataItr < dataBytes.Length; dataItr += 4)
                     {
@@ -537,29 +529,29 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
                 return memoryRegion.MemoryData.Last();
             }
 
-            var tmpChunks = chunks.ToList();
-            for (int tmpChunkIt = 0; tmpChunkIt < tmpChunks.Count; ++tmpChunkIt)
+            var chunkList = chunks.ToList();
+            for (int chunkPosition = 0; chunkPosition < chunkList.Count; ++chunkPosition)
             {
-                var dataBytes = tmpChunks[tmpChunkIt].ChunkData.ToArray();
+                var dataBytes = chunkList[chunkPosition].ChunkData.ToArray();
 
                 // A chunk with index 0 carries only the start address of a new block, and its data
                 // comes from the chunk that follows it. Later chunks append to the most recent
                 // block.
-                if (tmpChunks[tmpChunkIt].ChunkIndex == 0)
+                if (chunkList[chunkPosition].ChunkIndex == 0)
                 {
                     var address = BitConverter.ToUInt32(dataBytes, 0);
-                    tmpChunkIt++;
+                    chunkPosition++;
                     ((List<MemoryDataEntry>) memoryRegion.MemoryData).Add(new MemoryDataEntry
                         {Address = address, Data = new List<uint>()});
                     // An address chunk at the very end still opens a block, which is left with no
                     // data.
-                    if (tmpChunkIt == tmpChunks.Count)
+                    if (chunkPosition == chunkList.Count)
                     {
                         dataBytes = Array.Empty<byte>();
                     }
                     else
                     {
-                        dataBytes = tmpChunks[tmpChunkIt].ChunkData.ToArray();
+                        dataBytes = chunkList[chunkPosition].ChunkData.ToArray();
                     }
                 }
 
@@ -590,10 +582,7 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
             var tableOffset = BitConverter.ToUInt32(errorChunks.First().ChunkData.ToArray(), 0);
             var dataBytes = errorChunks.Skip(1).SelectMany(c => c.ChunkData).ToArray();
 
-            var result =
-                FwErrorTableProvider.CreateNew().GetErrorTable<TErrorTableType>(tableOffset, dataBytes);
-
-            return result;
+            return FwErrorTableProvider.CreateNew().GetErrorTable<TErrorTableType>(tableOffset, dataBytes);
         }
 
         private static IFwErrorTableRegionData GetNewChunkErrorTableRegion<TErrorTableType>(this IEnumerable<FwDataChunk> chunks, 
