@@ -41,8 +41,8 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
         public virtual IDictionary<GenericDebugEventInfo, IDictionary<int, IEnumerable<GenericInfo>>> GetAllEvents()
         {
             var dict = new Dictionary<GenericDebugEventInfo, IDictionary<int, IEnumerable<GenericInfo>>>();
-            GenericDebugEventInfo continuesEventInfo = null;
-            GenericContinuesDebugEventInfo continuesContinuesEventInfo = null;
+            GenericDebugEventInfo debugEventInfo = null;
+            GenericContinuesDebugEventInfo continuesEventInfo = null;
 
             var debugEventId = typeof(GenericDebugEventInfo)
                 .GetCustomAttribute<EventTypeAttribute>()
@@ -58,7 +58,7 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
                 continueDebugEventId,
             };
 
-            var triggerEventIdsEvents = System.Reflection.Assembly.GetExecutingAssembly()
+            var triggerEventIds = System.Reflection.Assembly.GetExecutingAssembly()
                 .GetTypes()
                 .Where(t => t.IsSubclassOf(typeof(GenericInfo)) && t.GetCustomAttribute<TriggerEventTypeAttribute>() != null)
                 .Select(t => t.GetCustomAttribute<TriggerEventTypeAttribute>().Id)
@@ -67,8 +67,8 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
             var standAloneEvents = GenericInfoTypes
                 .Where(t =>
                 {
-                    var ga = t.GetCustomAttribute<EventTypeAttribute>();
-                    return ga != null && ga.StandAlone;
+                    var eventTypeAttribute = t.GetCustomAttribute<EventTypeAttribute>();
+                    return eventTypeAttribute != null && eventTypeAttribute.StandAlone;
                 }).Select(t => t.GetCustomAttribute<EventTypeAttribute>().Id).ToList();
 
             foreach (var buffer in Buffers)
@@ -76,37 +76,37 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
                 Logger.Core.Log.InternalLog.LogDebug($" etw event id = {buffer.Id}");
                 // Stand-alone ids open a new group only while no continues-event is active.
                 if (buffer.Id == debugEventId || buffer.Id == continueDebugEventId
-                    || (continuesContinuesEventInfo == null && standAloneEvents.Contains(buffer.Id)))
+                    || (continuesEventInfo == null && standAloneEvents.Contains(buffer.Id)))
                 {
                     if (buffer.Id == debugEventId)
                     {
-                        continuesEventInfo = new GenericDebugEventInfo(buffer);
-                        continuesContinuesEventInfo = null;
+                        debugEventInfo = new GenericDebugEventInfo(buffer);
+                        continuesEventInfo = null;
                     }
                     else
                     {
                         // A continues-event is tracked in both variables so that stand-alone ids
                         // are absorbed into it.
-                        continuesEventInfo = continuesContinuesEventInfo = new GenericContinuesDebugEventInfo(buffer);
+                        debugEventInfo = continuesEventInfo = new GenericContinuesDebugEventInfo(buffer);
                     }
 
                     // Add throws if an equal key already exists, which depends on how these types
                     // define equality.
-                    dict.Add(continuesEventInfo, new Dictionary<int, IEnumerable<GenericInfo>>());
+                    dict.Add(debugEventInfo, new Dictionary<int, IEnumerable<GenericInfo>>());
                     // Events with these reasons keep an empty group and are not added into it.
                     // Later records still attach to them.
-                    if (continuesEventInfo.EventReason == 5002
-                        || continuesEventInfo.EventReason == 5055)
+                    if (debugEventInfo.EventReason == 5002
+                        || debugEventInfo.EventReason == 5055)
                     {
                         continue;
                     }
 
-                    dict[continuesEventInfo] =
+                    dict[debugEventInfo] =
                         new Dictionary<int, IEnumerable<GenericInfo>>
                         {
                             {
-                                continuesEventInfo.GetType().GetCustomAttribute<EventTypeAttribute>().Id,
-                                new List<GenericInfo> { continuesEventInfo }
+                                debugEventInfo.GetType().GetCustomAttribute<EventTypeAttribute>().Id,
+                                new List<GenericInfo> { debugEventInfo }
                             },
                         };
 
@@ -120,10 +120,10 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
 
                 // A trigger buffer starts a new group through a facade. The buffer is then parsed
                 // and filed like any other record.
-                if (triggerEventIdsEvents.Contains(buffer.Id))
+                if (triggerEventIds.Contains(buffer.Id))
                 {
-                    dict.Add(continuesEventInfo = new GenericDebugEventInfoFacade(buffer), new Dictionary<int, IEnumerable<GenericInfo>>());
-                    continuesContinuesEventInfo = null;
+                    dict.Add(debugEventInfo = new GenericDebugEventInfoFacade(buffer), new Dictionary<int, IEnumerable<GenericInfo>>());
+                    continuesEventInfo = null;
                 }
 
                 var infoType = TypeFinder.GetGenericInfoType(GenericInfoTypes, buffer);
@@ -141,19 +141,19 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
                 }
 
                 // A record that arrives before any grouping event gets a facade group of its own.
-                if (continuesEventInfo == null)
+                if (debugEventInfo == null)
                 {
-                    dict.Add(continuesEventInfo = new GenericDebugEventInfoFacade(buffer), new Dictionary<int, IEnumerable<GenericInfo>>());
+                    dict.Add(debugEventInfo = new GenericDebugEventInfoFacade(buffer), new Dictionary<int, IEnumerable<GenericInfo>>());
                 }
 
-                if (!dict[continuesEventInfo].ContainsKey(buffer.Id))
+                if (!dict[debugEventInfo].ContainsKey(buffer.Id))
                 {
-                    dict[continuesEventInfo][buffer.Id] = new List<GenericInfo>();
+                    dict[debugEventInfo][buffer.Id] = new List<GenericInfo>();
                 }
 
-                if (continuesEventInfo.EventReason == eventInfo.EventReason)
+                if (debugEventInfo.EventReason == eventInfo.EventReason)
                 {
-                    ((List<GenericInfo>)dict[continuesEventInfo][buffer.Id]).Add(eventInfo);
+                    ((List<GenericInfo>)dict[debugEventInfo][buffer.Id]).Add(eventInfo);
                 }
                 else
                 {
