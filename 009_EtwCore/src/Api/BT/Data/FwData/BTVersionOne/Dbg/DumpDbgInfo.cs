@@ -24,24 +24,24 @@ namespace Etw.Core.Api.BT.Data.FwData.BTVersionOne.Dbg
             //// In this offset, there is no type of event included
             this.LastIndex += offSet;
 
-            var base1 = System.BitConverter.ToInt32(arr, this.LastIndex);
+            var writePtr = System.BitConverter.ToInt32(arr, this.LastIndex);
             this.LastIndex += 4;
-            var base2 = System.BitConverter.ToInt32(arr, this.LastIndex);
+            var basePtr = System.BitConverter.ToInt32(arr, this.LastIndex);
             this.LastIndex += 4;
-            var base3 = System.BitConverter.ToInt32(arr, this.LastIndex);
+            var wraps = System.BitConverter.ToInt32(arr, this.LastIndex);
             this.LastIndex += 4;
-            var base4 = System.BitConverter.ToInt32(arr, this.LastIndex);
+            var buffSize = System.BitConverter.ToInt32(arr, this.LastIndex);
             this.LastIndex += 4;
 
             this.Buffer = arr.Skip(this.LastIndex).ToArray();
 
-            // csr repeats base1, and res3 and res4 are fixed at 0 and 1.
+            // csr repeats writePtr, and res3 and res4 are fixed at 0 and 1.
             this.HeaderData = new DbgmHeaderData(
-                    lenBase: base1,
-                    memBase: base2,
-                    res2: base3,
-                    toolHeaderBase: base4,
-                    csr: base1,
+                    lenBase: writePtr,
+                    memBase: basePtr,
+                    res2: wraps,
+                    toolHeaderBase: buffSize,
+                    csr: writePtr,
                     res3: 0,
                     res4: 1);
         }
