@@ -73,13 +73,13 @@ namespace Etw.Core.WiFi.TypeFinder
                 });
             }
 
-            var dgbMonitorId = typeof(DumpDbgInfo).GetCustomAttribute<EventTypeAttribute>().Id;
-            if (dgbMonitorId == buffer.Id)
+            var dbgMonitorId = typeof(DumpDbgInfo).GetCustomAttribute<EventTypeAttribute>().Id;
+            if (dbgMonitorId == buffer.Id)
             {
                 return genericInfoTypes.FirstOrDefault(t =>
                 {
                     var attribute = t.GetCustomAttribute<EventTypeAttribute>();
-                    return attribute != null && attribute.Id == dgbMonitorId;
+                    return attribute != null && attribute.Id == dbgMonitorId;
                 });
             }
 

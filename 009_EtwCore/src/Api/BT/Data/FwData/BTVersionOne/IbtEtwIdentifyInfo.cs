@@ -89,7 +89,7 @@ namespace Etw.Core.Api.BT.Data.FwData.BTVersionOne
                 this.LastIndex++;
             }
 
-            this.ConverDWordAndReverse();
+            this.ConvertDWordAndReverse();
         }
 
         ////BitConverter output is LittleEndian (reset)
@@ -97,7 +97,7 @@ namespace Etw.Core.Api.BT.Data.FwData.BTVersionOne
         /// Apply bit convertor and reset all 
         /// Ex: System.BitConverter.ToString(new byte[] { 1, 2, 3, 4 }, 0)
         /// </summary>
-        private void ConverDWordAndReverse()
+        private void ConvertDWordAndReverse()
         {
             var dataLen = this.buffer.Length;
             var lNibbleBuffer = new List<byte>();

@@ -25,7 +25,7 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionFour.FiFo
             LastIndex += 4;
             FenceMode = BitConverter.ToInt32(arr, LastIndex);
             LastIndex += 4;
-            AvaliableForRead = BitConverter.ToInt32(arr, LastIndex);
+            AvailableForRead = BitConverter.ToInt32(arr, LastIndex);
             LastIndex += 4;
             NumberOfEntries = BitConverter.ToInt32(arr, LastIndex);
             LastIndex += 4;
@@ -59,7 +59,7 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionFour.FiFo
         public int ReadPtr { get; }
         public int FencePtr { get; }
         internal int FenceMode { get; }
-        internal int AvaliableForRead { get; }
+        internal int AvailableForRead { get; }
         internal int NumberOfEntries { get; }
         public int[] FifoEntry { get; private set; }
         /// <summary>

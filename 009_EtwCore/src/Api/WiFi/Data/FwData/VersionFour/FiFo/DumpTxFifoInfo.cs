@@ -29,7 +29,7 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionFour.FiFo
             LastIndex += 4;
             FenceMode = BitConverter.ToInt32(arr, LastIndex);
             LastIndex += 4;
-            AvaliableForRead = BitConverter.ToInt32(arr, LastIndex);
+            AvailableForRead = BitConverter.ToInt32(arr, LastIndex);
             LastIndex += 4;
             BufferSize = BitConverter.ToInt32(arr, LastIndex);
             LastIndex += 4;
@@ -46,7 +46,7 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionFour.FiFo
         public int ReadPtr { get; }
         public int FencePtr { get; }
         internal int FenceMode { get; }
-        internal int AvaliableForRead { get; }
+        internal int AvailableForRead { get; }
         internal int BufferSize { get; }
         public byte[] BufferBytes { get; }
 

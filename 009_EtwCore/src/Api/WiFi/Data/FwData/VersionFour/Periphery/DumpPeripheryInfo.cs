@@ -18,10 +18,10 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionFour.Periphery
             NumberOfRegisters = BitConverter.ToInt32(arr, LastIndex);
             LastIndex += 4;
             // Must run after NumberOfRegisters is set, because the loop size depends on it.
-            SetRegsitersDetails();
+            SetRegistersDetails();
         }
 
-        private void SetRegsitersDetails()
+        private void SetRegistersDetails()
         {
             // A negative count throws here. A count larger than the data makes BitConverter throw
             // partway through.
