@@ -28,7 +28,7 @@ namespace Etw.Core.WiFi.Pcap
         {
             var data = new List<byte>();
 
-            data.AddRange(ConvertHeaderToByeArray());
+            data.AddRange(ConvertHeaderToByteArray());
 
             m_Buffers.ToList().ForEach(buffer =>
             {
@@ -63,7 +63,7 @@ namespace Etw.Core.WiFi.Pcap
             }
         }
 
-        private IEnumerable<byte> ConvertHeaderToByeArray()
+        private IEnumerable<byte> ConvertHeaderToByteArray()
         {
             var header = new PcapWiFiHeader()
             {
@@ -80,10 +80,10 @@ namespace Etw.Core.WiFi.Pcap
             // header bytes.
             var headerSize = Marshal.SizeOf(header);
             var byteArray = new byte[headerSize];
-            var allocHGlobal = Marshal.AllocHGlobal(headerSize);
-            Marshal.StructureToPtr(header, allocHGlobal, false);
-            Marshal.Copy(allocHGlobal, byteArray, 0, headerSize);
-            Marshal.FreeHGlobal(allocHGlobal);
+            var headerPointer = Marshal.AllocHGlobal(headerSize);
+            Marshal.StructureToPtr(header, headerPointer, false);
+            Marshal.Copy(headerPointer, byteArray, 0, headerSize);
+            Marshal.FreeHGlobal(headerPointer);
 
             return byteArray;
         }
@@ -96,14 +96,14 @@ namespace Etw.Core.WiFi.Pcap
         {
             const int DefaultHeaderSize = 16;
 
-            var myConfigFile = Assembly.GetExecutingAssembly().Location;
-            var configuration = ConfigurationManager.OpenExeConfiguration(myConfigFile);
+            var assemblyPath = Assembly.GetExecutingAssembly().Location;
+            var configuration = ConfigurationManager.OpenExeConfiguration(assemblyPath);
             var settings = configuration.AppSettings.Settings;
 
-            const string EnvelopeKeyName = "RadioTapHeaderSize";
-            if (settings.AllKeys.Contains(EnvelopeKeyName))
+            const string RadioTapHeaderSizeKeyName = "RadioTapHeaderSize";
+            if (settings.AllKeys.Contains(RadioTapHeaderSizeKeyName))
             {
-                var headerSize = settings[EnvelopeKeyName].Value.Trim();
+                var headerSize = settings[RadioTapHeaderSizeKeyName].Value.Trim();
                 if (!string.IsNullOrEmpty(headerSize) && headerSize != "-1")
                 {
                     return int.Parse(headerSize);
