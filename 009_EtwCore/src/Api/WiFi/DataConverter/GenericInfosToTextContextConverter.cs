@@ -191,18 +191,18 @@ namespace Etw.Core.Api.WiFi.DataConverter
 		/// <param name="fifoData">The fifo data as memory data collection.</param>
 		private void UpdateFwRxFifoData(IFwRxFifoRegionData rxFifoRegion, SharedMemVersionSixConfigurationInfo sharedMemConfigurationInfo, IEnumerable<byte> fifoData)
 		{
-			var fifoRegion = rxFifoRegion.FiFoDataEntries.FirstOrDefault();
-			if (fifoRegion == null)
+			var fifoEntry = rxFifoRegion.FiFoDataEntries.FirstOrDefault();
+			if (fifoEntry == null)
 			{
 				return;
 			}
 
 			// check if legacy bit is set -> still to be used from dev and ths fw team
-			if ((fifoRegion.FifoIndex & LegacyUmacRxFiFoBit) == LegacyUmacRxFiFoBit)
+			if ((fifoEntry.FifoIndex & LegacyUmacRxFiFoBit) == LegacyUmacRxFiFoBit)
 			{
 				// Legacy indices are remapped to the UMAC form: clear bit 5, add one, set the UMAC
 				// bit. For example 0x21 becomes 2 with the UMAC bit set.
-				fifoRegion.FifoIndex = ((fifoRegion.FifoIndex & ~LegacyUmacRxFiFoBit) + 1) | FifoDefs.UmacRxFiFoBit;
+				fifoEntry.FifoIndex = ((fifoEntry.FifoIndex & ~LegacyUmacRxFiFoBit) + 1) | FifoDefs.UmacRxFiFoBit;
 			}
 
 			// encapsulated for correct execution points, since cs does not support goto c++ style
@@ -212,7 +212,7 @@ namespace Etw.Core.Api.WiFi.DataConverter
 			void HandleUmacRxFifo()
 			{
 				// get the fifo id
-				switch (fifoRegion.FifoIndex & ~FifoDefs.UmacRxFiFoBit)
+				switch (fifoEntry.FifoIndex & ~FifoDefs.UmacRxFiFoBit)
 				{
 					// UMAC fifo 1 reads the RxFiFo2 address and size fields.
 					case 1:
@@ -239,33 +239,31 @@ namespace Etw.Core.Api.WiFi.DataConverter
 				}
 
 				// get data fitting to the fifo entry
-				var dataRange = fifoData.Skip(rxDataOffset).Take(rxDataSize);
-				fifoRegion.FifoData = dataRange;
+				fifoEntry.FifoData = fifoData.Skip(rxDataOffset).Take(rxDataSize);
 			}
 
 			// is lmac
 			void HandleLmacRxFifo()
 			{
 				// max fifo id reached
-				if (fifoRegion.FifoIndex > sharedMemConfigurationInfo.LmacSharedMem.Length)
+				if (fifoEntry.FifoIndex > sharedMemConfigurationInfo.LmacSharedMem.Length)
 				{
 					return;
 				}
 
 				// special handling of the last fifo entry
-				var fifoConfIndex = (fifoRegion.FifoIndex != sharedMemConfigurationInfo.LmacSharedMem.Length) ? fifoRegion.FifoIndex++ : fifoRegion.FifoIndex - 1;
+				var fifoConfIndex = (fifoEntry.FifoIndex != sharedMemConfigurationInfo.LmacSharedMem.Length) ? fifoEntry.FifoIndex++ : fifoEntry.FifoIndex - 1;
 				
 				// get configurations
 				var lmacConfig = sharedMemConfigurationInfo.LmacSharedMem[fifoConfIndex];
 				rxDataOffset = lmacConfig.RxFiFo1Address - sharedMemConfigurationInfo.SharedMemAdd;
 
 				// get data fitting to the fifo entry
-				var dataRange = fifoData.Skip(rxDataOffset).Take(lmacConfig.RxFiFo1Size);
-				fifoRegion.FifoData = dataRange;
+				fifoEntry.FifoData = fifoData.Skip(rxDataOffset).Take(lmacConfig.RxFiFo1Size);
 			}
 
 			// check if umac or lmac fifo
-			if ((fifoRegion.FifoIndex & FifoDefs.UmacRxFiFoBit) == FifoDefs.UmacRxFiFoBit) // is umac
+			if ((fifoEntry.FifoIndex & FifoDefs.UmacRxFiFoBit) == FifoDefs.UmacRxFiFoBit) // is umac
 			{
 				HandleUmacRxFifo();
 			}
