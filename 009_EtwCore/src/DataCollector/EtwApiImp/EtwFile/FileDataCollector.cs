@@ -63,7 +63,7 @@ namespace Etw.Core.DataCollector.EtwApiImp.EtwFile
 
             // Files whose rename fails are logged and left out of the result.
             filesList = filesList.Where(etlFile => Path.GetFileName(etlFile) != Path.GetFileName(m_FileDataConfiguration.FilePath))
-                                 .Select(RenameCaptureFilesAndGet).Where(File => !string.IsNullOrEmpty(File))
+                                 .Select(RenameCaptureFilesAndGet).Where(file => !string.IsNullOrEmpty(file))
                                  .ToArray();
             return filesList;
         }

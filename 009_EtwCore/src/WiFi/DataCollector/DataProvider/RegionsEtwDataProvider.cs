@@ -59,7 +59,7 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
             var dataChunkId = typeof(TFwDataChunkType).GetCustomAttribute<EventTypeAttribute>().Id;
             var tlvDataId = typeof(TFwTlvType).GetCustomAttribute<EventTypeAttribute>().Id;
             var swInfoId = typeof(YoyoDumpDeviceSwInfo).GetCustomAttribute<EventTypeAttribute>().Id;
-            var sharedMemConfig = typeof(SharedMemVersionSixConfigurationInfo).GetCustomAttribute<EventTypeAttribute>().Id;
+            var sharedMemConfigId = typeof(SharedMemVersionSixConfigurationInfo).GetCustomAttribute<EventTypeAttribute>().Id;
             var regionEntryId = typeof(RegionEntry).GetCustomAttribute<EventTypeAttribute>().Id;
             GenericDebugEventInfo lastGenericDebugEventInfo = null;
             // Buffers before the first TLV buffer are dropped, because every other kind is added
@@ -113,7 +113,7 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
                             { tlvDataId, new List<GenericInfo> { eventInfo } },
                             { regionEntryId, new List<GenericInfo>() },
                             { swInfoId, new List<GenericInfo>() },
-                            { sharedMemConfig, new List<GenericInfo>() },
+                            { sharedMemConfigId, new List<GenericInfo>() },
                         };
                         // The opening TLV counts toward the sources: with the default of 2, one
                         // more TLV with a different source completes the record.
@@ -149,8 +149,8 @@ namespace Etw.Core.WiFi.DataCollector.DataProvider
                         lastGenericDebugEventInfo.SystemDateTime = (DateTime)systemDate;
                     ((List<GenericInfo>)dictionary[lastGenericDebugEventInfo][swInfoId])!.Add(eventInfo);
                 }
-                else if (etwBuffer.Id == sharedMemConfig) {
-                    ((List<GenericInfo>)dictionary[lastGenericDebugEventInfo][sharedMemConfig])!.Add(eventInfo);
+                else if (etwBuffer.Id == sharedMemConfigId) {
+                    ((List<GenericInfo>)dictionary[lastGenericDebugEventInfo][sharedMemConfigId])!.Add(eventInfo);
                 }
             }
             PrintDictionary(dictionary);

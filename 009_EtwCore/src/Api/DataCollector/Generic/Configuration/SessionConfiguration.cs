@@ -10,7 +10,7 @@ namespace Etw.Core.Api.DataCollector.Generic.Configuration
         /// <summary>
         /// Factor from megabytes to kilobytes, not a byte count.
         /// </summary>
-        private static readonly int MegaBytes = 1024;
+        private static readonly int KiloBytesPerMegaByte = 1024;
         private static readonly int BufferQuantumDefault = 4;
         /// <summary>
         /// Default session memory is 256 MB, which is 64 buffers of the default flush size.
@@ -48,6 +48,6 @@ namespace Etw.Core.Api.DataCollector.Generic.Configuration
         /// Converts the MB setting to KB and truncates, so the default 4 MB gives 4096 and 0.5 MB
         /// gives 512.
         /// </summary>
-        internal int FlushBufferKB => (int)(this.FlushBufferMB * MegaBytes);
+        internal int FlushBufferKB => (int)(this.FlushBufferMB * KiloBytesPerMegaByte);
     }
 }

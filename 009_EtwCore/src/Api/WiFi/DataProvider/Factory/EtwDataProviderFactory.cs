@@ -85,10 +85,10 @@ namespace Etw.Core.Api.WiFi.DataProvider.Factory
 
 			// The named mutex serializes config deployment across processes sharing this name;
 			// when it already exists, the constructor waits until the holder releases it.
-			var result = new Mutex(true, EtwDataProviderFactoryLock, out bool createdNew);
+			var mutex = new Mutex(true, EtwDataProviderFactoryLock, out bool createdNew);
 			if (!createdNew)
 			{
-				result.WaitOne();
+				mutex.WaitOne();
 			}
 
 			var multipleLocationCreate = new List<bool>();
@@ -129,8 +129,8 @@ namespace Etw.Core.Api.WiFi.DataProvider.Factory
 				}
 			}
 
-			result.ReleaseMutex();
-			result.Close();
+			mutex.ReleaseMutex();
+			mutex.Close();
 
 			// Exactly one entry is added before the loop breaks, so this returns that entry's
 			// value; an empty list would yield true.

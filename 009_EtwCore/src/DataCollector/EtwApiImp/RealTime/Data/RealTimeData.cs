@@ -44,9 +44,9 @@ namespace Etw.Core.DataCollector.EtwApiImp.RealTime.Data
             }
         }
 
-        internal RealTimeData(int traceEvent, int eventVersion, Guid guid, DateTime dateTime, byte[] data)
+        internal RealTimeData(int eventId, int eventVersion, Guid guid, DateTime dateTime, byte[] data)
         {
-            EventId = traceEvent;
+            EventId = eventId;
             EventVersion = eventVersion;
             // Synthetic instances get a random unique name. EventName is also left out of Equals
             // and GetHashCode.

@@ -30,11 +30,11 @@ namespace Etw.Core.Api.Extensions.Data.FwData.VersionSix
                     var pair in appSettings[TlvSourcesNamesConfig].Value.Split(new[] { ";" },
                         StringSplitOptions.RemoveEmptyEntries))
                 {
-                    var tlvSource = pair.Split(new[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
+                    var sourceAndName = pair.Split(new[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
 
                     // A non-numeric source or an entry without a name throws here, which fails the
                     // type initializer.
-                    TlvSourcesNamesMap[uint.Parse(tlvSource[0])] = tlvSource[1];
+                    TlvSourcesNamesMap[uint.Parse(sourceAndName[0])] = sourceAndName[1];
                 }
             }
         }
