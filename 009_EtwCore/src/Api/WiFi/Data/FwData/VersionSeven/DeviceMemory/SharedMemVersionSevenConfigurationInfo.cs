@@ -1,5 +1,6 @@
 using System;
 using Etw.Core.Api.WiFi.Data.FwData.General.Attributes;
+using Etw.Core.Api.WiFi.Data.FwData.VersionFive.DeviceMemory;
 using Etw.Core.Api.WiFi.Data.FwData.VersionSix.DeviceMemory;
 
 namespace Etw.Core.Api.WiFi.Data.FwData.VersionSeven.DeviceMemory
@@ -28,7 +29,7 @@ namespace Etw.Core.Api.WiFi.Data.FwData.VersionSeven.DeviceMemory
                     return;
             }
             // The top two bits are masked off, keeping a 30-bit address.
-            RxFiFo2ControlAddress = BitConverter.ToInt32(arr, LastIndex) & 0x3FFFFFFF;
+            RxFiFo2ControlAddress = BitConverter.ToInt32(arr, LastIndex) & LmacSharedMemConfig.SharedMemMask;
             LastIndex += 4;
             RxFiFo2ControlSize = BitConverter.ToInt32(arr, LastIndex);
             LastIndex += 4;
