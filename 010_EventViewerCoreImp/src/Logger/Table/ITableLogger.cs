@@ -8,7 +8,7 @@ namespace EventViewer.Core.Imp.Logger.Table
     /// </summary>
     interface ITableLogger : ILogger
     {
-        void WriteLine(LogEntry logEntry, string data = "<-- Unique Tag");
+        void WriteLine(LogEntry logEntry, string tag = "<-- Unique Tag");
         void WriteLine(LogEntry logEntry, uint rawData, string tag);
         void WriteLine(LogEntry logEntry, byte[] dataBytes, string tag);
     }

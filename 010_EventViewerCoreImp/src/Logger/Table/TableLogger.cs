@@ -47,11 +47,11 @@ namespace EventViewer.Core.Imp.Logger.Table
         /// Takes the value from the last four bytes of the record, read in the machine's byte
         /// order, which is little-endian on usual platforms.
         /// </summary>
-        public void WriteLine(LogEntry logEntry, string data)
+        public void WriteLine(LogEntry logEntry, string tag)
         {
             UInt32 rawData = BitConverter.ToUInt32((logEntry.Data.Skip(logEntry.Data.Length - 4).Take(4).ToArray()), 0);
 
-            WriteLine(logEntry, rawData, data);
+            WriteLine(logEntry, rawData, tag);
         }
 
         public void WriteLine(LogEntry logEntry, UInt32 rawData, string tag)

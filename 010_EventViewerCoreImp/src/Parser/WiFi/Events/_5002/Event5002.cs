@@ -7,7 +7,6 @@ using EventViewer.Core.Imp.Attributes;
 using EventViewer.Core.Imp.EventLog;
 using EventViewer.Core.Imp.Logger;
 using EventViewer.Core.Imp.Parser.WiFi.Events._5002.Data;
-using Type = EventViewer.Core.Imp.Attributes.EventTypeAttribute;
 
 namespace EventViewer.Core.Imp.Parser.WiFi.Events._5002
 {
@@ -15,7 +14,7 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Events._5002
     /// Records of event id 5002 are firmware assert reports; each instance keeps state across calls
     /// to Step.
     /// </summary>
-    [Type(5002)]
+    [EventType(5002)]
     sealed class Event5002 : EventsBase
     {
         private const string    ErrorDataFormat = "{0,25:G} , {1} , {2}, 0x{3:X8}";
@@ -338,9 +337,9 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Events._5002
         /// <summary>
         /// The table logger is optional, so a null logger writes nothing.
         /// </summary>
-        private void TableLogEntryWriteData(LogEntry entry, string data)
+        private void TableLogEntryWriteData(LogEntry entry, string tag)
         {
-            TableLogger?.WriteLine(entry, data);
+            TableLogger?.WriteLine(entry, tag);
         }
      
         private void TableLogEntryWriteData(LogEntry entry, LmacData lmacData)
