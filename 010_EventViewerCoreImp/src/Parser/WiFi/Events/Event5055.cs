@@ -18,12 +18,12 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Events
         {
             // Bytes 44 and 45 form a little-endian 16-bit line number, for example 0x10, 0x02
             // gives 0x0210 = 528.
-            var decValue = Convert.ToInt32(entry.Data[45].ToString("X2") + entry.Data[44].ToString("X2"), 16);
+            var lineNumber = Convert.ToInt32(entry.Data[45].ToString("X2") + entry.Data[44].ToString("X2"), 16);
             // The file name is fixed, not read from the payload.
             const string fileName = "AlonSm.c";
 
             Write($"{entry.Time,25:G} , {entry.Name} , {5055}");
-            WriteLine($" , {decValue} , {fileName}");
+            WriteLine($" , {lineNumber} , {fileName}");
 
             TableLogger?.WriteLine(entry, "<-- Unique Tag");
         }

@@ -23,7 +23,7 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Service
             var eventFilePath = eventViewerFile.FullName.AlignFilePathToLongPath();
             var outputFilePath = Path.ChangeExtension(eventFilePath, ".txt");
 
-            var queue = new System.Collections.Generic.List<Imp.EventLog.LogEntry>();
+            var entries = new System.Collections.Generic.List<Imp.EventLog.LogEntry>();
             var parser = new EventParser();
             using (var reader = new EventLogReader(eventFilePath, PathType.FilePath))
             {
@@ -40,22 +40,21 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Service
 
                     // The first byte-array property is taken as the payload; a record with none
                     // gets an empty array, which the parser later drops as too short.
-                    var bytesPay = (byte[])(eventRecord.Properties.FirstOrDefault(prop => prop.Value is byte[])?.Value ??
-                                            Array.Empty<byte>());
+                    var payload = (byte[])(eventRecord.Properties.FirstOrDefault(prop => prop.Value is byte[])?.Value ??
+                                           Array.Empty<byte>());
 
-                    var log = new Imp.EventLog.LogEntry(
+                    entries.Add(new Imp.EventLog.LogEntry(
                         eventRecord.ProviderName,
                         eventRecord.Id,
-                        bytesPay,
+                        payload,
                         eventRecord.TimeCreated.Value
-                    );
-                    queue.Add(log);
+                    ));
                     eventRecord = reader.ReadEvent();
                 }
             }
 
             // No matching records means no output file is created and the caller gets null.
-            if (!queue.Any())
+            if (!entries.Any())
             {
                 return null;
             }
@@ -63,7 +62,7 @@ namespace EventViewer.Core.Imp.Parser.WiFi.Service
             // FileMode.Create overwrites an earlier report for the same log.
             using (var fs = new FileStream(outputFilePath, FileMode.Create))
             {
-                parser.Parse(queue, new[] { new TableLogger(fs) });
+                parser.Parse(entries, new[] { new TableLogger(fs) });
                 return new FileInfo(outputFilePath);
             }
         }
