@@ -326,8 +326,7 @@ namespace iBtERVerify
 
         internal static string GetAssemblyFileVersion()
         {
-            string version = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
-            return version;
+            return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
         }
         internal static bool IsUserAdministrator()
         {
@@ -381,7 +380,6 @@ namespace iBtERVerify
         internal static void RegisterBTNotification()
         {
             CM_NOTIFY_FILTER filter = new CM_NOTIFY_FILTER();
-            NotifyCallback callback = btCallback;
             HCMNOTIFICATION hNotification = new HCMNOTIFICATION();
             uint ret = 0;
             Utils.Log("Registering device notification");
@@ -390,7 +388,7 @@ namespace iBtERVerify
             filter.cbSize = (uint)Marshal.SizeOf(filter);
             filter.FilterType = CM_NOTIFY_FILTER_TYPE.CM_NOTIFY_FILTER_TYPE_DEVICEINTERFACE;
             filter.vals.ClassGuid = new Guid("{0850302A-B344-4fda-9BE9-90576B8D46F0}");
-            ret = CM_Register_Notification(ref filter, IntPtr.Zero, callback, out hNotification);
+            ret = CM_Register_Notification(ref filter, IntPtr.Zero, btCallback, out hNotification);
             if (ret == 0)
             {
                 Utils.Log("Register device notification successfully done");
