@@ -47,6 +47,6 @@ namespace WiFi.Core.Api.Oids.Data
         /// <param name="headerSize"></param>
         /// <param name="unPackedData"></param>
         /// <remarks>Can be used to remove TLV</remarks>
-        void RemoveHeder(byte[] packedData, int headerSize,  out TUnpackedData unPackedData);
+        void RemoveHeader(byte[] packedData, int headerSize,  out TUnpackedData unPackedData);
     }
 }

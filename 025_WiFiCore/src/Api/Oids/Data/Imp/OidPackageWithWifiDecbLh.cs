@@ -63,11 +63,11 @@ namespace WiFi.Core.Api.Oids.Data.Imp
                     $"OidPackageWithWifiDecbLh::UnPackData Data Length {packedData.Length} < header size {WifiDecbLhOidPacket.HeaderSize}");
             }
 
-            RemoveHeder(packedData, WifiDecbLhOidPacket.HeaderSize, out unPackedData);
+            RemoveHeader(packedData, WifiDecbLhOidPacket.HeaderSize, out unPackedData);
         }
 
         /// <inheritdoc />
-        public void RemoveHeder(byte[] packedData, int headerSize, out byte[] unPackedData)
+        public void RemoveHeader(byte[] packedData, int headerSize, out byte[] unPackedData)
         {
             unPackedData = null;
             var length = packedData.Length - headerSize;

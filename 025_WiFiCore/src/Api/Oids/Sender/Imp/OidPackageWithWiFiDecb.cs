@@ -122,7 +122,7 @@ namespace WiFi.Core.Api.Oids.Sender.Imp
             {
                 unPackedRawData = null;
 
-                // A reply shorter than the header is an error here, while RemoveHeder alone would
+                // A reply shorter than the header is an error here, while RemoveHeader alone would
                 // return null for it.
                 if (packedData.Length - WifiDecbOidPacket.HeaderSize < 0)
                 {
@@ -130,7 +130,7 @@ namespace WiFi.Core.Api.Oids.Sender.Imp
                         $"Unpacked Data Length {packedData.Length} - header size {WifiDecbOidPacket.HeaderSize} < 0");
                 }
 
-                RemoveHeder(packedData, WifiDecbOidPacket.HeaderSize, out unPackedRawData);
+                RemoveHeader(packedData, WifiDecbOidPacket.HeaderSize, out unPackedRawData);
             }
             catch (Exception ex)
             {
@@ -139,7 +139,7 @@ namespace WiFi.Core.Api.Oids.Sender.Imp
         }
 
         /// <inheritdoc />
-        public void RemoveHeder(byte[] packedData, int headerSize, out byte[] unPackedData)
+        public void RemoveHeader(byte[] packedData, int headerSize, out byte[] unPackedData)
         {
             if (packedData == null)
             {
