@@ -21,7 +21,7 @@ namespace WiFi.Core.Api.Serialization.Imp
         /// Maps each element type to the function that writes it; SerializeArray uses this to
         /// convert array elements.
         /// </summary>
-        private ConcurrentDictionary<Type, Func<ValueType, byte[]>> m_FuncList; 
+        private ConcurrentDictionary<Type, Func<ValueType, byte[]>> m_ToBytesByType; 
         protected ConcurrentDictionary<string,Func<PropertyInfo, T, IEnumerable<byte>>> PrimitiveFuncs;
         /// <summary>
         /// The string keys here must match the keys in PrimitiveFuncs. "String", "Double" and
@@ -34,7 +34,7 @@ namespace WiFi.Core.Api.Serialization.Imp
 
         public PropertySerializer()
         {
-            InitFunctionsList();
+            InitToBytesByType();
             InitPrimitiveFunctions();
             InitPrimitivesKeyDictionary();
             InitTypeKeyDictionary();
@@ -88,9 +88,9 @@ namespace WiFi.Core.Api.Serialization.Imp
                 }
             }
         }
-        private void InitFunctionsList()
+        private void InitToBytesByType()
         {
-            m_FuncList = new ConcurrentDictionary<Type, Func<ValueType, byte[]>>(new List<KeyValuePair<Type, Func<ValueType, byte[]>>>()
+            m_ToBytesByType = new ConcurrentDictionary<Type, Func<ValueType, byte[]>>(new List<KeyValuePair<Type, Func<ValueType, byte[]>>>()
             {
                 new KeyValuePair<Type, Func<ValueType, byte[]>>(typeof(int), b => BitConverter.GetBytes((int)b)),
                 new KeyValuePair<Type, Func<ValueType, byte[]>>(typeof(uint), b => BitConverter.GetBytes((uint)b)),
@@ -314,9 +314,9 @@ namespace WiFi.Core.Api.Serialization.Imp
             var values = new List<byte>();
             foreach (var value in array.Cast<ValueType>())
             {
-                // Element types missing from m_FuncList, such as byte or float, are skipped
+                // Element types missing from m_ToBytesByType, such as byte or float, are skipped
                 // silently, so they add no bytes.
-                m_FuncList.TryGetValue(elementType, out var toBytes);
+                m_ToBytesByType.TryGetValue(elementType, out var toBytes);
                 if (toBytes != null)
                     values.AddRange(toBytes.Invoke(value));
             }
@@ -357,8 +357,7 @@ namespace WiFi.Core.Api.Serialization.Imp
             // Byte is special-cased because BitConverter has no byte overload. Every other numeric
             // type binds to the matching GetBytes overload at runtime through dynamic, so a width
             // of 4 for int and 8 for long comes from the runtime type.
-            dynamic dvalue = propertyTypeClass == typeof(byte)? new[] { (byte)value }:BitConverter.GetBytes((dynamic)value);
-            return dvalue;
+            return propertyTypeClass == typeof(byte)? new[] { (byte)value }:BitConverter.GetBytes((dynamic)value);
         }
 
         protected internal virtual int DeSerializeArray(PropertyInfo property, T obj, byte[] bytes, int index)
