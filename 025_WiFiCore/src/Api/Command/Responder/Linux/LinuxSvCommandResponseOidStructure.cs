@@ -41,9 +41,9 @@ namespace WiFi.Core.Api.Command.Responder.Linux
             // The status is set before parsing but after the length check, so a rejected response
             // leaves the status unchanged.
             Status = RespStatus.RespStatusFull;
-            byte[] FlgesArray = new byte[4];
-            Array.Copy(ByteCommandResponse, FlgesArray, 4);
-            LinuxResponseFlag = new LinuxResponseFlags(FlgesArray);
+            byte[] flagsArray = new byte[4];
+            Array.Copy(ByteCommandResponse, flagsArray, 4);
+            LinuxResponseFlag = new LinuxResponseFlags(flagsArray);
             CommandId = ByteCommandResponse[4];
             GroupId = ByteCommandResponse[5];
             Sequence = new byte[2];

@@ -16,12 +16,12 @@ namespace WiFi.Core.Api.Command.Sender.Linux
     {
         const uint SvFlagsResponseRequired = 0x00000002;
         readonly IPropertySerializer<T> m_PropertySerializer;
-        readonly IFileWriter m_Sw;
+        readonly IFileWriter m_FileWriter;
 
         public SendLinuxCommand(IPropertySerializer<T> propertySerializer, IFileWriter streamWriter)
         {
             m_PropertySerializer = propertySerializer;
-            m_Sw = streamWriter;
+            m_FileWriter = streamWriter;
         }
         /// <summary>
         /// The line is the command id as 8 hex digits, the flags as 8, the payload length in bytes
@@ -35,20 +35,19 @@ namespace WiFi.Core.Api.Command.Sender.Linux
 
             if (payloadBytes == null) throw new NullReferenceException("payloadBytes");
 
-            int num=payloadBytes.Length;
+            int payloadLength=payloadBytes.Length;
 
             // Only whole 32-bit words are swapped. A payload whose length is not a multiple of 4
             // makes BitConverter read past the end on its last step and throw, so serializers must
             // pad to 4 bytes.
-            UInt32[] swappedWords = new UInt32[num / 4];
+            UInt32[] swappedWords = new UInt32[payloadLength / 4];
             int j = 0;
 
             
 
-            for (int i = 0; i < num; i += 4)
+            for (int i = 0; i < payloadLength; i += 4)
             {
-                  UInt32 dd= BitConverter.ToUInt32(payloadBytes,i);
-                  swappedWords[j] = SwapBytes(dd);
+                  swappedWords[j] = SwapBytes(BitConverter.ToUInt32(payloadBytes,i));
                 j++;
             }
 
@@ -64,12 +63,12 @@ namespace WiFi.Core.Api.Command.Sender.Linux
             cmdToWrite.Append($"{flags:X8}");
             // X4 allows at most 0xFFFF; a longer payload would print more than 4 digits and shift
             // the fields that follow.
-            cmdToWrite.Append($"{num:X4}");
+            cmdToWrite.Append($"{payloadLength:X4}");
             cmdToWrite.Append(swappedBytes.ToHexStringFlat());
 
             // Flush right after writing so the driver sees the whole command at once.
-            m_Sw.Write(cmdToWrite.ToString());
-            m_Sw.Flush();
+            m_FileWriter.Write(cmdToWrite.ToString());
+            m_FileWriter.Flush();
             return 1;
         }
 
