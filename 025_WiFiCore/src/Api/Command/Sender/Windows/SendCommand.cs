@@ -86,16 +86,16 @@ namespace WiFi.Core.Api.Command.Sender.Windows
             {
                 QueueId = CommandQueueId,
                 CmdId = commandId,
-                CommandLength = 12,
+                CommandLength = WinSvCommandOidStructure.CommandDataLength,
                 Flags = response ? SvFlagsResponseRequired : 0x00
             };
 
             // A new structure's buffer is always replaced with 2560 bytes unless its initializer
             // already provides that size; the fixed size matches the driver's command buffer
             // layout.
-            command.CmdBuf = (command.CmdBuf != null) && (command.CmdBuf.Length == 2560)
+            command.CmdBuf = (command.CmdBuf != null) && (command.CmdBuf.Length == WinSvCommandOidStructure.CmdMaxBuff)
                 ? command.CmdBuf
-                : new byte[2560];
+                : new byte[WinSvCommandOidStructure.CmdMaxBuff];
 
             // Data longer than 2560 bytes is silently truncated, e.g. 3000 bytes sends only the
             // first 2560 and CommandLength 2560.

@@ -29,7 +29,7 @@ namespace WiFi.Core.Api.Command.Sender.Windows
 
         public WinSvCommandOidStructure()
         {
-            CmdBuf = new byte[0xa00];
+            CmdBuf = new byte[CmdMaxBuff];
 
         }
 
@@ -46,8 +46,8 @@ namespace WiFi.Core.Api.Command.Sender.Windows
             CommandLength = CommandDataLength;
             var bufLength = (cmdBufLength <= CmdMaxBuff ? ((cmdBuf.Length <= cmdBufLength) ? cmdBuf.Length : (int)cmdBufLength) : (cmdBuf.Length <= CmdMaxBuff) ? cmdBuf.Length : (int)CmdMaxBuff);
             // The buffer always has the full fixed size; any part not copied stays zero.
-            CmdBuf = new byte[0xa00];
-            Buffer.BlockCopy(cmdBuf, 0, CmdBuf, 0, (int)bufLength);
+            CmdBuf = new byte[CmdMaxBuff];
+            Buffer.BlockCopy(cmdBuf, 0, CmdBuf, 0, bufLength);
         }
     }
 }
