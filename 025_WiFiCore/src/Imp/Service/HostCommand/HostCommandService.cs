@@ -79,7 +79,7 @@ namespace WiFi.Core.Imp.Service.HostCommand
 
             var hostCommandWiFiDriverOid = new WiFiDriverOid<HostCommandResponse>
             {
-                OidId = 0xFF400008u,
+                OidId = HostCommandDataDefs.HostCommandResponseOid,
                 OidData = this.m_HostCommandResponse
             };
 
@@ -159,7 +159,7 @@ namespace WiFi.Core.Imp.Service.HostCommand
 
             return new WiFiDriverOid<HostCommandDataInternal>
             {
-                OidId = 0xFF400007u,
+                OidId = HostCommandDataDefs.HostCommandOid,
                 OidData = commandData
             };
         }

@@ -19,6 +19,6 @@ namespace WiFi.Core.Imp.Service.HostCommand.Data
         /// <summary>
         /// Fixed size, so a payload may be at most 2560 bytes.
         /// </summary>
-        internal byte[] Data { get; } = new byte[2560];
+        internal byte[] Data { get; } = new byte[HostCommandDataDefs.HostCommandMaxBufferSize];
     }
 }

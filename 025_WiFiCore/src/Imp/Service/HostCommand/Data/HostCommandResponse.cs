@@ -9,7 +9,7 @@ namespace WiFi.Core.Imp.Service.HostCommand.Data
 
         internal uint Length { get; set; } = 0;
 
-        internal byte[] Data { get; set; } = new byte[2560];
+        internal byte[] Data { get; set; } = new byte[HostCommandDataDefs.HostCommandMaxBufferSize];
 
         internal uint QueueId { get; set; } = 9u;
     }
