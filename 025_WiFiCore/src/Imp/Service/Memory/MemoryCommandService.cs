@@ -6,6 +6,7 @@ using WiFi.Core.Api.Service.HostCommand;
 using WiFi.Core.Api.Service.HostCommand.Data;
 using WiFi.Core.Api.Service.Memory;
 using WiFi.Core.Api.Service.Windows.Data;
+using WiFi.Core.Imp.Service.Data.Command;
 using WiFi.Core.Imp.Service.HostCommand;
 using WiFi.Core.Imp.Service.Memory.Data;
 
@@ -111,7 +112,7 @@ namespace WiFi.Core.Imp.Service.Memory
         {
             var cmdContent = new DebugRdWrCmdStructure
             {
-                CmdOperation = 0,
+                CmdOperation = (ushort)MemoryCommandsApiDefines.DebugMemAccessTypeRead,
                 LmacId = imageId,
                 Address = address,
                 Length = size / (sizeof(uint)),
@@ -128,7 +129,7 @@ namespace WiFi.Core.Imp.Service.Memory
                 Header = new HostCommandHeader
                 {
                     CmdId = cmdId,
-                    GroupId = 0xF
+                    GroupId = (byte)DebugHostCommandData.CmdGroupDebugAndTest
                 },
                 Data = cmdContent
             };
@@ -256,7 +257,7 @@ namespace WiFi.Core.Imp.Service.Memory
         {
             var cmdContent = new DebugRdWrCmdStructure
             {
-                CmdOperation = 1,
+                CmdOperation = (ushort)MemoryCommandsApiDefines.DebugMemAccessTypeWrite,
                 LmacId = imageId,
                 Address = address,
                 Data = data.ToArray()
@@ -271,7 +272,7 @@ namespace WiFi.Core.Imp.Service.Memory
                 Header = new HostCommandHeader
                 {
                     CmdId = cmdId,
-                    GroupId = 0xF
+                    GroupId = (byte)DebugHostCommandData.CmdGroupDebugAndTest
                 },
                 Data = cmdContent
             };
