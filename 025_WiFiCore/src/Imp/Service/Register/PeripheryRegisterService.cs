@@ -129,37 +129,37 @@ namespace WiFi.Core.Imp.Service.Register
             };
             var response = SendPeriphHostCommand(debugHwRegisterRdWrCmdStructure);
 
-            var response1 = new WiFiDriverValueTypeDataResponse<uint>();
+            var result = new WiFiDriverValueTypeDataResponse<uint>();
             // A transport failure passes the driver's header through unchanged and leaves the
             // value at its default of zero.
             if (!response.OidResponseHeader.Result)
             {
-                response1.OidResponseHeader = response.OidResponseHeader;
-                return response1;
+                result.OidResponseHeader = response.OidResponseHeader;
+                return result;
             }
 
             // The transport can succeed while the firmware still rejects the access; that case
             // becomes a failed header carrying the firmware status as ErrorCode.
             if ((uint)response.OidResponseData.Status != 0)
             {
-                response1.OidResponseHeader = new WiFiDriverResponseHeader
+                result.OidResponseHeader = new WiFiDriverResponseHeader
                 {
                     ErrorCode = (uint)response.OidResponseData.Status,
                     ErrorMessage = PeriphHostCommandErrorMessagesMap.ContainsKey(response.OidResponseData.Status)
                         ? PeriphHostCommandErrorMessagesMap[response.OidResponseData.Status]
                         : "Unknown failure",
                     Result = false,
-                    ResultSize = (uint)0
+                    ResultSize = 0
                 };
-                return response1;
+                return result;
             }
 
-            response1.OidResponseHeader = response.OidResponseHeader;
+            result.OidResponseHeader = response.OidResponseHeader;
             // Reads the first four bytes of the response; SendPeriphHostCommand sizes the data
             // buffer to exactly one dword.
-            response1.OidResponseData = BitConverter.ToUInt32(response.OidResponseData.Data, 0);
+            result.OidResponseData = BitConverter.ToUInt32(response.OidResponseData.Data, 0);
 
-            return response1;
+            return result;
         }
 
         /// <summary>
@@ -184,35 +184,35 @@ namespace WiFi.Core.Imp.Service.Register
             };
             var response = SendPeriphHostCommand(debugHwRegisterRdWrCmdStructure);
 
-            var response1 = new WiFiDriverValueTypeDataResponse<bool>();
+            var result = new WiFiDriverValueTypeDataResponse<bool>();
             // Same three-way outcome as the read: transport failure, firmware status failure, or
             // success, with OidResponseData true only in the last.
             if (!response.OidResponseHeader.Result)
             {
-                response1.OidResponseHeader = response.OidResponseHeader;
-                response1.OidResponseData = false;
+                result.OidResponseHeader = response.OidResponseHeader;
+                result.OidResponseData = false;
             }
             else if ((uint)response.OidResponseData.Status != 0)
             {
-                response1.OidResponseHeader = new WiFiDriverResponseHeader
+                result.OidResponseHeader = new WiFiDriverResponseHeader
                 {
                     ErrorCode = (uint)response.OidResponseData.Status,
                     ErrorMessage = PeriphHostCommandErrorMessagesMap.ContainsKey(response.OidResponseData.Status)
                         ? PeriphHostCommandErrorMessagesMap[response.OidResponseData.Status]
                         : "Unknown failure",
                     Result = false,
-                    ResultSize = (uint)0
+                    ResultSize = 0
                 };
 
-                response1.OidResponseData = false;
+                result.OidResponseData = false;
             }
             else
             {
-                response1.OidResponseHeader = response.OidResponseHeader;
-                response1.OidResponseData = true;
+                result.OidResponseHeader = response.OidResponseHeader;
+                result.OidResponseData = true;
             }
 
-            return response1;
+            return result;
         }
 
         internal WiFiDriverValueTypeDataResponse<uint> SendReadIndirectOid(WiFiDriverOid<IndirectAccessStruct> indirectAccessOid)
