@@ -47,12 +47,12 @@ namespace WiFi.Core.Imp.Service.Windows.Management.Intel
                     return Guid.Parse(wifiManagementObj["GUID"].ToString());
                 }
 
-                using (ManagementObject wifiManagementObj2 =
+                using (ManagementObject msftNetAdapterObj =
                         GetWiFiManagementObjectFromMsftNetAdapter(IntelWifiManagementObjectFromMsftNetAdapterFilterFunc()))
                 {
-                    if (wifiManagementObj2?["InterfaceGuid"] != null)
+                    if (msftNetAdapterObj?["InterfaceGuid"] != null)
                     {
-                        return Guid.Parse(wifiManagementObj2["InterfaceGuid"].ToString());
+                        return Guid.Parse(msftNetAdapterObj["InterfaceGuid"].ToString());
                     }
                 }
 
@@ -163,15 +163,15 @@ namespace WiFi.Core.Imp.Service.Windows.Management.Intel
                     return int.Parse(wifiManagementObj["Index"].ToString());
                 }
 
-                using (ManagementObject wifiManagementObj2 =
+                using (ManagementObject msftNetAdapterObj =
                         GetWiFiManagementObjectFromMsftNetAdapter(IntelWifiManagementObjectFromMsftNetAdapterFilterFunc())
                        )
                 {
-                    if (wifiManagementObj2 == null)
+                    if (msftNetAdapterObj == null)
                         return int.MinValue;
 
-                    if (wifiManagementObj2["InterfaceGuid"] != null &&
-                        Guid.Parse(wifiManagementObj2["InterfaceGuid"].ToString())
+                    if (msftNetAdapterObj["InterfaceGuid"] != null &&
+                        Guid.Parse(msftNetAdapterObj["InterfaceGuid"].ToString())
                         == wifiGuid)
                     {
                         // The GUID was matched on the MSFT object, but the index is still read
@@ -258,19 +258,19 @@ namespace WiFi.Core.Imp.Service.Windows.Management.Intel
         /// </summary>
         private static ManagementObject GetWiFiConfigurationManagementObject(int? cardIndex = null)
         {
-            using (ManagementObject networkAdapterConfigManagementObject =
+            using (ManagementObject networkAdapterManagementObject =
                     GetWiFiManagementObjectFromNetworkAdapter(
                                                               IntelWifiManagementObjectFromNetworkAdapterFilterFunc())
                    )
             {
                 if (cardIndex == null)
                 {
-                    if (networkAdapterConfigManagementObject == null)
+                    if (networkAdapterManagementObject == null)
                     {
                         return null;
                     }
 
-                    cardIndex = int.Parse(networkAdapterConfigManagementObject["Index"].ToString());
+                    cardIndex = int.Parse(networkAdapterManagementObject["Index"].ToString());
                 }
 
                 using (ManagementObjectSearcher searcher =
