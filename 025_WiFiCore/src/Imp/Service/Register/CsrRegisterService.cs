@@ -22,9 +22,9 @@ namespace WiFi.Core.Imp.Service.Register
         {
             return new CsrRegisterService(new OidService());
         }
-        internal CsrRegisterService(IOidService lazyOidService)
+        internal CsrRegisterService(IOidService oidService)
         {
-            m_OidService = lazyOidService;
+            m_OidService = oidService;
         }
 
         #region Implementation of ICsrRegisterService
@@ -41,9 +41,7 @@ namespace WiFi.Core.Imp.Service.Register
                                               }
                             };
 
-            var response = SendReadDirectOid(driverOid);
-
-            return response;
+            return SendReadDirectOid(driverOid);
         }
 
         public WiFiDriverValueTypeDataResponse<bool> WriteCsrRegister(uint csrRegisterAddress, uint value)
@@ -90,10 +88,8 @@ namespace WiFi.Core.Imp.Service.Register
 
             // The OR only sets bits and can never clear them. For example, reading 0x0F and
             // passing 0xF0 writes 0xFF.
-            var readModifyWriteResponse = WriteCsrRegister(csrRegisterAddress,
-                                                           readResponse.OidResponseData | value);
-
-            return readModifyWriteResponse;
+            return WriteCsrRegister(csrRegisterAddress,
+                                    readResponse.OidResponseData | value);
         }
 
         #endregion

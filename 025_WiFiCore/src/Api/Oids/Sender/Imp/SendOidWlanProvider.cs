@@ -42,8 +42,7 @@ namespace WiFi.Core.Api.Oids.Sender.Imp
         public void SendSetOid(uint oidId, byte[] dataToSend, out int status)
         {
             m_PackOid.PackOid(oidId, dataToSend, out var data);
-            var dataSize = data.Length;
-            status  =m_OidSender.SendOid(data, dataSize, out _, out _);
+            status  =m_OidSender.SendOid(data, data.Length, out _, out _);
         }
     }
 }

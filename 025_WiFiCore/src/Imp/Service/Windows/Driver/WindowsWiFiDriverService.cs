@@ -116,9 +116,8 @@ namespace WiFi.Core.Imp.Service.Windows.Driver
         public object QueryDriverRegValue(string name)
         {
             int    currentDriverIndex = _wmiWifiManagementService.FindWifiDeviceIndex(GetCurrentDriverIdIgnoreWiFiDriverDisabledException());
-            object driverVersionObj  = _registryService.GetRegKey(currentDriverIndex,
-                                                                  name);
-            return driverVersionObj;
+            return _registryService.GetRegKey(currentDriverIndex,
+                                              name);
         }
 
         public string GetCurrentDriverSysFileName()
@@ -127,16 +126,12 @@ namespace WiFi.Core.Imp.Service.Windows.Driver
 
             // Path.GetFileName returns null for a null path, so a missing adapter yields null
             // here.
-            string driverFileName = Path.GetFileName(filePath);
-
-            return driverFileName;
+            return Path.GetFileName(filePath);
         }
 
         public string GetCurrentDriverSysFilePath()
         {
-            string driverFilePath = _wmiWifiManagementService.GetWiFiDriverSysFilePath();
-
-            return driverFilePath;
+            return _wmiWifiManagementService.GetWiFiDriverSysFilePath();
         }
 
         /// <summary>
@@ -191,9 +186,7 @@ namespace WiFi.Core.Imp.Service.Windows.Driver
         public WiFiDriverValueTypeDataResponse<TResponseType> SendQueryOid<TResponseType, TOidType>(WiFiDriverOid<TOidType> oidData)
                 where TResponseType : struct where TOidType : class
         {
-            WiFiDriverValueTypeDataResponse<TResponseType> response = _oidService.SendQueryOid<TResponseType, TOidType>(oidData);
-
-            return response;
+            return _oidService.SendQueryOid<TResponseType, TOidType>(oidData);
         }
 
         /// <summary>
@@ -207,9 +200,7 @@ namespace WiFi.Core.Imp.Service.Windows.Driver
                                                                                                   TResponseType           responseTypeObj)
                 where TResponseType : class where TOidType : class
         {
-            var response = _oidService.SendQueryOid<TResponseType, TOidType>(oidData, responseTypeObj);
-
-            return response;
+            return _oidService.SendQueryOid<TResponseType, TOidType>(oidData, responseTypeObj);
         }
 
         /// <summary>
@@ -221,24 +212,18 @@ namespace WiFi.Core.Imp.Service.Windows.Driver
         public WiFiDriverValueTypeDataResponse<TResponseType> SendSetOid<TResponseType, TOidType>(WiFiDriverOid<TOidType> oidData)
                 where TResponseType : struct where TOidType : class
         {
-            var response = _oidService.SendSetOid<TResponseType, TOidType>(oidData);
-
-            return response;
+            return _oidService.SendSetOid<TResponseType, TOidType>(oidData);
         }
 
         public WiFiDriverRefTypeDataResponse<TResponseType> SendMethodOid<TResponseType, TOidType>(WiFiDriverOid<TOidType> oidData, TResponseType responseTypeObj) where TResponseType : class where TOidType : class
         {
-            WiFiDriverRefTypeDataResponse<TResponseType> dataResponse = _oidService.SendMethodOid<TResponseType, TOidType>(oidData, responseTypeObj);
-
-            return dataResponse;
+            return _oidService.SendMethodOid<TResponseType, TOidType>(oidData, responseTypeObj);
         }
 
         public bool SetRegKey(string regKeyName, uint regKeyValue)
         {
             int    currentDriverIndex = _wmiWifiManagementService.FindWifiDeviceIndex(GetCurrentDriverIdIgnoreWiFiDriverDisabledException());
-            bool status = _registryService.SetRegKey(currentDriverIndex, regKeyName, regKeyValue);
-
-            return status;
+            return _registryService.SetRegKey(currentDriverIndex, regKeyName, regKeyValue);
         }
 
         #endregion
