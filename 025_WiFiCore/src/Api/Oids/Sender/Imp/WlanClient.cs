@@ -1125,25 +1125,23 @@ namespace WiFi.Core.Api.Oids.Sender.Imp
         /// </summary>
         public void WlanIhvControl(Guid clientsGuid, ref byte[] bufferToSend, int bufferSize, ref byte[] outBuffer, int outBufferSize, ref int actualOutSize, ref int result)
         {
-            var pnt = Marshal.AllocHGlobal(bufferSize);
-            var outPnt = Marshal.AllocHGlobal(outBufferSize);
+            var inPtr = Marshal.AllocHGlobal(bufferSize);
+            var outPtr = Marshal.AllocHGlobal(outBufferSize);
 
             var sizeOut = new IntPtr(actualOutSize);
             var outBuff = new byte[outBufferSize];
 
-            var inSize = bufferSize;
-            var outSize = outBufferSize;
-            Marshal.Copy(bufferToSend, 0, pnt, bufferSize);
+            Marshal.Copy(bufferToSend, 0, inPtr, bufferSize);
 
             result = PInvokeWlanWrapper.WlanIhvControl(m_ClientHandle, clientsGuid,
-                        NativeWifiIhvControlType.EWlanIhvControlTypeDriver, inSize, pnt, outSize, outPnt, out sizeOut);
+                        NativeWifiIhvControlType.EWlanIhvControlTypeDriver, bufferSize, inPtr, outBufferSize, outPtr, out sizeOut);
 
-            Marshal.Copy(pnt, bufferToSend, 0, bufferSize);
-            Marshal.Copy(outPnt, outBuff, 0, outBufferSize);
+            Marshal.Copy(inPtr, bufferToSend, 0, bufferSize);
+            Marshal.Copy(outPtr, outBuff, 0, outBufferSize);
             outBuffer = outBuff;
             actualOutSize = sizeOut.ToInt32();
-            Marshal.FreeHGlobal(pnt);
-            Marshal.FreeHGlobal(outPnt);
+            Marshal.FreeHGlobal(inPtr);
+            Marshal.FreeHGlobal(outPtr);
         }
 
         /// <summary>
