@@ -20,7 +20,7 @@ namespace XvtCommandsDotNetWrapper
         /// T must match the native return type exactly, because the result is unboxed with a plain
         /// cast. When T is string, the native method must return an IntPtr to zero-terminated text.
         /// </summary>
-        public static T CallMethodWithExceptionMsgWrapper<T>(object callingObject, string methodInfo, List<Object> methodParams = null)
+        public static T CallMethodWithExceptionMsgWrapper<T>(object callingObject, string methodName, List<Object> methodParams = null)
         {
             string exMsg = string.Empty;
             // The native call reports failure only by invoking this callback. Any non-empty
@@ -32,7 +32,7 @@ namespace XvtCommandsDotNetWrapper
             // The lookup finds public static methods as well, so the DllImport declarations
             // resolve through the instance. Passing a name that matches no method throws
             // InvalidOperationException at run time.
-            var method = callingObject.GetType().GetMethod(methodInfo) ?? throw new InvalidOperationException();
+            var method = callingObject.GetType().GetMethod(methodName) ?? throw new InvalidOperationException();
             if (methodParams == null)
             {
                 methodParams = new List<object>();
@@ -65,14 +65,14 @@ namespace XvtCommandsDotNetWrapper
         /// Same as the generic overload, but the return value is ignored and never checked for
         /// null.
         /// </summary>
-        public static void CallMethodWithExceptionMsgWrapper(object callingObject, string methodInfo, List<Object> methodParams = null)
+        public static void CallMethodWithExceptionMsgWrapper(object callingObject, string methodName, List<Object> methodParams = null)
         {
             string exMsg = string.Empty;
             CommandExceptionMsgDelegate func = delegate (string msg)
             {
                 exMsg = msg;
             };
-            var method = callingObject.GetType().GetMethod(methodInfo) ?? throw new InvalidOperationException();
+            var method = callingObject.GetType().GetMethod(methodName) ?? throw new InvalidOperationException();
             if (methodParams == null)
             {
                 methodParams = new List<object>();
