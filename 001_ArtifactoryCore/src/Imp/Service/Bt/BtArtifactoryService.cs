@@ -213,9 +213,9 @@ internal class BtArtifactoryService : IBtArtifactoryService
             lock (zipFile)
             {
                 using var zipByteStreamReader = zipFile.GetInputStream(zipEntry);
-                using var outFileReader = File.Create(Path.Combine(downLoadDir.FullName, Path.GetFileName(zipEntry.Name)));
+                using var outFileStream = File.Create(Path.Combine(downLoadDir.FullName, Path.GetFileName(zipEntry.Name)));
 
-                zipByteStreamReader.CopyTo(outFileReader);
+                zipByteStreamReader.CopyTo(outFileStream);
             }
         });
         // The zip is deleted afterwards, so on success the folder holds only the extracted trace
@@ -250,11 +250,11 @@ internal class BtArtifactoryService : IBtArtifactoryService
         Parallel.ForEach(buildPaths.ToList(), url =>
         {
             var fullFileName = Path.GetFileName(url.Uri);
-            var fileStream = Path.Combine(downLoadDir, fullFileName).AlignFilePathToLongPath();
+            var filePath = Path.Combine(downLoadDir, fullFileName).AlignFilePathToLongPath();
             // Each parallel body blocks on the async call; one failure surfaces as an
             // AggregateException, which DownLoadArtifacts catches.
             using var inStream = httpClient.GetStreamAsync(new Uri(url.Uri)).GetAwaiter().GetResult();
-            using var fileWriter = File.Create(fileStream);
+            using var fileWriter = File.Create(filePath);
             inStream.CopyTo(fileWriter);
         });
 

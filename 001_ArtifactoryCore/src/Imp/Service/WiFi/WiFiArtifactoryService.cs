@@ -102,9 +102,9 @@ namespace Artifactory.Core.Imp.Service.WiFi
 
             // The hash is lower-cased and wrapped in wildcards, so any FW_SHA1 property containing
             // it matches, including a shorter prefix.
-            var requestFormat = string.Format(BuildRequestFormat, attribute.Url, attribute.ApiPrefix, artifactoryDownLoadData.BuildSha1.ToLower(), attribute.Repository);
+            var findRequest = string.Format(BuildRequestFormat, attribute.Url, attribute.ApiPrefix, artifactoryDownLoadData.BuildSha1.ToLower(), attribute.Repository);
 
-            return m_BuildFinder.GetBuildArtifactsPaths(attribute, requestFormat, artifactoryDownLoadData.HwToken);
+            return m_BuildFinder.GetBuildArtifactsPaths(attribute, findRequest, artifactoryDownLoadData.HwToken);
         }
 
         /// <summary>
