@@ -73,14 +73,14 @@ namespace DebugData.Parser.Service
             IArtifactoryServiceFactory   artifactoryServiceFactory,
             IWiFiInfoService wiFiInfoService,
             IPrinerelFileSystemService prinerelFileSystemService, 
-            bool forceInt = false)
+            bool forceInit = false)
         {
             lock (InitSyncObj)
             {
                 // The paths and the cache are static and shared by every instance, so only the
-                // first instance loads them from disk. forceInt makes this instance reload them,
+                // first instance loads them from disk. forceInit makes this instance reload them,
                 // replacing whatever earlier instances loaded.
-                if (forceInt || (ParsingServiceDbFilePath == null && ArtifactsDestinationFolderPath == null))
+                if (forceInit || (ParsingServiceDbFilePath == null && ArtifactsDestinationFolderPath == null))
                     InitData(prinerelFileSystemService);
             }
 
