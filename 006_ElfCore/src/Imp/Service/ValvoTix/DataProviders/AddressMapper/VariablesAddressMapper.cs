@@ -10,11 +10,11 @@ namespace Elf.Core.Imp.Service.ValvoTix.DataProviders.AddressMapper
         /// 0x200 and physical start 0x80000 give an offset of 0x7F000 for an address inside the
         /// range. The caller adds that offset to the address.
         /// </summary>
-        public bool TryMapAddress(ISymbolTableSection symbolTableSection, string startAddress, string size, string physicalStartAddress, uint variableAddress, out uint offset)
+        public bool TryMapAddress(ISymbolTableSection symbolTableSection, string startSymbolName, string sizeSymbolName, string physicalStartSymbolName, uint variableAddress, out uint offset)
         {
             offset = 0;
-            var startSymbol = symbolTableSection.GetVariable(startAddress);
-            var sizeSymbol = symbolTableSection.GetVariable(size);
+            var startSymbol = symbolTableSection.GetVariable(startSymbolName);
+            var sizeSymbol = symbolTableSection.GetVariable(sizeSymbolName);
 
             if (startSymbol == null || sizeSymbol == null)
             {
@@ -25,7 +25,7 @@ namespace Elf.Core.Imp.Service.ValvoTix.DataProviders.AddressMapper
 
             uint startPhysicalAddress = startSymbol.Address;
             uint endPhysicalAddress = startPhysicalAddress + sizeSymbol.Address - 1;
-            var physicalStartSymbol = symbolTableSection.GetVariable(physicalStartAddress);
+            var physicalStartSymbol = symbolTableSection.GetVariable(physicalStartSymbolName);
             if (physicalStartSymbol == null)
             {
                 return false;
