@@ -21,9 +21,7 @@ namespace Elf.Core.Extensions.Sections.Strings
             var serializer = new SerializerBuilder()
                 .Build();
 
-            var yaml = serializer.Serialize(translationsDictionary);
-
-            return yaml;
+            return serializer.Serialize(translationsDictionary);
         }
 
         public static string ToYamlString(this IStringsSection stringsSection, string name)
@@ -43,9 +41,7 @@ namespace Elf.Core.Extensions.Sections.Strings
                 {name, translationsDictionary}
             };
 
-            var yaml = serializer.Serialize(translationWithNameDictionary);
-
-            return yaml;
+            return serializer.Serialize(translationWithNameDictionary);
         }
     }
 }

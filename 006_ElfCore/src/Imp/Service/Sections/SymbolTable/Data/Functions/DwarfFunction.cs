@@ -48,8 +48,7 @@ namespace Elf.Core.Imp.Service.Sections.SymbolTable.Data.Functions
         {
             if (!(function is DwarfFunction)) return false;
 
-            var castedFunc = (DwarfFunction)function;
-            return Equals(castedFunc);
+            return Equals((DwarfFunction)function);
         }
 
         public override int GetHashCode()
