@@ -22,14 +22,14 @@ namespace Dorvadex.DebugData.Parser.Core.Imp.Parsers.File.WiFi.Container.Dump
         private static readonly string TimeStampPattern = @"yyyy-MM-dd_HH-mm-ss-fff";
 
         private List<Tuple<DateTime, IEnumerable<YoyoFileFormatterContext>>> m_FileFormatterContexts;
-        private readonly FileInfo m_DumpFilePath;
+        private readonly FileInfo m_DumpFile;
         private readonly IYoyoImageParser m_ImageParser;
         private readonly IYoyoDumpImageDetector m_YoyoDumpImageDetector;
 
         internal WiFiDumpFileDataContainer(FileInfo dumpFile, IYoyoImageParser imageParser, 
             IYoyoDumpImageDetector yoyoDumpImageDetector)
         {
-            m_DumpFilePath = dumpFile;
+            m_DumpFile = dumpFile;
             m_ImageParser = imageParser;
             m_YoyoDumpImageDetector = yoyoDumpImageDetector;
         }
@@ -47,7 +47,7 @@ namespace Dorvadex.DebugData.Parser.Core.Imp.Parsers.File.WiFi.Container.Dump
 
                 m_FileFormatterContexts = new List<Tuple<DateTime, IEnumerable<YoyoFileFormatterContext>>>();
 
-                var dumpFilePath = m_DumpFilePath.FullName.AlignFilePathToLongPath();
+                var dumpFilePath = m_DumpFile.FullName.AlignFilePathToLongPath();
                 if (! m_YoyoDumpImageDetector.IsYoyoDumpImage(dumpFilePath))
                 {
                     return Enumerable.Empty<Tuple<DateTime, IEnumerable<YoyoFileFormatterContext>>>();
