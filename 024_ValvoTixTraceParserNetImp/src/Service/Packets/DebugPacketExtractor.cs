@@ -60,19 +60,19 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.Packets
             // subfields per field, each as a contiguous native array.
             for (int it1 = 0; it1 < (int)packetsList.Count; it1++)
             {
-                var packetLists = Marshal.PtrToStructure<DebugPacketListStruct>(packetsList.DebugPacketList + it1 * Marshal.SizeOf(typeof(DebugPacketListStruct)));
+                var packetListStruct = Marshal.PtrToStructure<DebugPacketListStruct>(packetsList.DebugPacketList + it1 * Marshal.SizeOf(typeof(DebugPacketListStruct)));
                 var packets = new DebugPacketList
                 {
-                    Name = packetLists.FileName
+                    Name = packetListStruct.FileName
                 };
                 // The list object is added before it is filled; packets appended later still
                 // appear because the list is shared by reference.
                 debugEvents.Add(packets);
-                var additionalParamsList = new List<IDebugPacket>();
-                packets.Packets = additionalParamsList;
-                for (int it2 = 0; it2 < (int)packetLists.PacketCount; it2++)
+                var filePacketsList = new List<IDebugPacket>();
+                packets.Packets = filePacketsList;
+                for (int it2 = 0; it2 < (int)packetListStruct.PacketCount; it2++)
                 {
-                    var packet = Marshal.PtrToStructure<DebugPacketStruct>(packetLists.Packets + it2 * Marshal.SizeOf(typeof(DebugPacketStruct)));
+                    var packet = Marshal.PtrToStructure<DebugPacketStruct>(packetListStruct.Packets + it2 * Marshal.SizeOf(typeof(DebugPacketStruct)));
                     var debugPacketHeader = new DebugPacketHeader
                     {
                         EventId = packet.Header.EventId,
@@ -89,32 +89,32 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.Packets
                         Header = debugPacketHeader,
                         IsValid = packet.IsValid
                     };
-                    additionalParamsList.Add(debugPacket);
-                    var subFieldsList = new List<IDebugPacketField>();
-                    debugPacket.Fields = subFieldsList;
+                    filePacketsList.Add(debugPacket);
+                    var fieldsList = new List<IDebugPacketField>();
+                    debugPacket.Fields = fieldsList;
                     // A count of zero leaves an empty Fields list rather than null.
                     for (int it3 = 0; it3 < (int)packet.FieldCount; it3++)
                     {
-                        var subFieldStruct = Marshal.PtrToStructure<DebugPacketFieldStruct>(packet.Fields + it3 * Marshal.SizeOf(typeof(DebugPacketFieldStruct)));
+                        var fieldStruct = Marshal.PtrToStructure<DebugPacketFieldStruct>(packet.Fields + it3 * Marshal.SizeOf(typeof(DebugPacketFieldStruct)));
                         var debugPacketField = new DebugPacketField
                         {
-                            Name = subFieldStruct.Name,
-                            Value = subFieldStruct.Value,
-                            IsValid = subFieldStruct.IsValid
+                            Name = fieldStruct.Name,
+                            Value = fieldStruct.Value,
+                            IsValid = fieldStruct.IsValid
                         };
-                        subFieldsList.Add(debugPacketField);
+                        fieldsList.Add(debugPacketField);
                         var subFieldList = new List<IDebugPacketSubField>();
                         debugPacketField.SubFields = subFieldList;
                         // A count of zero leaves an empty SubFields list rather than null.
-                        for (int it4 = 0; it4 < (int)subFieldStruct.SubFieldCount; it4++)
+                        for (int it4 = 0; it4 < (int)fieldStruct.SubFieldCount; it4++)
                         {
-                            var fieldStruct = Marshal.PtrToStructure<DebugPacketSubFieldStruct>(subFieldStruct.SubFields + it4 * Marshal.SizeOf(typeof(DebugPacketSubFieldStruct)));
+                            var subFieldStruct = Marshal.PtrToStructure<DebugPacketSubFieldStruct>(fieldStruct.SubFields + it4 * Marshal.SizeOf(typeof(DebugPacketSubFieldStruct)));
                             var subField = new DebugPacketSubField
                             {
-                                Name = fieldStruct.Name,
-                                Value = fieldStruct.Value,
-                                DisplayValue = fieldStruct.DisplayValue,
-                                DisplayMethod = fieldStruct.DisplayMethod
+                                Name = subFieldStruct.Name,
+                                Value = subFieldStruct.Value,
+                                DisplayValue = subFieldStruct.DisplayValue,
+                                DisplayMethod = subFieldStruct.DisplayMethod
                             };
                             subFieldList.Add(subField);
                         }
