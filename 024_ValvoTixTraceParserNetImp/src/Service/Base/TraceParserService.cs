@@ -33,7 +33,7 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.Base
         protected abstract void DisposePacketsTextContext(PacketsTextContext packetsTextContext);
 
         protected abstract PacketsContext GetDebugPacketsFromYoyo(ParsingContext parsingContext);
-        protected abstract void DisposePacketsContext(PacketsContext packetsTextContext);
+        protected abstract void DisposePacketsContext(PacketsContext packetsContext);
 
         internal TraceParserService() : this(new DebugPacketExtractor(), new ParsingContextProvider(), UpCli.CreateNew())
         {

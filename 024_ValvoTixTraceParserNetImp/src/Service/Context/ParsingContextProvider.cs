@@ -26,8 +26,7 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.Context
                 ByteArraySize = (ulong) yoyoData.Length,
                 Data = parsingContextData.opaqueDataMemoryPtr
             };
-            var parserOpaqueDataSize = Marshal.SizeOf(byteArray);
-            var parserOpaqueData = Marshal.AllocHGlobal(parserOpaqueDataSize);
+            var parserOpaqueData = Marshal.AllocHGlobal(Marshal.SizeOf(byteArray));
             // Two separate allocations result; both must be released through FreeParsingContext.
             Marshal.StructureToPtr(byteArray, parserOpaqueData, true);
             // StringsFilePath and MemoryLayoutFilePath may be null and are passed as null; the dev

@@ -23,7 +23,7 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.Top
         #region DLLImports
 
         [DllImport("ParserService", CallingConvention = CallingConvention.Cdecl)]
-        private extern static PacketsContext GetTopDebugPacketsFromYoyo(ParsingContext wifiParsingContext);
+        private extern static PacketsContext GetTopDebugPacketsFromYoyo(ParsingContext topParsingContext);
 
         [DllImport("ParserService", CallingConvention = CallingConvention.Cdecl)]
         private extern static PacketsTextContext GetTopDebugPacketsTextFromYoyo(ParsingContext topParsingContext);
@@ -36,7 +36,7 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.Top
         /// library.
         /// </summary>
         [DllImport("ParserService", CallingConvention = CallingConvention.Cdecl)]
-        private extern static void DisposeTopTopPacketsContext(PacketsContext packetsTextContext);
+        private extern static void DisposeTopTopPacketsContext(PacketsContext packetsContext);
 
         #endregion
 
@@ -70,6 +70,6 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.Top
 
         protected override void DisposePacketsTextContext(PacketsTextContext packetsTextContext) => DisposeTopPacketsTextContext(packetsTextContext);
         protected override PacketsContext GetDebugPacketsFromYoyo(ParsingContext parsingContext) => GetTopDebugPacketsFromYoyo(parsingContext);
-        protected override void DisposePacketsContext(PacketsContext packetsTextContext) => DisposeTopTopPacketsContext(packetsTextContext);
+        protected override void DisposePacketsContext(PacketsContext packetsContext) => DisposeTopTopPacketsContext(packetsContext);
     }
 }

@@ -48,7 +48,7 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.WiFi
         private extern static void DisposeWifiPacketsTextContext(PacketsTextContext packetsTextContext);
 
         [DllImport("ParserService", CallingConvention = CallingConvention.Cdecl)]
-        private extern static void DisposeWifiPacketsContext(PacketsContext packetsTextContext);
+        private extern static void DisposeWifiPacketsContext(PacketsContext packetsContext);
 
         #endregion
 
@@ -79,6 +79,6 @@ namespace ValvoTix.TraceParser.Net.Imp.Service.WiFi
         protected override PacketsTextContext GetDebugPacketsTextFromYoyoWithOsSystime(ParsingContext parsingContext, float utcOffset) => GetWifiDebugPacketsTextFromYoyoWithOsSystime(parsingContext, utcOffset);       
         protected override void DisposePacketsTextContext(PacketsTextContext packetsTextContext) => DisposeWifiPacketsTextContext(packetsTextContext);
         protected override PacketsContext GetDebugPacketsFromYoyo(ParsingContext parsingContext) => GetWifiDebugPacketsFromYoyo(parsingContext);
-        protected override void DisposePacketsContext(PacketsContext packetsTextContext) => DisposeWifiPacketsContext(packetsTextContext);
+        protected override void DisposePacketsContext(PacketsContext packetsContext) => DisposeWifiPacketsContext(packetsContext);
     }
 }
