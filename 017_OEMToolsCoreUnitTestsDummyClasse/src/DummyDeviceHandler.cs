@@ -136,9 +136,9 @@ namespace OEMToolsCoreUnitTests.DummyClasses
             MethodNames.Enqueue("GetBluetoothFwPatchNumber");
             return string.Empty;
         }
-        public string GetBluetoothDBAddress()
+        public string GetBluetoothBDAddress()
         {
-            MethodNames.Enqueue("GetBluetoothDBAddress");
+            MethodNames.Enqueue("GetBluetoothBDAddress");
             return string.Empty;
         }
     }

@@ -138,7 +138,7 @@ namespace OEMToolsCore.Controllers
                     message.Data.BluetoothFwVersion = mDeviceHandler.GetBluetoothFwVersion();
                     message.Data.BluetoothUscVersion = mDeviceHandler.GetBluetoothUscVersion();
                     message.Data.BluetoothPatchNumber = mDeviceHandler.GetBluetoothFwPatchNumber();
-                    message.Data.BluetoothBDAddress = mDeviceHandler.GetBluetoothDBAddress();
+                    message.Data.BluetoothBDAddress = mDeviceHandler.GetBluetoothBDAddress();
                     mLogger.Info($"Device Bluetooth versions:{Environment.NewLine}Bluetooth FW Version: {message.Data.BluetoothFwVersion}" +
                         $"{Environment.NewLine}Bluetooth USC Version: {message.Data.BluetoothUscVersion}{Environment.NewLine}Bluetooth Patch Number: {message.Data.BluetoothPatchNumber}" +
                         $"{Environment.NewLine}Bluetooth BD Address: {message.Data.BluetoothBDAddress}{Environment.NewLine}");

@@ -65,28 +65,28 @@ namespace OEMToolsCore.Device.Handlers
             // The device id has to be set before the compatibility check and the hardware type
             // query, because both run against it.
             mWifiCommands.SetDeviceId(_dutAddress);
-            var xUsualSkipNeeded = String.Empty;
+            var xUscSkipNeeded = String.Empty;
             try
             {
                 // If SKIP_DRIVER_USC_COMP is "true" (in any case), the compatibility check is
                 // skipped. If the variable is unset, holds any other value or cannot be read, the
                 // check runs.
-                xUsualSkipNeeded = Environment.GetEnvironmentVariable("SKIP_DRIVER_USC_COMP");
+                xUscSkipNeeded = Environment.GetEnvironmentVariable("SKIP_DRIVER_USC_COMP");
             }
             catch(Exception xException)
             {
                 mLogger?.Log(LogLevel.Warning, xException.Message);
             }
-            if (String.IsNullOrEmpty(xUsualSkipNeeded) || !xUsualSkipNeeded.ToLower().Equals("true"))
+            if (String.IsNullOrEmpty(xUscSkipNeeded) || !xUscSkipNeeded.ToLower().Equals("true"))
             {
                 mWifiCommands.CheckDriverUscCompatibility(_dutAddress);
             }
 
-            // The Wi-Fi side is asked for the hardware type first. BTDetected is true when that
+            // The Wi-Fi side is asked for the hardware type first. isWifiDetected is true when that
             // answer is not Unknown, and only then is Bluetooth detection skipped.
             var hwType = GetHwType();
-            var BTDetected = hwType != HwType.Unknown;
-            if (!BTDetected)
+            var isWifiDetected = hwType != HwType.Unknown;
+            if (!isWifiDetected)
             {
                 // A Bluetooth failure is only logged, so the Wi-Fi connection still goes ahead. If
                 // detection throws, hwType stays Unknown.
@@ -106,7 +106,7 @@ namespace OEMToolsCore.Device.Handlers
             // Wi-Fi connection is made.
             mWifiCommands.SetWifiBtCommands((int)hwType);
             mNvmCommands.SetNvmCommands((int)hwType);
-            mNvmCommands.Init((int)hwType, IsBluetoothConnected, BTDetected, string.Empty);
+            mNvmCommands.Init((int)hwType, IsBluetoothConnected, isWifiDetected, string.Empty);
 
             mWifiCommands.ConnectRemoteWifi(_dutAddress,noTxCalibrations, notLoadingFWOperationalImage);
             // This second Bluetooth attempt covers the path where the Wi-Fi side already knew the
@@ -136,7 +136,7 @@ namespace OEMToolsCore.Device.Handlers
         public string GetBluetoothFwVersion() => mBtCommands.GetFwVersion();
         public string GetBluetoothUscVersion() => mBtCommands.GetUscVersion();
         public string GetBluetoothFwPatchNumber() => mBtCommands.GetFwPatchNumber();
-        public string GetBluetoothDBAddress() => mBtCommands.GetBDAddress();
+        public string GetBluetoothBDAddress() => mBtCommands.GetBDAddress();
 
         public void DisableActivePark() => mBtCommands.DisableActivePark();
 

@@ -35,6 +35,6 @@ namespace OEMToolsCore.Device.Handlers
         string GetBluetoothFwVersion();
         string GetBluetoothUscVersion();
         string GetBluetoothFwPatchNumber();
-        string GetBluetoothDBAddress();
+        string GetBluetoothBDAddress();
     }
 }
