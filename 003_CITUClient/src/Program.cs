@@ -79,8 +79,8 @@ internal class Program
         {
             OpenLocalDaemon();
             // The flag is removed in whichever form, long or short, it was given.
-            var toolNamePosition = Math.Max(arguments.IndexOf("--open_local_daemon"), arguments.IndexOf("-o"));
-            arguments.RemoveAt(toolNamePosition);
+            var openLocalDaemonPosition = Math.Max(arguments.IndexOf("--open_local_daemon"), arguments.IndexOf("-o"));
+            arguments.RemoveAt(openLocalDaemonPosition);
         }
         else if (!string.IsNullOrEmpty(cliClientOptions.RemoteDaemon))
         {
