@@ -265,10 +265,10 @@ public class CituController : OemToolsControllerBase<CituOptions>
         }
 
         var flow = new Flow(_deviceHandler, mLogger);
-        var configurations1 =
+        var marginalTestConfiguration =
             new MarginalTestConfiguration(options.NoAutomation, options.ResetConfig, isFullRun,
                 options.MarginalConfidenceLevel);
-        return new MarginalTest(mLogger, flow, configurations1, nicInformation);
+        return new MarginalTest(mLogger, flow, marginalTestConfiguration, nicInformation);
     }
 
     private TestBase GetMpbrTestInstance(CituOptions options)
