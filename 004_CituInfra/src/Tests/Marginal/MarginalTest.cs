@@ -53,14 +53,14 @@ namespace CituInfra.Tests.Marginal
             double currentProgressWithRounding = 0;
             // This is the progress share of one whole parameter; for example, 4 parameters give 25
             // per parameter.
-            double progressker = (100d / marginalParamsList.Count);
+            double progressPerParameter = (100d / marginalParamsList.Count);
             int totalIndexesInAllParameters = 0;
-            foreach (MarginalParams mrmxMarginalParams in marginalParamsList)
+            foreach (MarginalParams marginalParams in marginalParamsList)
             {
                 // Counts the full MinVal..MaxVal range, so the per-index step can be smaller than
-                // the share of the values actually swept. Progress is snapped back to progressker
-                // times the parameter count after each parameter.
-                totalIndexesInAllParameters += mrmxMarginalParams.MaxVal - mrmxMarginalParams.MinVal + 1;
+                // the share of the values actually swept. Progress is snapped back to
+                // progressPerParameter times the parameter count after each parameter.
+                totalIndexesInAllParameters += marginalParams.MaxVal - marginalParams.MinVal + 1;
             }
             double progressPerLoopInIndexes = 0;
             // If every range were empty, the per-index step stays 0 rather than dividing by zero.
@@ -97,7 +97,7 @@ namespace CituInfra.Tests.Marginal
                 // defaults.
                 flowConfigurations.CnvioMarginingMacConfigurations = mTestFlow.GetDefaultMarginingConfigs().Item2.Clone();
 
-                uint numberOfFailures = 0;
+                uint numberOfPasses = 0;
                 double crfToMacTotalPercentageError = 0;
                 double macToCrfTotalPercentageError = 0;
 
@@ -132,7 +132,7 @@ namespace CituInfra.Tests.Marginal
                         // wait between start and stop.
                         flowConfigurations.WaitTimeForCrfStatistics = TimeSpan.FromMilliseconds(200);
                         // formula ::  1 - (1 - Math.Exp(-k)) ^ ((Bus Speed)x(Time Period))
-                        expectedPer = 1 - Math.Pow((1 - Math.Exp(-1 * 12)), (indexTestDuration * busSpeed));
+                        expectedPer = 1 - Math.Pow((1 - Math.Exp(Definitons.MARGINAL_EXPONENT_VALUE)), (indexTestDuration * busSpeed));
 
                         //We put the indexTestDuration in ms and also declare timer to take into account the time of a single iteration that we can subtract from the  remaining time.
                         int remainingIndexTestDuration = (int)indexTestDuration * 1000;
@@ -199,12 +199,12 @@ namespace CituInfra.Tests.Marginal
                         double macToCrfPER = testStatistics[BusType.CNVIO][BusTrafficDirection.MacToCrf][BusTrafficType.Packets].ToCrfPacketStatistics().Per;
                         double crfToMacPER = testStatistics[BusType.CNVIO][BusTrafficDirection.CrfToMac][BusTrafficType.Packets].ToCrfPacketStatistics().Per;
 
-                        // numberOfFailures is raised when neither direction's error rate exceeds
+                        // numberOfPasses is raised when neither direction's error rate exceeds
                         // expectedPer. A higher count means more values stayed within the expected
                         // rate.
                         if (!(macToCrfPER > expectedPer || crfToMacPER > expectedPer))
                         {
-                            numberOfFailures += 1;
+                            numberOfPasses += 1;
                         }
 
                         macToCrfTotalPercentageError += macToCrfPER;
@@ -215,15 +215,15 @@ namespace CituInfra.Tests.Marginal
                 // Grades use the per-parameter thresholds: at least minForExcellent gives
                 // Excellent, at least minForGood gives Good, any count above zero gives Poor, and
                 // zero gives Fail. minForPoor is not consulted here.
-                if ((numberOfFailures) >= minForExcellent)
+                if ((numberOfPasses) >= minForExcellent)
                 {
                     marginalParams.Result = "Excellent";
                 }
-                else if ((numberOfFailures) >= minForGood)
+                else if ((numberOfPasses) >= minForGood)
                 {
                     marginalParams.Result = "Good";
                 }
-                else if (numberOfFailures > 0)
+                else if (numberOfPasses > 0)
                 {
                     marginalParams.Result = "Poor";
                 }
@@ -232,7 +232,7 @@ namespace CituInfra.Tests.Marginal
                     marginalParams.Result = "Fail";
                 }
                 currParameterIndex++;
-                currentProgressWithRounding = progressker * currParameterIndex;
+                currentProgressWithRounding = progressPerParameter * currParameterIndex;
 
                 // Averages are taken over every swept value, including values skipped after failed
                 // retries, which add 0 to the sum.
@@ -242,9 +242,7 @@ namespace CituInfra.Tests.Marginal
                 marginalParams.CrfToMacPer = crfToMacTotalPercentageError;
                 marginalParams.MacToCrfPer = macToCrfTotalPercentageError;
 
-                MarginalTestPercentageMessage marginalTestPercentageMessage = new MarginalTestPercentageMessage(currentProgressWithRounding);
-
-                PushMessages(marginalTestPercentageMessage);
+                PushMessages(new MarginalTestPercentageMessage(currentProgressWithRounding));
             }
 
             SendTableHeadersMessage();
@@ -262,13 +260,13 @@ namespace CituInfra.Tests.Marginal
             switch (((MarginalTestConfiguration)mTestConfiguration).ConfidenceLevel)
             {
                 case ConfidenceLevel.Low:
-                    testDuration = 4;
+                    testDuration = Definitons.MARGINAL_SLEEP_CONFIDENCE_LEVEL_LOW;
                     break;
                 case ConfidenceLevel.Medium:
-                    testDuration = 10;
+                    testDuration = Definitons.MARGINAL_SLEEP_CONFIDENCE_LEVEL_MEDIUM;
                     break;
                 case ConfidenceLevel.High:
-                    testDuration = 60;
+                    testDuration = Definitons.MARGINAL_SLEEP_CONFIDENCE_LEVEL_HIGH;
                     break;
             }
             return testDuration;
@@ -295,31 +293,31 @@ namespace CituInfra.Tests.Marginal
                     switch (((MarginalTestConfiguration)mTestConfiguration).ConfidenceLevel)
                     {
                         case ConfidenceLevel.Low:
-                            indexTestDuration = 4;
+                            indexTestDuration = Definitons.MARGINAL_HRP_CONFIDENCE_LEVEL_LOW;
                             break;
                         case ConfidenceLevel.Medium:
-                            indexTestDuration = 21;
+                            indexTestDuration = Definitons.MARGINAL_HRP_CONFIDENCE_LEVEL_MEDIUM;
                             break;
                         case ConfidenceLevel.High:
-                            indexTestDuration = 300;
+                            indexTestDuration = Definitons.MARGINAL_HRP_CONFIDENCE_LEVEL_HIGH;
                             break;
                     }
-                    busSpeed = 2.5;
+                    busSpeed = Definitons.MARGINAL_HRP_LANE_BIT_RATE;
                     break;
                 default:
                     switch (((MarginalTestConfiguration)mTestConfiguration).ConfidenceLevel)
                     {
                         case ConfidenceLevel.Low:
-                            indexTestDuration = 8;
+                            indexTestDuration = Definitons.MARGINAL_JFP_CONFIDENCE_LEVEL_LOW;
                             break;
                         case ConfidenceLevel.Medium:
-                            indexTestDuration = 41;
+                            indexTestDuration = Definitons.MARGINAL_JFP_CONFIDENCE_LEVEL_MEDIUM;
                             break;
                         case ConfidenceLevel.High:
-                            indexTestDuration = 600;
+                            indexTestDuration = Definitons.MARGINAL_JFP_CONFIDENCE_LEVEL_HIGH;
                             break;
                     }
-                    busSpeed = 1.25;
+                    busSpeed = Definitons.MARGINAL_JFP_LANE_BIT_RATE;
                     break;
             }
         }
