@@ -102,7 +102,7 @@ namespace CituInfra.Tests.Marginal.STEP
             mDeviceHandler.ResetDriver();
 
             // Both directions always run, TxRx first and then RxTx, in that order.
-            List<XvtMarginTestDirectionV1> randomizedDirections =
+            List<XvtMarginTestDirectionV1> directions =
                 [XvtMarginTestDirectionV1.TxRx, XvtMarginTestDirectionV1.RxTx];
 
             // calculate the total number of iterations
@@ -112,14 +112,14 @@ namespace CituInfra.Tests.Marginal.STEP
             // This total is only an estimate, used as the denominator for progress. The real step
             // count depends on the calibration values, so the percentage can pass 100 or stop
             // short of it before the final 100 message.
-            _totalNumberOfIterations = iterationsPerDirection * randomizedDirections.Count;
+            _totalNumberOfIterations = iterationsPerDirection * directions.Count;
             if (_testConfiguration.IsMarginalStepBiDirectional)
                 _configRequest.TxControl.TxSource = XvtMarginTestTxSourceV1.Both;
             // This rewrites the CSV file with only the header row, so any earlier run's data at
             // the same path is lost.
             CreateCsvFileHeaders();
 
-            foreach (var direction in randomizedDirections)
+            foreach (var direction in directions)
             {
                 if (mTestRunningCts.IsCancellationRequested)
                     break;
@@ -147,8 +147,7 @@ namespace CituInfra.Tests.Marginal.STEP
                 SendTableHeadersMessage();
                 // Only steps tagged RxDelaySweep decide the verdict. Steps from the bias and
                 // equalizer sweeps appear in the CSV but cannot make the test fail.
-                var MarginalTestResults = CreateMarginalTestResult(_marginalTestSweepStatsList);
-                PushMessages(new MarginalStepTestMessage(MarginalTestResults));
+                PushMessages(new MarginalStepTestMessage(CreateMarginalTestResult(_marginalTestSweepStatsList)));
             }
 
             if (!_isTestPass)
@@ -248,9 +247,9 @@ namespace CituInfra.Tests.Marginal.STEP
         
         private void SendTestCompletionPercentageMessage()
         {
-            var currentPassedIterationCount = _marginalTestSweepStatsList.Count();
+            var executedIterationCount = _marginalTestSweepStatsList.Count();
             // The numerator counts every executed step, whether it passed or failed.
-            var testCompletionPercentage = (double)currentPassedIterationCount / _totalNumberOfIterations * 100;
+            var testCompletionPercentage = (double)executedIterationCount / _totalNumberOfIterations * 100;
             PushMessages(new MarginalTestPercentageMessage(testCompletionPercentage));
         }
 
@@ -261,12 +260,12 @@ namespace CituInfra.Tests.Marginal.STEP
             // Moves each delay pair down by the smaller of its two calibrated values, so the
             // smaller one starts at 0 while the pair keeps its spacing. Example: delay1 = 4 and
             // delay4 = 6 start at 0 and 2.
-            var delay13MinOffset = Math.Min(initialConfig.RxTdc.TdcDelay1.Value, initialConfig.RxTdc.TdcDelay4.Value) * -1;
+            var delay14MinOffset = Math.Min(initialConfig.RxTdc.TdcDelay1.Value, initialConfig.RxTdc.TdcDelay4.Value) * -1;
             var delay25MinOffset = Math.Min(initialConfig.RxTdc.TdcDelay2.Value, initialConfig.RxTdc.TdcDelay5.Value) * -1;
 
-            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay1, initialConfig.RxTdc.TdcDelay1.Value + delay13MinOffset);
+            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay1, initialConfig.RxTdc.TdcDelay1.Value + delay14MinOffset);
             SetParameter(ref _configRequest.Config.RxTdc.TdcDelay2, initialConfig.RxTdc.TdcDelay2.Value + delay25MinOffset);
-            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay4, initialConfig.RxTdc.TdcDelay4.Value + delay13MinOffset);
+            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay4, initialConfig.RxTdc.TdcDelay4.Value + delay14MinOffset);
             SetParameter(ref _configRequest.Config.RxTdc.TdcDelay5, initialConfig.RxTdc.TdcDelay5.Value + delay25MinOffset);
 
             // First part of the test - sweep delay 3 from 0 up to the calibration value
@@ -328,8 +327,8 @@ namespace CituInfra.Tests.Marginal.STEP
         {
             // Sending the configuration and reading statistics happens here, so the CSV row and
             // the progress update follow every step that is actually measured.
-            var steStatistics = SendConfiguration();
-            var currentTestStats = new SweepStatisticsData(marginType, initialConfig, _configRequest, steStatistics);
+            var stepStatistics = SendConfiguration();
+            var currentTestStats = new SweepStatisticsData(marginType, initialConfig, _configRequest, stepStatistics);
             currentTestStats.WriteCsvDataToFile(mCsvResultsFilePath);
             _marginalTestSweepStatsList.Add(currentTestStats);
             SendTestCompletionPercentageMessage();
@@ -357,13 +356,13 @@ namespace CituInfra.Tests.Marginal.STEP
         {
             // Raises all four delays by the same amount, so the largest of them reaches 15.
             // Example: with a maximum of 8, each is raised by 7.
-            var delay125Offset = MAX_DELAY_CALIBRATION_VALUE - Max(initialConfig.RxTdc.TdcDelay1.Value,
+            var delay1245Offset = MAX_DELAY_CALIBRATION_VALUE - Max(initialConfig.RxTdc.TdcDelay1.Value,
                 initialConfig.RxTdc.TdcDelay2.Value, initialConfig.RxTdc.TdcDelay4.Value, initialConfig.RxTdc.TdcDelay5.Value);
             
-            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay1, initialConfig.RxTdc.TdcDelay1.Value + delay125Offset);
-            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay2, initialConfig.RxTdc.TdcDelay2.Value + delay125Offset);
-            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay4, initialConfig.RxTdc.TdcDelay4.Value + delay125Offset);
-            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay5, initialConfig.RxTdc.TdcDelay5.Value + delay125Offset);
+            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay1, initialConfig.RxTdc.TdcDelay1.Value + delay1245Offset);
+            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay2, initialConfig.RxTdc.TdcDelay2.Value + delay1245Offset);
+            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay4, initialConfig.RxTdc.TdcDelay4.Value + delay1245Offset);
+            SetParameter(ref _configRequest.Config.RxTdc.TdcDelay5, initialConfig.RxTdc.TdcDelay5.Value + delay1245Offset);
 
             // Starts one above calibration, because calibration itself is measured in the other
             // halves. With calibration at 15, nothing runs.

@@ -107,7 +107,7 @@ public readonly struct SweepStatisticsData
 
     public int Verdict { get; }
 
-    public int Verditsum { get; }
+    public int VerdictSum { get; }
 
     public uint ReadHist00Hi { get; }
 
@@ -246,7 +246,7 @@ public readonly struct SweepStatisticsData
         // CSV keeps a fixed column layout.
         PowerState = 0;
         Verdict = 0;
-        Verditsum = 0;
+        VerdictSum = 0;
         // Histogram slots 0 to 7 hold the Hi bins and slots 8 to 15 hold the Lo bins, in the same
         // 00 to 35 order. Reordering them shifts every derived ratio.
         ReadHist00Hi = stats[Direction].Histograms[0];
@@ -311,7 +311,7 @@ public readonly struct SweepStatisticsData
         // offset is inside the window and some bit error was seen. Any other margin type always
         // passes.
         IsPassOrFail = "PASS";
-        if (marginType == "RxDelaySweep" &&
+        if (marginType == MarginalTestStep.RX_DELAY_SWEEP_NAME &&
             TotalDelayOffset is >= -TOTAL_DELAY_MARGIN_PASS_FAIL_CRITERIA and <= TOTAL_DELAY_MARGIN_PASS_FAIL_CRITERIA &&
             Ber > 0)
         {
@@ -370,7 +370,7 @@ public readonly struct SweepStatisticsData
         $"{Ber.ToString(CultureInfo.InvariantCulture)}," +
         $"{PowerState}," +
         $"{Verdict}," +
-        $"{Verditsum}," +
+        $"{VerdictSum}," +
         $"{ReadHist00Hi}," +
         $"{ReadHist05Hi}," +
         $"{ReadHist10Hi}," +
