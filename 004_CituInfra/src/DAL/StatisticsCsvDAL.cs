@@ -28,11 +28,11 @@ namespace CituInfra.DAL
         /// <summary>
         /// The header line is queued here, so it always reaches the file before any statistics row.
         /// </summary>
-        public StatisticsCsvDAL(HwType crfType, MacType macType, IEnumerable<BusType> availablaBusTypes, IDateTimeProvider? dateTimeProvider = null)
+        public StatisticsCsvDAL(HwType crfType, MacType macType, IEnumerable<BusType> availableBusTypes, IDateTimeProvider? dateTimeProvider = null)
         {
             mCrfType = crfType;
             mMacType = macType;
-            mAvailableBusTypes = availablaBusTypes;
+            mAvailableBusTypes = availableBusTypes;
             mDateTimeProvider = dateTimeProvider ?? new DateTimeProvider();
 
             AddHeaderLine();
@@ -116,8 +116,7 @@ namespace CituInfra.DAL
             {
                 line.Append($"{column.GetDescription()},");
             }
-            string lineAsString = line.ToString()[..^1];//[..^1] means the remove the last char
-            mLines.Enqueue(lineAsString);
+            mLines.Enqueue(line.ToString()[..^1]);//[..^1] means the remove the last char
         }
 
         /// <summary>
@@ -287,7 +286,7 @@ namespace CituInfra.DAL
                 [CsvColumn.CnvioRxClockDelay] = conf.RxClockDelay.ToString(),
                 [CsvColumn.CnvioRxDataDelay] = conf.RxDataDelay.ToString(),
                 [CsvColumn.CnvioRxClockCommonLevel] = conf.RxClockCommonLevel.ToString(),
-                [CsvColumn.CnvioRxClockDelayDO] = conf.RxClockDelayD0.ToString(),
+                [CsvColumn.CnvioRxClockDelayD0] = conf.RxClockDelayD0.ToString(),
                 [CsvColumn.CnvioRxClockDelayD1] = conf.RxClockDelayD1.ToString(),
             };
         }

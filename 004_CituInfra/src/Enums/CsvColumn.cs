@@ -70,7 +70,7 @@ public enum CsvColumn
     [Description("CNVio Rx Clock Common Level")]
     CnvioRxClockCommonLevel,
     [Description("CNVio Rx Clock Delay D0")]
-    CnvioRxClockDelayDO,
+    CnvioRxClockDelayD0,
     [Description("CNVio Rx Clock Delay D1")]
     CnvioRxClockDelayD1,
     /// <summary>
