@@ -103,7 +103,7 @@ namespace CituInfra.Tests.Basic
             var flowConfigurations = new FlowConfigurations();
             var crfConfigurations = flowConfigurations.CrfConfigurations;
 
-            crfConfigurations.NumberOfPackets = (uint)NUMBER_OF_PACKETS;
+            crfConfigurations.NumberOfPackets = NUMBER_OF_PACKETS;
             crfConfigurations.DataPattern = DataPattern.Alternate01;
 
             foreach (var bus in mDeviceInformation.AvailableBusTypes)
@@ -119,7 +119,7 @@ namespace CituInfra.Tests.Basic
         /// </summary>
         private XvtCmdMarginTestConfigRequestV1 GetStepFlowConfigurations()
         {
-            var stepConfigurations = new XvtCmdMarginTestConfigRequestV1
+            return new XvtCmdMarginTestConfigRequestV1
             {
                 TxControl = { TxSource = XvtMarginTestTxSourceV1.Lfsr },
                 TimingConfig =
@@ -129,8 +129,6 @@ namespace CituInfra.Tests.Basic
                     PeriodDuration = 100
                 }
             };
-
-            return stepConfigurations;
         }
 
         /// <summary>

@@ -36,8 +36,7 @@ public class LoadTest : StatisticsTest
             NICInformation deviceInformation)
         : base(logger, stepTestFlow, testFlow, testConfigurationBase, deviceInformation, string.Empty)
     {
-        var statisticsRefreshInterval = _testConfiguration.RefreshInterval;
-        mSendStatisticsTimer = new PeriodicTimer(statisticsRefreshInterval);
+        mSendStatisticsTimer = new PeriodicTimer(_testConfiguration.RefreshInterval);
         // The test name in statistics messages depends on the mode. Time mode reports load_time,
         // and every other mode reports load_cont.
         _statisticsTestName = _testConfiguration.TestMode == TestMode.Time
@@ -149,9 +148,7 @@ public class LoadTest : StatisticsTest
             TestMode.Continuous => "Start Load Continuous Test:",
             _ => throw new ArgumentOutOfRangeException()
         };
-        var generateMessage = new GenericStringMessage("message", message);
-        var messages = new IMessage[] { generateMessage };
-        PushMessages(messages);
+        PushMessages(new GenericStringMessage("message", message));
     }
 
     protected override void PushTestCompletedMessage()
@@ -163,9 +160,7 @@ public class LoadTest : StatisticsTest
             TestMode.Packets => "Packet test completed",
             _ => throw new ArgumentOutOfRangeException()
         };
-        var generateMessage = new GenericStringMessage("message", message);
-        var messages = new IMessage[] { generateMessage };
-        PushMessages(messages);
+        PushMessages(new GenericStringMessage("message", message));
     }
 
     private async Task StartSendingStatisticsMessagesAsync()
