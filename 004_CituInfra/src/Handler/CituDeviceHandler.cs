@@ -35,7 +35,7 @@ public class CituDeviceHandler : DeviceHandler, ICituDeviceHandler
     /// <returns>Bus types availabl</returns>
     public IEnumerable<BusType> GetAvailableBusTypes()
     {
-        var availableChipTypes = GetHwType();
+        var chipType = GetHwType();
         // RGI is always listed, and BRI only when the BT command channel is connected; some chip
         // types then remove both.
         var availableBusTypes = new List<BusType>() { BusType.RGI };
@@ -43,7 +43,7 @@ public class CituDeviceHandler : DeviceHandler, ICituDeviceHandler
         {
             availableBusTypes.Add(BusType.BRI);
         }
-        switch (availableChipTypes)
+        switch (chipType)
         {
             case HwType.We_Ge_650:
             case HwType.We_Be_650:

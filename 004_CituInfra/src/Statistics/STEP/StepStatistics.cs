@@ -12,8 +12,8 @@ namespace CituInfra.Statistics.STEP
     {
         private IDictionary<BusTrafficDirectionStep, StepBusTrafficDirectionStatistics> Statistics { get; }
 
-        public StepBusTrafficDirectionStatistics this[BusTrafficDirectionStep busType] =>
-            Statistics[busType];
+        public StepBusTrafficDirectionStatistics this[BusTrafficDirectionStep direction] =>
+            Statistics[direction];
 
         public StepStatistics()
         {
