@@ -125,16 +125,16 @@ namespace BTAnalyzer
             m_ServiceContext.Logger.Debug("AddToAnalyzerEventsDictionary: add eventName=" + eventName +
                 " to Analyzer: " + analyzerFlowInfo.analyzerFlowConfig.AnalyzerName);
 
-            List<AnalyzerFlowInfo> analyzerList_ptr;
-            if (Config.analyzerEvents.TryGetValue(eventName, out analyzerList_ptr))
+            List<AnalyzerFlowInfo> analyzerFlows;
+            if (Config.analyzerEvents.TryGetValue(eventName, out analyzerFlows))
             { //Exist
-                analyzerList_ptr.Add(analyzerFlowInfo);
+                analyzerFlows.Add(analyzerFlowInfo);
             }
             else
             {
-                analyzerList_ptr = new List<AnalyzerFlowInfo>();
-                analyzerList_ptr.Add(analyzerFlowInfo);
-                Config.analyzerEvents.Add(eventName, analyzerList_ptr);
+                analyzerFlows = new List<AnalyzerFlowInfo>();
+                analyzerFlows.Add(analyzerFlowInfo);
+                Config.analyzerEvents.Add(eventName, analyzerFlows);
             }
 
 
@@ -282,27 +282,27 @@ namespace BTAnalyzer
                         GeneralEvent generalEvent = new GeneralEvent(m_ServiceContext);
 
                         //Decode as GroupOrEvent for OR condition in event group, GroupAndEvent for And condition in event group
-                        var ptr = ((JObject)analyzerEvent.Event)["GroupOrEvent"];
+                        var token = ((JObject)analyzerEvent.Event)["GroupOrEvent"];
                         // If both keys are present, GroupOrEvent wins.
-                        if (ptr == null)
-                            ptr = ((JObject)analyzerEvent.Event)["GroupAndEvent"];
+                        if (token == null)
+                            token = ((JObject)analyzerEvent.Event)["GroupAndEvent"];
 
-                        if (ptr == null)
+                        if (token == null)
                         {
                             throw new Exception("InitConfig: Decode btAnalyzer Event in analyzer GroupEvent canb be GroupAndEvent or GroupOrEvent");
                         }
 
 
-                        foreach (var eventType in (JArray)ptr)
+                        foreach (var childEventToken in (JArray)token)
                         {
 
-                            if (eventType["Event"] != null)
+                            if (childEventToken["Event"] != null)
                             {
-                                AddToAnalyzerEventsDictionary((string)eventType["Event"], analyzerFlowInfo);
+                                AddToAnalyzerEventsDictionary((string)childEventToken["Event"], analyzerFlowInfo);
                             }
                             else
                             {
-                                throw new Exception($"InitConfig: Decode btAnalyzer Event in analyzer GroupEvent  {eventType["Event"]}");
+                                throw new Exception($"InitConfig: Decode btAnalyzer Event in analyzer GroupEvent  {childEventToken["Event"]}");
                             }
 
                         }

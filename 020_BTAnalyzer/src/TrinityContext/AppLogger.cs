@@ -37,15 +37,15 @@ namespace TrinityContext
 
         public AppLogger(bool isPRINEREL)
         {	
-			string appName;
+			string logFileName;
 			if (isPRINEREL)
-				appName = string.Format("{0}_{1:MM_dd_yyyy_HH_mm_ss_fff}.log", PRINEREL_APP_LOG_NAME, DateTime.Now);
+				logFileName = string.Format("{0}_{1:MM_dd_yyyy_HH_mm_ss_fff}.log", PRINEREL_APP_LOG_NAME, DateTime.Now);
 			else
-				appName = APP_LOG_NAME;
+				logFileName = APP_LOG_NAME;
 
 			// CreateText truncates any existing file, so in non-PRINEREL mode each run replaces the
 			// previous BTAnalyzer.log.
-			m_streamWriter = File.CreateText(appName);
+			m_streamWriter = File.CreateText(logFileName);
 			this.isPRINEREL = isPRINEREL;
 			m_isRecursiveMode = false;
 		}
