@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading;
 
@@ -98,7 +99,7 @@ namespace BTAnalyzer
       {
         // Event ticks are 100 ns units, so dividing by 10000 gives milliseconds; 25,000,000 ticks
         // is 2500 ms.
-        long elapseTime = (analyzerActionQueueInfo.eventTicks - PreviousAnalyzerActionTick) / 10000; //millisecond
+        long elapseTime = (analyzerActionQueueInfo.eventTicks - PreviousAnalyzerActionTick) / TimeSpan.TicksPerMillisecond; //millisecond
         m_ServiceContext.Logger.Debug(
           string.Format("AnalyzerActionThread: HandleEvent, Tick={0} ElapseTriggerTime={1}, Info:{2}",
           analyzerActionQueueInfo.eventTicks, elapseTime, analyzerActionQueueInfo.ActionInfo));

@@ -274,7 +274,7 @@ namespace BTAnalyzer
                         $"{stateInfoID} -> {newStateInfoID} " +
                         $"Switch state from: {stateInfo} to {newStateInfo}, " +
                         $"Time:{eventDateTime.ToString("MM/dd/yyyy hh:mm:ss.fff tt")} elapsed(msec):{timeElapse}");
-                    prevSequenceID = (int)debugEvent.GetSequenctID();
+                    prevSequenceID = debugEvent.GetSequenctID();
                 }
             }
             else

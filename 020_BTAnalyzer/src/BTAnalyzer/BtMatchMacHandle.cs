@@ -292,8 +292,7 @@ namespace BTAnalyzer
 
             // The field is parsed as a decimal number, not hex, and a non-numeric value throws
             // FormatException to the caller.
-            ulong macAddress = Convert.ToUInt64(strBTAddress);
-            return macAddress;
+            return Convert.ToUInt64(strBTAddress);
         }
         ulong GetMacFromHCIEvent(string eventJsonData, string analyzerName, string eventName)
         {

@@ -49,7 +49,7 @@ namespace BTAnalyzer
 
             try
             {
-                eventName = parseEvent.ParseEventCheck((string)payload.ToString(), ref eventTime, ref eventJsonData, btAnalyzerConfig.Config.overrideFilters, btAnalyzerConfig.Config.realtime);
+                eventName = parseEvent.ParseEventCheck(payload, ref eventTime, ref eventJsonData, btAnalyzerConfig.Config.overrideFilters, btAnalyzerConfig.Config.realtime);
             }
             catch (Exception ex)
             {
