@@ -192,9 +192,7 @@ namespace PRINEREL.HciService.Net.Host
                         List<ProviderConfiguration> providersConfigurationList = new List<ProviderConfiguration>();
 
                         // Only three providers get a fixed event-ID allow-list; every other
-                        // provider enables all of its events. m_msft_wlan_auto_cfg is never
-                        // assigned in the code shown, so it holds Guid.Empty, and the wlan branch
-                        // matches only a configured Guid.Empty provider.
+                        // provider enables all of its events.
                         foreach (KeyValuePair<Guid, ProviderDetails> providersFilter in m_ProvidersFilters)
                         {
                             if (providersFilter.Key.Equals(m_msft_kernel_power))
@@ -829,7 +827,7 @@ namespace PRINEREL.HciService.Net.Host
                     CallTimeOut = TimeSpan.FromSeconds(30)
                 };
 
-                var callResult = actorsService.Call<OperationMessage, OperationMessage>(callData, new OperationMessage());
+                actorsService.Call<OperationMessage, OperationMessage>(callData, new OperationMessage());
             }
             catch (Exception e)
             {
@@ -988,8 +986,8 @@ namespace PRINEREL.HciService.Net.Host
 
                 // Idle gap in 20 s buckets, capped at 14. A 45 s gap lands in bucket 2, and any
                 // gap of 280 s or more lands in bucket 14.
-                Int64 axbis = Math.Min(IDLE_HISTOGRAM_SIZE - 1, (int)(dt / telemetry.idle_resolution));
-                telemetry.idle_histogram[axbis] += 1;
+                Int64 idle_idx = Math.Min(IDLE_HISTOGRAM_SIZE - 1, (int)(dt / telemetry.idle_resolution));
+                telemetry.idle_histogram[idle_idx] += 1;
                 // Once more than a million idle gaps have been counted, the idle histogram and its
                 // count are reset. This keeps the float buckets small enough to go on incrementing
                 // exactly.
