@@ -272,9 +272,7 @@ namespace PRINEREL.PcwService.Net.Service
                     return;
                 }
 
-                // Used only for the count in the log line below.
-                var counters = session.Counters.ToList();
-                _mServiceContext?.Logger.Debug(string.Format("Start listen to {0} counters", counters.Count()), 0);
+                _mServiceContext?.Logger.Debug(string.Format("Start listen to {0} counters", session.Counters.Count), 0);
                 var timerList = new List<System.Timers.Timer>();
                 int counterId = 0;
                 foreach (var counter in session.Counters)

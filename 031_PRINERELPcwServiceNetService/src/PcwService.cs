@@ -97,7 +97,7 @@ namespace PRINEREL.PcwService.Net.Service
                                 i.CategoryName.StartsWith("UDPv6") ||
                                 i.CategoryName.Contains("Secure Mobility Client"))
                      .Select(i => i.CategoryName);
-                    result.Data = names;result.Data = names;
+                    result.Data = names;
                 }
                 catch (Exception ex2)
                 {
@@ -120,8 +120,7 @@ namespace PRINEREL.PcwService.Net.Service
         internal Dictionary<string, CounterInstanceData[]> Instances(string categoryName)
         {
             m_ServiceContext?.Logger.Debug($"Get Instances(\"{categoryName}\")");
-            var result = ProcessPerfCounterCategory(categoryName);
-            return result;
+            return ProcessPerfCounterCategory(categoryName);
         }
 
         [ServiceEndPointUrl("counter")]
@@ -280,8 +279,7 @@ namespace PRINEREL.PcwService.Net.Service
                 }
             }
             m_ServiceContext?.Logger.Debug($"PCW collect Stop Done");
-            var outArr = m_Config.Counters.ToArray();
-            return outArr;
+            return m_Config.Counters.ToArray();
         }
 
         [ServiceEndPointUrl("start_session")]

@@ -25,12 +25,10 @@ namespace PRINEREL.PcwData.Net.Configuration
         /// </summary>
         public bool Equals(CountersConfiguration other)
         {
-            bool result =
+            return
                 this.IsEnabled == other.IsEnabled &&
                 this.SamplingInterval == other.SamplingInterval &&
                 this.Counters.Select(c => c.ToString()).SequenceEqual(other.Counters.Select(c => c.ToString()));
-
-            return result;
         }
     }
 }
