@@ -225,12 +225,12 @@ namespace PRINEREL.WiFiMonitor.Net.Service
             // A zero LastUpdateTimestamp marks a counter that has never taken an update, so the
             // first update always stores its value, even one equal to the stored 0.
             if (m_btCoexSarPowerLimitAntA.LastUpdateTimestamp == 0 || updateData.btCoexSarPowerLimitAntA != m_btCoexSarPowerLimitAntA?.RawValue) {
-                m_btCoexSarPowerLimitAntA.RawValue = (long)updateData.btCoexSarPowerLimitAntA;
+                m_btCoexSarPowerLimitAntA.RawValue = updateData.btCoexSarPowerLimitAntA;
                 m_btCoexSarPowerLimitAntA.LastUpdateTimestamp = updateData.btCoexSarUpdateTimestamp;
                 m_ServiceContext?.Logger.Info($"UPDATED!! btCoexSarPowerLimitAntA: {updateData.btCoexSarPowerLimitAntA}", 0);
             } 
             if (m_btCoexSarPowerLimitAntB.LastUpdateTimestamp == 0 || updateData.btCoexSarPowerLimitAntB != m_btCoexSarPowerLimitAntB?.RawValue){
-                m_btCoexSarPowerLimitAntB.RawValue = (long)updateData.btCoexSarPowerLimitAntB;
+                m_btCoexSarPowerLimitAntB.RawValue = updateData.btCoexSarPowerLimitAntB;
                 m_btCoexSarPowerLimitAntB.LastUpdateTimestamp = updateData.btCoexSarUpdateTimestamp;
                 m_ServiceContext?.Logger.Info($"UPDATED!! btCoexSarPowerLimitAntB: {updateData.btCoexSarPowerLimitAntB}", 0);
             }
@@ -267,7 +267,7 @@ namespace PRINEREL.WiFiMonitor.Net.Service
         {
             // The session name carries the local time down to milliseconds, so each registration
             // gets its own session name.
-            var dataConfig = new RealTimeDataConfiguration
+            return new RealTimeDataConfiguration
             {
                 SessionConfiguration =
                 {
@@ -289,8 +289,6 @@ namespace PRINEREL.WiFiMonitor.Net.Service
                     },
                 }
             };
-
-            return dataConfig;
         }
 
         /// <summary>

@@ -63,17 +63,17 @@ namespace PRINEREL.WiFiMonitor.Net.Service
                 keys.CopyTo(counterNames, 0);
 
                 var counters = id.Values;
-                var totalCounts = new InstanceDataCollection[counters.Count];
-                counters.CopyTo(totalCounts, 0);
+                var counterInstances = new InstanceDataCollection[counters.Count];
+                counters.CopyTo(counterInstances, 0);
 
                 // Both arrays are copied from the same collection, so index i refers to the same
-                // counter in counterNames and totalCounts.
+                // counter in counterNames and counterInstances.
                 for (int i = 0; i < counterNames.Length; i++)
                 {
-                    var counterDataValues = ProcessInstanceDataCollection(totalCounts[i]);
+                    var counterDataValues = ProcessInstanceDataCollection(counterInstances[i]);
                     if (counterDataValues.Length > 0)
                     {
-                        countersCollection[totalCounts[i].CounterName] = counterDataValues;
+                        countersCollection[counterInstances[i].CounterName] = counterDataValues;
                     }
                 }
                 if (countersCollection != null)
@@ -128,14 +128,12 @@ namespace PRINEREL.WiFiMonitor.Net.Service
 
         CounterInstanceData ProcessInstanceDataObject(InstanceData instData)
         {
-            CounterInstanceData pInstData = new CounterInstanceData
+            return new CounterInstanceData
             {
                 RawValue = instData.RawValue,
                 InstanceName = instData.InstanceName,
                 Timestamp = instData.Sample.TimeStamp
             };
-
-            return pInstData;
         }
 
         /// <summary>
@@ -145,8 +143,8 @@ namespace PRINEREL.WiFiMonitor.Net.Service
         CounterInstanceData[] ProcessInstanceDataCollection(InstanceDataCollection idCol)
         {
             var keys = idCol.Keys;
-            var dataValues = new string[keys.Count];
-            keys.CopyTo(dataValues, 0);
+            var instanceNames = new string[keys.Count];
+            keys.CopyTo(instanceNames, 0);
 
             var values = idCol.Values;
             var total_data = new InstanceData[values.Count];
