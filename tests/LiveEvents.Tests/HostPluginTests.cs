@@ -189,7 +189,7 @@ namespace LiveEvents.Tests
                     Telemetry("Encryption_Change", 300), Telemetry("Read_Remote_Version_Complete", 400));
 
                 var logs = Path.Combine(host.Folder, "logs");
-                Assert.True(LiveHost.WaitFor(() => Directory.Exists(logs) && Directory.GetFiles(logs, "dump.json", SearchOption.AllDirectories).Any()),
+                Assert.True(LiveHost.WaitFor(() => Directory.Exists(logs) && Directory.GetFiles(logs, "dump.json", SearchOption.AllDirectories).Any(f => new FileInfo(f).Length > 0)),
                     host.OutputText);
                 var dump = JObject.Parse(File.ReadAllText(Directory.GetFiles(logs, "dump.json", SearchOption.AllDirectories).Single()));
                 var request = JObject.Parse((string)dump["reason"]);
