@@ -16,7 +16,7 @@ namespace PRINEREL.BiosTool.Net.Service
     internal class BiosToolService : IWtfService
     {
         internal static int ERR_CLI_SUCCESS = 0;
-        internal static int ERR_CLI_BAD_CMD_FROMAT = 1;
+        internal static int ERR_CLI_BAD_CMD_FORMAT = 1;
         internal static int ERR_CLI_FILE_ACCESS = 16;
         internal static int ERR_CLI_TEST_FAIL = 17;
         internal static int ERR_CLI_RES_FILE_WRITE = 18;
@@ -68,7 +68,7 @@ namespace PRINEREL.BiosTool.Net.Service
             {
                 Result = true,
                 ErrorCode = ERR_CLI_SUCCESS,
-                Message = string.IsNullOrEmpty(_params.SgomDBFile) ? "SGOM successfully loaded from BIOS" : "SGOM successfully loaded from DB"
+                Message = string.IsNullOrEmpty(_params.SgomDBFile) ? SgomBiosServices.SGOM_LOAD_UEFI_SUCCESS : SgomBiosServices.SGOM_LOAD_DB_SUCCESS
             };
 
             try
@@ -79,15 +79,14 @@ namespace PRINEREL.BiosTool.Net.Service
                 if (returnSgomData.Data.IsValid == false)
                 {
                     returnSgomData.ErrorCode = ERR_CLI_TEST_FAIL;
-                    returnSgomData.Message = "Error! Invalid data. The SGOM allowed to set WGDS Entries from 0 to 8. "
-                                              + "Please make sure that set correctly your UEFI Variable Data";
+                    returnSgomData.Message = SgomBiosServices.SGOM_INVALID_DATA_ERROR;
                 }
             }
             catch (Exception ex)
             {
                 returnSgomData.Result = false;
                 returnSgomData.ErrorCode = ERR_CLI_TEST_FAIL;
-                returnSgomData.Message = string.IsNullOrEmpty(_params.SgomDBFile) ? SgomBiosServices.SGOM_LOAD_UEFI_ERROR: "Error! Unsupported SGOM PRINEREL format file. Pleas compare to the default File";
+                returnSgomData.Message = string.IsNullOrEmpty(_params.SgomDBFile) ? SgomBiosServices.SGOM_LOAD_UEFI_ERROR: SgomBiosServices.SGOM_LOAD_DB_FILE_ERROR;
                 _serviceContext.Logger.Error(ex.Message);
                 _serviceContext.Logger.Error(returnSgomData.Message);
             }
@@ -115,11 +114,11 @@ namespace PRINEREL.BiosTool.Net.Service
             {
                 _serviceContext.Logger.Error($"Error reading UEFI table {_sgomBiosService.SGOM_UEFI_VAR_NAME}.");
                 sgomData.Result = false;
-                sgomData.Message = "BIOS table not exist";
+                sgomData.Message = SgomBiosServices.SGOM_CLI_BIOS_TABLE_NOT_EXISTS_ERROR_MESSAGE;
                 sgomData.ErrorCode = ERR_CLI_TEST_FAIL;
 
                 (int, string) err = string.IsNullOrEmpty(cliParams.SgomDBFile) ? (ERR_CLI_TEST_FAIL, SgomBiosServices.SGOM_LOAD_UEFI_ERROR):
-                                                                                 (ERR_CLI_FILE_ACCESS, "Error! Unsupported SGOM PRINEREL format file. Pleas compare to the default File");
+                                                                                 (ERR_CLI_FILE_ACCESS, SgomBiosServices.SGOM_LOAD_DB_FILE_ERROR);
 
                 sgomData.ErrorCode = err.Item1;
                 sgomData.Message = err.Item2;
@@ -197,17 +196,13 @@ namespace PRINEREL.BiosTool.Net.Service
         internal CliResponse GetTable(CliParams cliParams)
         {
             cliParams.Verbose = "";
-            CliResponse retMessage = GenerateCliReport(cliParams, false);
-
-            return retMessage;
+            return GenerateCliReport(cliParams, false);
         }
 
         [ServiceEndPointUrlAttribute("ValidateTable")]
         internal CliResponse ValidateTable(CliParams cliParams)
         {
-            CliResponse retMessage = GenerateCliReport(cliParams, true);
-
-            return retMessage;
+            return GenerateCliReport(cliParams, true);
         }
 
         private CliResponse GenerateCliReport(CliParams cliParams, bool showValidationInfo)
@@ -217,7 +212,7 @@ namespace PRINEREL.BiosTool.Net.Service
             {
                 _serviceContext.Logger.Error("Error: wrong input file.");
                 retMessage.Message = "Error: wrong input file.";
-                retMessage.ErrorCode = ERR_CLI_BAD_CMD_FROMAT;
+                retMessage.ErrorCode = ERR_CLI_BAD_CMD_FORMAT;
                 return retMessage;
             }
 
