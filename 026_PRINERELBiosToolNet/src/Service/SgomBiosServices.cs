@@ -78,8 +78,7 @@ namespace PRINEREL.BiosTool.Net.Service
             int j = (int)index;
             int first = j / LETTERS.Length;
             int second = j % LETTERS.Length;
-            var countryCode = $"{LETTERS[first]}{LETTERS[second]}";
-            return countryCode;
+            return $"{LETTERS[first]}{LETTERS[second]}";
         }
 
         int ISgomBiosServices.GetCountryCodeIndex(string code)
@@ -94,8 +93,7 @@ namespace PRINEREL.BiosTool.Net.Service
         /// </summary>
         internal static int GetCountryCodeIndex(string code)
         {
-            int index = (LETTERS.IndexOf(code[0]) * LETTERS.Length) + LETTERS.IndexOf(code[1]);
-            return index;
+            return (LETTERS.IndexOf(code[0]) * LETTERS.Length) + LETTERS.IndexOf(code[1]);
         }
 
         /// <summary>
@@ -181,10 +179,10 @@ namespace PRINEREL.BiosTool.Net.Service
                 int bytePosition = (int)Math.Floor(size / 8);
                 // An offset on a byte boundary means the low nibble; otherwise the same byte's
                 // high nibble.
-                bool isNextPostion = size % 8 == 0;
+                bool isLowNibble = size % 8 == 0;
                 var val = field.Type switch
                 {
-                    SGOM_WGDS_TYPE => isNextPostion ? data[bytePosition] & fourBitMask : data[bytePosition] >> 4,
+                    SGOM_WGDS_TYPE => isLowNibble ? data[bytePosition] & fourBitMask : data[bytePosition] >> 4,
                     _ => (int)data[bytePosition]
                 };
                 fields.Add(val);
@@ -203,10 +201,10 @@ namespace PRINEREL.BiosTool.Net.Service
         {
             // The ISO 3166 country list is read from beside the executing assembly.
             string executableLocation = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            var iso3166Countries = System.IO.File.ReadAllText(System.IO.Path.Combine(executableLocation, ISO3166_COUNTRIES_JSON_FILE));
+            var iso3166CountriesJson = System.IO.File.ReadAllText(System.IO.Path.Combine(executableLocation, ISO3166_COUNTRIES_JSON_FILE));
             // A JSON null deserializes to null, so an empty dictionary stands in and every code
             // counts as not a country.
-            var ISO3166Countries = JsonConvert.DeserializeObject<Dictionary<string, string>>(iso3166Countries) ?? new Dictionary<string, string>();
+            var ISO3166Countries = JsonConvert.DeserializeObject<Dictionary<string, string>>(iso3166CountriesJson) ?? new Dictionary<string, string>();
 
             var compareToTableFields = tableDataCompare?.Fields.ToArray();
             var compareMismatch = false;
