@@ -46,7 +46,7 @@ namespace PRINEREL.BiosTool.Net.Service
             // We iterate over the 32 available uint function indices of DSM table
             uint[] bufferData = Enumerable.Repeat(uint.MaxValue, 32).ToArray();
             uint functionSupport = 0;
-            uint funcIdx;
+            uint funcMaskBit;
             try
             {
                 // Function 0 returns a bitmask of the supported functions, where bit n stands for
@@ -63,9 +63,9 @@ namespace PRINEREL.BiosTool.Net.Service
             }
 
             // Function #0 support is reserved for the "indicate function support"
-            funcIdx = 1;
+            funcMaskBit = 1;
             // Bit 0 clear means the mask itself is not valid, so no other function is queried.
-            if ((functionSupport & funcIdx) == 0)
+            if ((functionSupport & funcMaskBit) == 0)
             {
                 // No more functions supported, we are done
                 return bufferData;
@@ -74,10 +74,10 @@ namespace PRINEREL.BiosTool.Net.Service
             for (uint dsmFuncIdx = 1; dsmFuncIdx < 32; dsmFuncIdx++)
             {
                 // Shifts the mask bit so it matches dsmFuncIdx. For example index 3 checks 0x8.
-                funcIdx <<= 1;
+                funcMaskBit <<= 1;
                 uint currFunctionData = uint.MaxValue;
                 // Check if function is supported
-                if ((functionSupport & funcIdx) == 0)
+                if ((functionSupport & funcMaskBit) == 0)
                 {
                     // Function not supported -> no need to call it
                     continue;
