@@ -16,7 +16,7 @@ namespace Prinerel.HostCommandService.Net.SignalAnalyzer.FileProvider
             new SignalAnalyzerFileProvider(workspaceDir);
         private SignalAnalyzerFileProvider(string workspaceDir)
         {
-             _signalDirPath = PathDefs.GetHostCommandsDir(workspaceDir, "Signals");
+             _signalDirPath = PathDefs.GetHostCommandsDir(workspaceDir, PathDefs.SignalsDirectoryName);
         }
 
         public IEnumerable<ISignalsGroup> GetSignalsGroups(string fileName, string dirName)
@@ -47,8 +47,7 @@ namespace Prinerel.HostCommandService.Net.SignalAnalyzer.FileProvider
                 {
                     string jsonString = file.ReadToEnd();
 
-                    IEnumerable<SignalsGroup> data = JsonConvert.DeserializeObject<IEnumerable<SignalsGroup>>(jsonString);
-                    return data;
+                    return JsonConvert.DeserializeObject<IEnumerable<SignalsGroup>>(jsonString);
                 }
             }
             catch (Exception e)

@@ -16,13 +16,13 @@ namespace Prinerel.HostCommandService.Net.SignalAnalyzer.FileTreeProvider
 
         private SignalAnalyzerFileTreeProvider(string workspaceDir)
         {
-            string hostCommandsDir = PathDefs.GetHostCommandsDir(workspaceDir, "Signals");
+            string signalsDirPath = PathDefs.GetHostCommandsDir(workspaceDir, PathDefs.SignalsDirectoryName);
 
             // The folder is checked once, at construction; if it is missing then, GetFileTree
             // always throws, even if the folder appears later.
-            if (Directory.Exists(hostCommandsDir))
+            if (Directory.Exists(signalsDirPath))
             {
-                _signalsDirectoryInfo = new DirectoryInfo(hostCommandsDir);
+                _signalsDirectoryInfo = new DirectoryInfo(signalsDirPath);
             }
         }
         /// <summary>
