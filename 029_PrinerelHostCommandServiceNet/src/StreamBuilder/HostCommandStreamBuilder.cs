@@ -18,8 +18,7 @@ namespace Prinerel.HostCommandService.Net.StreamBuilder
         {
             byte[] bytes = GetBytesFromCommandValues(commandValues);
 
-            string hexStr = bytes.ToHexStringFlat();
-            return hexStr;
+            return bytes.ToHexStringFlat();
         }
 
         public byte[] GetBytesFromCommandValues(CommandValues commandValues)
@@ -43,12 +42,12 @@ namespace Prinerel.HostCommandService.Net.StreamBuilder
                 
                 // BitConverter yields 4 bytes in machine order (little-endian on common hosts), so
                 // a 2-byte field with value 0x1234 writes 34 12.
-                byte[] temp = BitConverter.GetBytes(val.Value);
+                byte[] valueBytes = BitConverter.GetBytes(val.Value);
                 // A field size above 4 bytes, or fields totalling more than the command size,
                 // index past the arrays and throw IndexOutOfRangeException.
                 for (uint i = 0; i < fieldSize; i++)
                 {
-                    byteData[byteIndex + i] = temp[i];
+                    byteData[byteIndex + i] = valueBytes[i];
                 }
                 byteIndex += fieldSize.Value;
             }

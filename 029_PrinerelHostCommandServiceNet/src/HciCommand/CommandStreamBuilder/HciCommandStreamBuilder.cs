@@ -36,7 +36,7 @@ namespace Prinerel.HostCommandService.Net.HciCommand.CommandStreamBuilder
         return null;
       }
 
-      var hostCommandStreambBuilder = HostCommandStreamBuilder.CreateNew();
+      var hostCommandStreamBuilder = HostCommandStreamBuilder.CreateNew();
       // Size is in bits and is truncated to whole bytes, e.g. 20 bits gives 2 bytes.
       uint byteLength = (data.Values.size/8);
 
@@ -47,13 +47,12 @@ namespace Prinerel.HostCommandService.Net.HciCommand.CommandStreamBuilder
         Length = (byte)(byteLength + 2),
         ConfigType = data.ConfigType,
         ConfigLength = (byte)byteLength,
-        ConfigurationBytes = hostCommandStreambBuilder.GetBytesFromCommandValues(data.Values)
+        ConfigurationBytes = hostCommandStreamBuilder.GetBytesFromCommandValues(data.Values)
       }; 
 
       PropertySerializer<HciCommandObject> serializer = new PropertySerializer<HciCommandObject>();
 
-      byte[] resultBytes = serializer.SerializeObjectToByteArray(hciCommandSerializationObject);
-      return resultBytes;
+      return serializer.SerializeObjectToByteArray(hciCommandSerializationObject);
     }
   }
 }
