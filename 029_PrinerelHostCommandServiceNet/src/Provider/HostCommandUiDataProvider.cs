@@ -39,9 +39,7 @@ namespace Prinerel.HostCommandService.Net.Provider
 
         // A JSON null literal leaves the map null; the members below treat that as having no
         // hardware.
-        var hwNamesToFiles = JsonConvert.DeserializeObject<Dictionary<string, string>>(commands, settings);
-
-        m_hwNamesToFiles = hwNamesToFiles;
+        m_hwNamesToFiles = JsonConvert.DeserializeObject<Dictionary<string, string>>(commands, settings);
         // Kept so that group files are resolved relative to whichever directory the list came
         // from, user or default.
         m_filesDirectory = Path.GetDirectoryName(commandFilePath);
@@ -94,7 +92,7 @@ namespace Prinerel.HostCommandService.Net.Provider
       var grp = GetGroups(hwName).FirstOrDefault(grp => grp.GroupId != null && grp.GroupId.ToObject<uint>() == grpId);
       if (grp == null) return cmdIds;
 
-      grp.Commands.ToList().ForEach(cdm => { if (cdm.CmdId != null) cmdIds.Add(cdm.CmdId.ToObject<uint>()); });
+      grp.Commands.ToList().ForEach(cmd => { if (cmd.CmdId != null) cmdIds.Add(cmd.CmdId.ToObject<uint>()); });
 
       return cmdIds;
     }
