@@ -261,12 +261,12 @@ namespace syrelia.AppContext
         /// </summary>
         private async Task<bool> WaitDumpDone()
         {
-            bool flag = true;
+            bool isDumpInProgress = true;
             string command = "actors/get_dump_in_progress";
             int count = 0;
             while (count <= 40)  // check for dump to end, maximum for 40 sec
             {
-                if (!flag)
+                if (!isDumpInProgress)
                     return true;
                 count++;
                 // The one-second pause comes before each poll, including the first.
@@ -276,7 +276,7 @@ namespace syrelia.AppContext
                     break;
                 // message is dynamic here; isDumpInProgress must be present and convertible to
                 // bool.
-                flag = (bool)res.message.isDumpInProgress;
+                isDumpInProgress = (bool)res.message.isDumpInProgress;
             }
             return false;
         }
