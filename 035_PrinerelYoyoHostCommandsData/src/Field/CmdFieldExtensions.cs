@@ -66,11 +66,11 @@ namespace Prinerel.YoyoHostCommands.Data.Field
             }
             // The first case whose key equals the value replaces the dependent field's Layout
             // JSON; a missing key counts as 0.
-            foreach (var depnd in cmdField.DependentField.CmdFieldDependencyInternal.DependencyCasesInternal)
+            foreach (var dependencyCase in cmdField.DependentField.CmdFieldDependencyInternal.DependencyCasesInternal)
             {
-                if (depnd != null && (depnd.Key?.ToObject<uint>() ?? 0) == val)
+                if (dependencyCase != null && (dependencyCase.Key?.ToObject<uint>() ?? 0) == val)
                 {
-                    cmdField.DependentField.Layout = depnd.Value;
+                    cmdField.DependentField.Layout = dependencyCase.Value;
                     return;
                 }
             }

@@ -55,10 +55,10 @@ namespace Prinerel.YoyoHostCommands.Data.Layouts.BitfieldsFieldLayout
         {
             foreach (var field in FieldsInternal)
             {
-                var valField = field.Mask.ToObject<uint>();
+                var mask = field.Mask.ToObject<uint>();
                 var startIndex = field.StartIndex.ToObject<int>();
                 // Example: value 0xB4, mask 0x7, start 4 gives (0xB4 & 0x70) >> 4 = 0x3.
-                field.SetValue(((value & (valField << startIndex)) >> startIndex) & valField);
+                field.SetValue(((value & (mask << startIndex)) >> startIndex) & mask);
             }
         }
     }
