@@ -151,9 +151,7 @@ namespace Wtf.Net.Api.Host
         {
             try
             {
-                var actorProxy =
-                    NativeActorProxy.CreateNew(wtfNativeHandle, wtfService, logger, wtfServiceContainer);
-                return actorProxy;
+                return NativeActorProxy.CreateNew(wtfNativeHandle, wtfService, logger, wtfServiceContainer);
             }
             catch (Exception ex)
             {

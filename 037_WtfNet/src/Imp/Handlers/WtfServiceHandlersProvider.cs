@@ -237,11 +237,9 @@ namespace Wtf.Net.Imp.Handlers
             IWtfService wtfService) where TWtfServiceAttributeType : Attribute
         {
             var type = wtfService.GetType();
-            var publicInstanceMethods =
+            var instanceMethods =
                 type.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
-            var endPointBindedMethods =
-                publicInstanceMethods.Where(method => method.GetCustomAttribute<TWtfServiceAttributeType>() != null);
-            return endPointBindedMethods;
+            return instanceMethods.Where(method => method.GetCustomAttribute<TWtfServiceAttributeType>() != null);
         }
 
 
