@@ -22,6 +22,6 @@ namespace Evdaren.Data.Tlv.Parser
         /// <param name="type">Tlv type</param>
         /// <param name="structData">Raw data</param>
         /// <returns>parsed Tlv struct</returns>
-        IFwTlvTypeStruct GeTlvStruct(int type, IEnumerable<byte> structData);
+        IFwTlvTypeStruct GetTlvStruct(int type, IEnumerable<byte> structData);
     }
 }

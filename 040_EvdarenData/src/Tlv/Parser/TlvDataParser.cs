@@ -80,7 +80,7 @@ namespace Evdaren.Data.Tlv.Parser
 						break;
 					}
 
-					void IncreaseSize()
+					void SkipPayload()
 					{
 						index += size;
 					}
@@ -89,7 +89,7 @@ namespace Evdaren.Data.Tlv.Parser
 					// aligned.
 					if (!Enum.IsDefined(typeof(FwTlvTypes), type))
 					{
-						IncreaseSize();
+						SkipPayload();
 						continue;
 					}
 
@@ -99,14 +99,14 @@ namespace Evdaren.Data.Tlv.Parser
 						.Skip(index)
 						.Take(size);
 
-					var tlvStructs = GeTlvStruct((FwTlvTypes)type, structData);
+					var tlvStruct = GetTlvStruct((FwTlvTypes)type, structData);
 
-					if (tlvStructs != null)
+					if (tlvStruct != null)
 					{
-						structs.Add(tlvStructs);
+						structs.Add(tlvStruct);
 					}
 
-					IncreaseSize();
+					SkipPayload();
 				} 
 			}
 			catch (Exception e)
@@ -120,7 +120,7 @@ namespace Evdaren.Data.Tlv.Parser
 		/// <summary>
 		/// Returns null for an empty payload or a type not defined in FwTlvTypes.
 		/// </summary>
-		public IFwTlvTypeStruct GeTlvStruct(int type, IEnumerable<byte> structData)
+		public IFwTlvTypeStruct GetTlvStruct(int type, IEnumerable<byte> structData)
 		{
 			if (structData == null || !structData.Any())
 			{
@@ -132,10 +132,10 @@ namespace Evdaren.Data.Tlv.Parser
 				return null;
 			}
 
-			return GeTlvStruct((FwTlvTypes)type, structData);
+			return GetTlvStruct((FwTlvTypes)type, structData);
 		}
 
-		private static IFwTlvTypeStruct GeTlvStruct(FwTlvTypes fwTlvType, IEnumerable<byte> structData)
+		private static IFwTlvTypeStruct GetTlvStruct(FwTlvTypes fwTlvType, IEnumerable<byte> structData)
 		{
 			if (!AllStructTypesMap.ContainsKey(fwTlvType))
 			{
