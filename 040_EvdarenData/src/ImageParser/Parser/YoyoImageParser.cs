@@ -107,19 +107,19 @@ namespace Evdaren.Data.ImageParser.Parser
                 .ToArray();
 
             var yoyoRegionHeader = GetRegionHeaderData(version, length, regionId, fwRegionType, regionSubType, regionSubTypeVer, numberOfRanges, regionName);
-            var regionData2 = GetRegionData(yoyoRegionHeader, numberOfRanges, regionData, container);
+            var fwRegionData = GetRegionData(yoyoRegionHeader, numberOfRanges, regionData, container);
             var linuxYoyoImagesData = new YoyoDumpData<IFwRegionData>
             {
                 RegionHeader = yoyoRegionHeader,
-                Data = regionData2
+                Data = fwRegionData
             };
 
-            if (regionData2 is IFwTxFifoConfigRegion fwTxFifoConfigRegion)
+            if (fwRegionData is IFwTxFifoConfigRegion fwTxFifoConfigRegion)
             {
                 container.AddFwTxFifoConfigRegionData(yoyoRegionHeader, fwTxFifoConfigRegion);
             }
 
-            if (regionData2 is IFwRxFifoConfigRegion fwRxFifoConfigRegion)
+            if (fwRegionData is IFwRxFifoConfigRegion fwRxFifoConfigRegion)
             {
                 container.AddFwRxFifoConfigRegionData(yoyoRegionHeader, fwRxFifoConfigRegion);
             }

@@ -74,9 +74,9 @@ namespace Evdaren.Data.ImageParser.PostProcessor
             var monitorDataIdx = 0;
             foreach (var debugMonitorData in monitorRegions)
             {
-                var debugMonitorData1 = (DbgmFwRegionData)debugMonitorData.Data;
+                var dbgmFwRegionData = (DbgmFwRegionData)debugMonitorData.Data;
                 DbgmHeaderData header = null;
-                var allocationId = (AllocationIds)debugMonitorData1.HeaderData.AllocationId;
+                var allocationId = (AllocationIds)dbgmFwRegionData.HeaderData.AllocationId;
                 switch (allocationId)
                 {
                     case AllocationIds.FwTlvDebugAllocationIdDbgc1:
@@ -88,7 +88,7 @@ namespace Evdaren.Data.ImageParser.PostProcessor
                         // Note: These are allocation ids of the different static dbg_buffers present in memory
                         // Note: We are assuming that the allocation ids are in sequence
 
-                        var macroIndex = debugMonitorData1.HeaderData.AllocationId - 1;
+                        var macroIndex = dbgmFwRegionData.HeaderData.AllocationId - 1;
                         header = GetDbgmHeaderData(macroIndex);
                         // Advancing the shared index makes later fake allocations take the
                         // pointers after those used by the dbgc regions.
@@ -107,12 +107,12 @@ namespace Evdaren.Data.ImageParser.PostProcessor
                                                           (int)debugBufferFwRegionData.SramBufferConfig.WrPtr,
                                                           (int)debugBufferFwRegionData.SramBufferConfig.BaseAddress,
                                                           (int)debugBufferFwRegionData.SramBufferWrpCnt,
-                                                          debugMonitorData1.HeaderData.RangeSize, 0, 0, 1)
-                            { AllocationId = debugMonitorData1.HeaderData.AllocationId };
+                                                          dbgmFwRegionData.HeaderData.RangeSize, 0, 0, 1)
+                            { AllocationId = dbgmFwRegionData.HeaderData.AllocationId };
                         }
                         else
                         {
-                            var macroIndex = debugMonitorData1.HeaderData.AllocationId - 1;
+                            var macroIndex = dbgmFwRegionData.HeaderData.AllocationId - 1;
                             header = GetDbgmHeaderData(macroIndex);
                             monitorDataIdx++;
                         }
@@ -137,7 +137,7 @@ namespace Evdaren.Data.ImageParser.PostProcessor
 
                 if (header != null)
                 {
-                    debugMonitorData1.HeaderData = header;
+                    dbgmFwRegionData.HeaderData = header;
                 }
 
                 // Local function: it reads dramPtrs, dbgcInternalFifos and the current region, and
@@ -149,7 +149,7 @@ namespace Evdaren.Data.ImageParser.PostProcessor
                     // parsed header is kept as is.
                     if (ptr.WrPtr == 0)
                     {
-                        return debugMonitorData1.HeaderData;
+                        return dbgmFwRegionData.HeaderData;
                     }
 
                     var dbgcInternalFifo = dbgcInternalFifos[i];
@@ -157,10 +157,10 @@ namespace Evdaren.Data.ImageParser.PostProcessor
                                                  (int)ptr.WrPtr,
                                                  (int)dbgcInternalFifo.BaseAddress,
                                                  (int)ptr.WrpCnt,
-                                                 debugMonitorData1.HeaderData.BufferSize,
-                                                 debugMonitorData1.HeaderData.CurrentFragment,
-                                                 debugMonitorData1.HeaderData.CurrentFragmentOffset, 1)
-                    { AllocationId = debugMonitorData1.HeaderData.AllocationId };
+                                                 dbgmFwRegionData.HeaderData.BufferSize,
+                                                 dbgmFwRegionData.HeaderData.CurrentFragment,
+                                                 dbgmFwRegionData.HeaderData.CurrentFragmentOffset, 1)
+                    { AllocationId = dbgmFwRegionData.HeaderData.AllocationId };
 
                     return header;
                 }
