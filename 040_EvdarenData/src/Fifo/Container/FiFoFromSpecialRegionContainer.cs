@@ -24,12 +24,12 @@ namespace Evdaren.Data.Fifo.Container
         /// <summary>
         /// Tx FIFO regions rebuilt from the Tx configurations and the memory regions.
         /// </summary>
-        IEnumerable<YoyoDumpData<IFwRegionData>> GeTxFifoRegionData();
+        IEnumerable<YoyoDumpData<IFwRegionData>> GetTxFifoRegionData();
 
         /// <summary>
         /// Rx FIFO regions rebuilt from the Rx configuration and the memory regions.
         /// </summary>
-        IEnumerable<YoyoDumpData<IFwRegionData>> GeRxFifoRegionData();
+        IEnumerable<YoyoDumpData<IFwRegionData>> GetRxFifoRegionData();
     }
 
     /// <summary>
@@ -81,7 +81,7 @@ namespace Evdaren.Data.Fifo.Container
             m_SharedMemSize = (uint)size;
         }
 
-        public IEnumerable<YoyoDumpData<IFwRegionData>> GeTxFifoRegionData()
+        public IEnumerable<YoyoDumpData<IFwRegionData>> GetTxFifoRegionData()
         {
             var entries = new List<FiFoDataEntry>();
             var fifoIndex = 0u;
@@ -101,7 +101,7 @@ namespace Evdaren.Data.Fifo.Container
                 FwYoyoDbgRegionTypes.FwTlvDebugRegionTypeDeviceTxFifo, "txf_$");
         }
 
-        public IEnumerable<YoyoDumpData<IFwRegionData>> GeRxFifoRegionData()
+        public IEnumerable<YoyoDumpData<IFwRegionData>> GetRxFifoRegionData()
         {
             var entries = m_RxFifoConfigs
                 .SelectMany(config => config.Item2.TxFifoConfigParams)

@@ -199,7 +199,7 @@ namespace Evdaren.Data.ImageParser.PostProcessor
             var firstOrDefault = evdarenDumpDatas.FirstOrDefault(data => data.Data is IFwTxFifoConfigRegion);
             if (firstOrDefault != null)
             {
-                var txFifoes = m_FifoDataContainer.GeTxFifoRegionData();
+                var txFifoes = m_FifoDataContainer.GetTxFifoRegionData();
                 if (txFifoes.Any())
                 {
                     // A new list is built rather than removing in place; the replacement regions
@@ -213,7 +213,7 @@ namespace Evdaren.Data.ImageParser.PostProcessor
             // hold the swapped transmit regions.
             if (evdarenDumpDatas.FirstOrDefault(data => data.Data is IFwRxFifoConfigRegion) != null)
             {
-                var rxFifoes = m_FifoDataContainer.GeRxFifoRegionData();
+                var rxFifoes = m_FifoDataContainer.GetRxFifoRegionData();
                 if (rxFifoes.Any())
                 {
                     evdarenDumpDatas = evdarenDumpDatas.Where(data => !(data.Data is IFwRxFifoRegionData)).ToList();

@@ -140,8 +140,8 @@ namespace Etw.Core.Api.WiFi.DataConverter
 				EvdarenPostParserProcessor.GetEvdarenPostParserProcessor(fiFoFromSpecialRegionContainer).PostProcessEvdarenData(ref yoyoData);
 
 				// build dump strings
-				var txFifoRegionData = fiFoFromSpecialRegionContainer.GeTxFifoRegionData();
-				var rxFifoRegionData = fiFoFromSpecialRegionContainer.GeRxFifoRegionData();
+				var txFifoRegionData = fiFoFromSpecialRegionContainer.GetTxFifoRegionData();
+				var rxFifoRegionData = fiFoFromSpecialRegionContainer.GetRxFifoRegionData();
 
 				// Rebuild fifo contents from shared memory unless both tx and rx fifo data were
 				// already recovered.
