@@ -8,27 +8,27 @@ namespace Evdaren.Data.Dbg
     /// Header of a debug monitor buffer: where the firmware was writing (write pointer, base
     /// pointer, wrap count), the buffer size and the current fragment. The dump writer stores
     /// CurrentFragmentOffset, DbgWrapsCount, CurrentFragment and RangeSize, and the dump reader
-    /// hands them back in the same constructor positions. The parameter names are those the BT
-    /// decoder of 009 passes by name.
+    /// hands them back in the same constructor positions. The BT decoder of 009 passes the
+    /// parameters by name.
     /// </summary>
     public class DbgmHeaderData
     {
-        /// <param name="lenBase">write pointer</param>
-        /// <param name="memBase">base pointer</param>
-        /// <param name="res2">wrap count</param>
-        /// <param name="toolHeaderBase">buffer size in bytes</param>
-        /// <param name="csr">current fragment</param>
-        /// <param name="res3">offset in the current fragment</param>
-        /// <param name="res4">number of ranges the buffer is described with</param>
-        public DbgmHeaderData(int lenBase, int memBase, int res2, int toolHeaderBase, int csr, int res3, int res4)
+        /// <param name="writePointer">write pointer</param>
+        /// <param name="basePointer">base pointer</param>
+        /// <param name="wrapsCount">wrap count</param>
+        /// <param name="bufferSize">buffer size in bytes</param>
+        /// <param name="currentFragment">current fragment</param>
+        /// <param name="currentFragmentOffset">offset in the current fragment</param>
+        /// <param name="numberOfRanges">number of ranges the buffer is described with</param>
+        public DbgmHeaderData(int writePointer, int basePointer, int wrapsCount, int bufferSize, int currentFragment, int currentFragmentOffset, int numberOfRanges)
         {
-            DbgWritePointer = lenBase;
-            DbgBasePointer = memBase;
-            DbgWrapsCount = res2;
-            BufferSize = toolHeaderBase;
-            CurrentFragment = csr;
-            CurrentFragmentOffset = res3;
-            NumberOfRanges = res4;
+            DbgWritePointer = writePointer;
+            DbgBasePointer = basePointer;
+            DbgWrapsCount = wrapsCount;
+            BufferSize = bufferSize;
+            CurrentFragment = currentFragment;
+            CurrentFragmentOffset = currentFragmentOffset;
+            NumberOfRanges = numberOfRanges;
         }
 
         /// <summary>

@@ -35,15 +35,15 @@ namespace Etw.Core.Api.BT.Data.FwData.BTVersionOne.Dbg
 
             this.Buffer = arr.Skip(this.LastIndex).ToArray();
 
-            // csr repeats writePtr, and res3 and res4 are fixed at 0 and 1.
+            // The current fragment repeats writePtr; its offset and the range count are 0 and 1.
             this.HeaderData = new DbgmHeaderData(
-                    lenBase: writePtr,
-                    memBase: basePtr,
-                    res2: wraps,
-                    toolHeaderBase: buffSize,
-                    csr: writePtr,
-                    res3: 0,
-                    res4: 1);
+                    writePointer: writePtr,
+                    basePointer: basePtr,
+                    wrapsCount: wraps,
+                    bufferSize: buffSize,
+                    currentFragment: writePtr,
+                    currentFragmentOffset: 0,
+                    numberOfRanges: 1);
         }
 
         public DumpDbgInfo(
