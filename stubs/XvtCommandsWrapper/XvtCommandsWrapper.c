@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native XvtCommandsWrapper device library (a WiFi/BT combo device) that
- * 039_XvtCommandsDotNetWrapper calls through DllImport. It behaves as one plain device: connect
+ * XvtCommandsDotNetWrapper calls through DllImport. It behaves as one plain device: connect
  * state, versions, a MAC/RF id the suite accepts, margining values, a CRF traffic generator whose
  * counters grow with time, and STEP margin statistics with histograms. Failures are reported
  * through the error callback that every command takes last, as the real library does.

@@ -49,8 +49,8 @@ public class Backend : IDisposable
             RedirectStandardOutput = true,
             RedirectStandardError = true
         };
-        foreach (var argument in new[] { OutputOf("002_CITUBackend", "CITUBackend.dll"), "--urls", $"http://127.0.0.1:{Port}",
-                     "--contentRoot", Path.Combine(RepositoryRoot, "002_CITUBackend") })
+        foreach (var argument in new[] { OutputOf("CITUBackend", "CITUBackend.dll"), "--urls", $"http://127.0.0.1:{Port}",
+                     "--contentRoot", Path.Combine(RepositoryRoot, "CITUBackend") })
         {
             startInfo.ArgumentList.Add(argument);
         }
@@ -99,7 +99,7 @@ public class Backend : IDisposable
     public string RunClient(params string[] arguments)
     {
         var startInfo = new ProcessStartInfo("dotnet") { WorkingDirectory = WorkingDirectory, RedirectStandardOutput = true };
-        startInfo.ArgumentList.Add(OutputOf("003_CITUClient", "CITUClient.dll"));
+        startInfo.ArgumentList.Add(OutputOf("CITUClient", "CITUClient.dll"));
         foreach (var argument in arguments)
         {
             startInfo.ArgumentList.Add(argument);
