@@ -40,22 +40,7 @@ public static class HelperMethods
     /// <returns>Parsed command if succeeded, otherwise, <c>null</c>.</returns>    
     public static T? ParseRawCommand<T>(string rawCommand) where T : class
     {
-        // Formatting runs before the split, so long options typed with one dash still reach the
-        // parser as "--name".
-        var formattedCommand = FormatCommand(rawCommand);
-        var args = formattedCommand.Split(ARGUMENTS_SEPARATOR);
-
-        // Option names and enum values match regardless of case, and unknown arguments are ignored
-        // rather than failing the parse.
-        var result = new CommandLine.Parser(x =>
-         {
-             x.CaseSensitive = false;
-             x.IgnoreUnknownArguments = true;
-             x.CaseInsensitiveEnumValues = true;
-         }).ParseArguments<T>(args);
-
-        // When parsing fails, Value stays at its default, so callers receive null.
-        return result.Value;
+        return ParseCommand<T>(rawCommand.Split(ARGUMENTS_SEPARATOR));
     }
 
     /// <summary>
@@ -66,10 +51,13 @@ public static class HelperMethods
     /// <returns>Parsed command if succeeded, otherwise, <c>null</c>.</returns>    
     public static T? ParseCommand<T>(IList<string> args) where T : class
     {
-        // Each element is formatted and passed on as is, so an element that itself contains a space
+        // Each element is formatted on its own and passed on as is, so long options typed with one
+        // dash still reach the parser as "--name", and an element that itself contains a space
         // stays a single argument.
-        var formattedArgs = args.Select(x => Regex.IsMatch(x, @"^-\w{2,}") ? "-" + x : x).ToList();
+        var formattedArgs = args.Select(FormatCommand);
 
+        // Option names and enum values match regardless of case, and unknown arguments are ignored
+        // rather than failing the parse.
         var result = new CommandLine.Parser(x =>
          {
              x.CaseSensitive = false;
@@ -77,6 +65,7 @@ public static class HelperMethods
              x.CaseInsensitiveEnumValues = true;
          }).ParseArguments<T>(formattedArgs);
 
+        // When parsing fails, Value stays at its default, so callers receive null.
         return result.Value;
     }
 
