@@ -82,7 +82,6 @@ namespace CituInfra.Configurations.CnvioMargining
         {
             var updatedLines = new List<string>();
             bool found = false;
-            bool completed = false;
 
             try
             {
@@ -106,27 +105,19 @@ namespace CituInfra.Configurations.CnvioMargining
                         updatedLines.Add(line);
                     }
                 }
-
-                completed = true;
-                return;
             }
             catch (FileNotFoundException)
             {
-                completed = true;
-                return;
             }
-            finally
-            {
-                if (completed && !found)
-                {
-                    updatedLines.Add(data);
-                }
 
-                if (completed)
-                {
-                    File.WriteAllLines(csvPath, updatedLines);
-                }
+            // A read that fails any other way throws before this point, so the file is only
+            // rewritten from a whole read or when there is no file yet.
+            if (!found)
+            {
+                updatedLines.Add(data);
             }
+
+            File.WriteAllLines(csvPath, updatedLines);
         }
     }
 }
