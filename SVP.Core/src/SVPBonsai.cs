@@ -229,16 +229,13 @@ namespace SVP.Core
                 CheckFtdiStatus(m_Dev.GetRxBytesAvailable(ref bytesInRxBuffer));
                 if (bytesInRxBuffer == 0)
                     bytesInRxBuffer = Math.Min(size - (uint)n_dataBytesRead, (uint)readBuf.Length);
-                if (bytesInRxBuffer != 0)
-                {
-                    CheckFtdiStatus(m_Dev.Read(readBuf, bytesInRxBuffer, ref bytesRead));
-                    if (bytesRead == 0) throw new ApplicationException("timeout reading from FTDI in PSHardware::ReadFromHW");
+                CheckFtdiStatus(m_Dev.Read(readBuf, bytesInRxBuffer, ref bytesRead));
+                if (bytesRead == 0) throw new ApplicationException("timeout reading from FTDI in PSHardware::ReadFromHW");
 
-                    // The bytes read are appended at the running offset; a reply longer than size
-                    // would overrun dest_buffer.
-                    Buffer.BlockCopy(readBuf, 0, dest_buffer, n_dataBytesRead, (int)bytesRead);
-                    n_dataBytesRead += (int)bytesRead;
-                }
+                // The bytes read are appended at the running offset; a reply longer than size
+                // would overrun dest_buffer.
+                Buffer.BlockCopy(readBuf, 0, dest_buffer, n_dataBytesRead, (int)bytesRead);
+                n_dataBytesRead += (int)bytesRead;
             }
         }
 
