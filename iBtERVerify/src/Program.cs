@@ -374,8 +374,9 @@ namespace iBtERVerify
         }
         /// <summary>
         /// This registers for interface arrival and removal events of the given interface class
-        /// GUID. The notification handle is local; the callback is held in a static field. The registration result is only
-        /// logged, so a failed registration shows up later as a wait timeout.
+        /// GUID. The notification handle is local; the callback is held in a static field. The
+        /// registration result is only logged, so a failed registration shows up later as a wait
+        /// timeout.
         /// </summary>
         internal static void RegisterBTNotification()
         {

@@ -30,7 +30,7 @@ namespace LdbgParser.Packets.Auxiliary.ListGenerator
                                            .AuxiliaryRUsnifferIndicator;
             }
 
-            return header.GetSignature() == 0xEEA &&
+            return signature == 0xEEA &&
                    AuxiliaryDebugPacketFactory
                        .AuxiliaryDebugPacketsInitiatorIds
                        .Contains(header.GetInitiatorId());
