@@ -148,8 +148,8 @@ namespace LiveEvents.Tests
             var log = Run(process =>
             {
                 // Once the event is handled, Enter stops the run while the session stays quiet.
-                System.Threading.SpinWait.SpinUntil(() => File.Exists(logPath) &&
-                    ReadLog().Contains("ParseEventCheck: No overrided Event for Create_Connection"), 30000);
+                LiveHost.WaitFor(() => File.Exists(logPath) &&
+                    ReadLog().Contains("ParseEventCheck: No overrided Event for Create_Connection"), 30);
                 process.StandardInput.WriteLine();
             }, "-loglvl", "INFO");
 
