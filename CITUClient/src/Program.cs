@@ -86,10 +86,17 @@ internal class Program
         {
             _ipAddress = cliClientOptions.RemoteDaemon;
             var remoteDaemonPosition = Math.Max(arguments.IndexOf("--remoteDaemon"), arguments.IndexOf("-r"));
-            arguments.RemoveAt(remoteDaemonPosition);
-            // The flag and its value sit at the same index in turn, so removing twice drops both;
-            // this assumes the value follows as a separate token.
-            arguments.RemoveAt(remoteDaemonPosition);
+            if (remoteDaemonPosition < 0)
+            {
+                // The value was joined to the flag with an equals sign, so one token holds both.
+                arguments.Remove(arguments.First(x => x.StartsWith("--remoteDaemon=")));
+            }
+            else
+            {
+                arguments.RemoveAt(remoteDaemonPosition);
+                // The flag and its value sit at the same index in turn, so removing twice drops both.
+                arguments.RemoveAt(remoteDaemonPosition);
+            }
         }
 
         // The backend always receives the tool flag first, e.g. "-citu --connectBin" for input

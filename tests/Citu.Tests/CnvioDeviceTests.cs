@@ -66,6 +66,7 @@ public class CnvioDeviceTests(CnvioBackend backend) : IClassFixture<CnvioBackend
         Assert.Contains("\"info\":\"Success\"", backend.RunClient("-r", "127.0.0.1", "-g"));
         backend.WaitForMessage("Device State", mark);
         Assert.Contains("\"info\":\"Success\"", backend.RunClient("--remoteDaemon", "127.0.0.1", "-g"));
+        Assert.Contains("\"info\":\"Success\"", backend.RunClient("--remoteDaemon=127.0.0.1", "-g"));
     }
 
     [Fact]
