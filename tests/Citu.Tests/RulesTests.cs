@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CituInfra;
 using CituInfra.Configurations.CnvioMargining;
+using CituInfra.DAL;
 using CituInfra.Enums;
 using CituInfra.Exceptions;
 using CituInfra.Flows;
@@ -120,6 +122,29 @@ public class RulesTests
         }
         finally
         {
+            File.Delete(csvPath);
+        }
+    }
+
+    [Fact]
+    public void StatisticsRowsQueuedWhileTheCsvIsHeldOpenAreWrittenOnceItIsFree()
+    {
+        var csvPath = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.csv");
+        var dal = new StatisticsCsvDAL(default, default, new[] { BusType.BRI });
+        try
+        {
+            dal.Start(csvPath);
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(csvPath) && File.ReadAllLines(csvPath).Length == 1, 5000));
+            using (new FileStream(csvPath, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                dal.InsertStatisticsAsync(new FlowConfigurations(), new CRFStatistics(), DateTime.Now);
+                Thread.Sleep(300);
+            }
+            Assert.True(SpinWait.SpinUntil(() => File.ReadAllLines(csvPath).Length == 2, 5000));
+        }
+        finally
+        {
+            dal.Stop();
             File.Delete(csvPath);
         }
     }

@@ -148,8 +148,15 @@ namespace CituInfra.DAL
 
                 if (lines.Length > 0)
                 {
-                    File.AppendAllText(mFilePath, lines.ToString());
-                    lines.Clear();
+                    try
+                    {
+                        File.AppendAllText(mFilePath, lines.ToString());
+                        lines.Clear();
+                    }
+                    catch (IOException)
+                    {
+                        // The file is held open by another program; the lines stay for the next round.
+                    }
                 }
 
                 Thread.Sleep(100);
