@@ -34,6 +34,10 @@ namespace UltrasonicSensor
         private const int FailedReset = 3;
         private const int FailedStop = 4;
         private const int BadBufferSize = 5;
+        /// <summary>
+        /// Milliseconds to wait for a whole reply line.
+        /// </summary>
+        private const int ReplyTimeout = 1000;
 
             
 
@@ -189,8 +193,8 @@ namespace UltrasonicSensor
             //Wait for all data to arrive
             while (i < dataLength)
             {
-                // This polls BytesToRead without sleeping or timing out, so it blocks and spins a
-                // core until every expected byte has arrived.
+                // This polls BytesToRead, sleeping while nothing has come, and without a timeout, so
+                // it blocks until every expected byte has arrived.
                 int numberOfBytes = MicroController.BytesToRead;
                 if (numberOfBytes != 0)
                 {
@@ -199,6 +203,10 @@ namespace UltrasonicSensor
                     //Read safe bytes and increment frame counter
                     int readBytes = MicroController.Read(measurements, i, bytesToRead);
                     i += readBytes;
+                }
+                else
+                {
+                    System.Threading.Thread.Sleep(1);
                 }
             }
 
@@ -294,13 +302,16 @@ namespace UltrasonicSensor
         /// <returns>Returns string from serial port</returns>
         private static string ReadSerialText(SerialPort serialPort)
         {
-            // Wait for data to arrive
-            do { } while (serialPort.BytesToRead == 0);
-
-            // read from Arduino
-            byte[] data = new byte[serialPort.BytesToRead];
-            serialPort.Read(data, 0, data.Length);
-            return Encoding.UTF8.GetString(data);
+            // Read from Arduino until the reply's closing newline, sleeping between polls; a sensor
+            // that does not finish its reply within ReplyTimeout gives what came so far.
+            string reply = string.Empty;
+            long deadline = Environment.TickCount64 + ReplyTimeout;
+            while (!reply.EndsWith("\n") && Environment.TickCount64 < deadline)
+            {
+                System.Threading.Thread.Sleep(1);
+                reply += serialPort.ReadExisting();
+            }
+            return reply;
         }
 
 

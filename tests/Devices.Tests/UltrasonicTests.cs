@@ -160,5 +160,13 @@ namespace Devices.Tests
             Connect("3.0");
             Assert.Equal(0, Call(Sensor.UltrasonicStop));
         }
+
+        [Fact]
+        public void UltrasonicStop_FailsWhenTheSensorDoesNotReply()
+        {
+            Connect("3.0");
+            Process.Start("kill", $"-STOP {m_Mcu.Id}").WaitForExit();
+            Assert.Equal(4, Call(Sensor.UltrasonicStop));
+        }
     }
 }
