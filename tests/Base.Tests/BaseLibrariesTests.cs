@@ -34,6 +34,7 @@ namespace Base.Tests
         {
             Assert.Equal("name=abc, n=5", "name=%s, n=%d".FromCStyleFormat("abc", 5));
             Assert.Equal("{ 5 }", "{ %d }".FromCStyleFormat(5));
+            Assert.Equal("5% of 50%", "%d%% of %d%".FromCStyleFormat(5, 50));
         }
 
         [Fact]

@@ -17,6 +17,11 @@ namespace Types.Extensions.String.DataFormatter
 
         private const string PaddingZeroIdentifier = "FC88A7CDE1EB";
 
+        /// <summary>
+        /// Stands for an escaped "%%" while the placeholders are rewritten.
+        /// </summary>
+        private const string PercentIdentifier = "5D2B6E17A43C";
+
         private const char FloatDataIdentifier = '.';
 
         private const string FormatIdentifier = "%";
@@ -69,14 +74,15 @@ namespace Types.Extensions.String.DataFormatter
                 return data;
             }
 
-            data = data.Replace("{", "{{").Replace("}", "}}");
+            data = data.Replace("{", "{{").Replace("}", "}}").Replace(FormatIdentifier + FormatIdentifier, PercentIdentifier);
 
             while (true)
             {
-                // Each pass rewrites the first remaining "%", so the loop ends only when no "%" is
-                // left. A literal "%" without a known key makes the lookup below throw.
+                // Each pass rewrites the first remaining "%", so the loop ends when no "%" is left
+                // but one that ends the text. Any other "%" without a known key makes the lookup
+                // below throw.
                 var formatIdentifierIndex = data.IndexOf(FormatIdentifier, StringComparison.InvariantCultureIgnoreCase);
-                if (formatIdentifierIndex == -1)
+                if (formatIdentifierIndex == -1 || formatIdentifierIndex == data.Length - 1)
                 {
                     break;
                 }
@@ -164,6 +170,7 @@ namespace Types.Extensions.String.DataFormatter
                 data = data.Insert(formatIdentifierIndex - 1, finalFormatString);
             }
 
+            data = data.Replace(PercentIdentifier, FormatIdentifier);
             // Splitting on the marker leaves the pieces around each placeholder. One argument
             // index is then inserted after each piece.
             var dataArr = data.Split(new[]
