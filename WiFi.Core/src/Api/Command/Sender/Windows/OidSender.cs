@@ -162,15 +162,15 @@ namespace WiFi.Core.Api.Command.Sender.Windows
         /// <returns>Истина если метод сработал корректно</returns>
         public bool OidResponse(uint oidNumber, T responseData)
         {
-            // These checks run outside the lock, so a concurrent SendOid can change OidId or the
+            // The checks run inside the lock, so a concurrent SendOid cannot change OidId or the
             // reply between the check and the decode.
-            if ((OidData == null) || (oidNumber != OidId) || (OidData.ResponseData == null) || (OidData.ResponseDataLength <= 0))
-            {
-                return false;
-            }
-
             lock (SendOidLock)
             {
+                if ((OidData == null) || (oidNumber != OidId) || (OidData.ResponseData == null) || (OidData.ResponseDataLength <= 0))
+                {
+                    return false;
+                }
+
                 PropertySerializer.DeserializeObjectFromByteArray(responseData, OidData.ResponseData);
             }
 
