@@ -24,8 +24,8 @@ namespace WiFi.Core.Api.Serialization.Imp
         private ConcurrentDictionary<Type, Func<ValueType, byte[]>> m_ToBytesByType; 
         protected ConcurrentDictionary<string,Func<PropertyInfo, T, IEnumerable<byte>>> PrimitiveFuncs;
         /// <summary>
-        /// The string keys here must match the keys in PrimitiveFuncs. "String", "Double" and
-        /// "Single" have no function there, so properties of those types are serialized to nothing.
+        /// The string keys here must match the keys in PrimitiveFuncs. "String" and "Single" have no
+        /// function there, so properties of those types are serialized to nothing.
         /// </summary>
         internal ConcurrentDictionary<Type, string> PrimitivesKeyDictionary;
         internal ConcurrentDictionary<Type, string> TypeKeyDictionary;
@@ -99,7 +99,9 @@ namespace WiFi.Core.Api.Serialization.Imp
                 new KeyValuePair<Type, Func<ValueType, byte[]>>(typeof(bool), b => BitConverter.GetBytes((bool)b)),
                 new KeyValuePair<Type, Func<ValueType, byte[]>>(typeof(long), b => BitConverter.GetBytes((long)b)),
                 new KeyValuePair<Type, Func<ValueType, byte[]>>(typeof(ulong), b => BitConverter.GetBytes((ulong)b)),
-                new KeyValuePair<Type, Func<ValueType, byte[]>>(typeof(double), b => BitConverter.GetBytes((double)b))
+                new KeyValuePair<Type, Func<ValueType, byte[]>>(typeof(double), b => BitConverter.GetBytes((double)b)),
+                new KeyValuePair<Type, Func<ValueType, byte[]>>(typeof(float), b => BitConverter.GetBytes((float)b)),
+                new KeyValuePair<Type, Func<ValueType, byte[]>>(typeof(char), b => BitConverter.GetBytes((char)b))
             });
 
         }
@@ -128,7 +130,7 @@ namespace WiFi.Core.Api.Serialization.Imp
                 new KeyValuePair<Type, string>(typeof(ulong), "numeric"),
                 new KeyValuePair<Type, string>(typeof(char), "Char"),
                 new KeyValuePair<Type, string>(typeof(string), "String"),
-                new KeyValuePair<Type, string>(typeof(double), "Double"),
+                new KeyValuePair<Type, string>(typeof(double), "numeric"),
                 new KeyValuePair<Type, string>(typeof(float),"Single"),
 
             });
@@ -162,6 +164,7 @@ namespace WiFi.Core.Api.Serialization.Imp
                     new KeyValuePair<Type, string>(typeof(ulong[]),"array"),
                     new KeyValuePair<Type, string>(typeof(long[]),"array"),
                     new KeyValuePair<Type, string>(typeof(float[]),"array"),
+                    new KeyValuePair<Type, string>(typeof(char[]),"array"),
                     new KeyValuePair<Type, string>(typeof(string[]),"stringarray"),
                     new KeyValuePair<Type, string>(typeof(Array),"array"),
                     new KeyValuePair<Type, string>(typeof(object),"Object")
@@ -269,8 +272,7 @@ namespace WiFi.Core.Api.Serialization.Imp
             if (underlying == typeof(short)|| underlying == typeof(ushort))
                 return BitConverter.GetBytes((short)Convert.ChangeType(value, TypeCode.Int16));
             // Enums are written at the width of their underlying type: 1 byte for byte or sbyte, 2
-            // for short or ushort, 4 for int or uint, 8 otherwise. Reading always consumes 4
-            // bytes, so only int or uint based enums keep the offset aligned across a round trip.
+            // for short or ushort, 4 for int or uint, 8 otherwise; reading consumes the same width.
             return underlying == typeof(int) || underlying == typeof(uint) ? BitConverter.GetBytes((int) Convert.ChangeType(value, TypeCode.Int32)) : BitConverter.GetBytes((long) Convert.ChangeType(value, TypeCode.Int64));
         }
 
@@ -298,10 +300,10 @@ namespace WiFi.Core.Api.Serialization.Imp
         protected internal virtual byte[] SerializeArray(PropertyInfo property, T structure)
         {
             var elementType = property.PropertyType.GetElementType();
-            // Only numeric primitive element types are written. Char, bool, enum and string arrays
-            // produce null and add no bytes, even though TypeKeyDictionary maps some of them to
-            // "array".
-            if (elementType == null || !IsNumeric(elementType)) return null;
+            // Only primitive element types are written, each at its in-memory width, which is the
+            // width DeSerializeArray reads back. Enum and string arrays produce null and add no
+            // bytes.
+            if (elementType == null || !elementType.IsPrimitive) return null;
             if (elementType == typeof(byte))
             {
                 var bytes = ((Array) property.GetValue(structure, null)).Cast<byte>().ToArray();
@@ -314,8 +316,8 @@ namespace WiFi.Core.Api.Serialization.Imp
             var values = new List<byte>();
             foreach (var value in array.Cast<ValueType>())
             {
-                // Element types missing from m_ToBytesByType, such as byte or float, are skipped
-                // silently, so they add no bytes.
+                // Element types missing from m_ToBytesByType, such as sbyte, are skipped silently,
+                // so they add no bytes.
                 m_ToBytesByType.TryGetValue(elementType, out var toBytes);
                 if (toBytes != null)
                     values.AddRange(toBytes.Invoke(value));
@@ -368,7 +370,7 @@ namespace WiFi.Core.Api.Serialization.Imp
             // The byte count comes from the existing array's length, so the target must be
             // pre-sized; a null or empty array consumes nothing. For example, an int[3] takes 3 ×
             // 4 = 12 bytes.
-            var arrayLength =   property.GetValue(obj, null) != null ? ((Array)property.GetValue(obj, null)).Length * Marshal.SizeOf(elementType):0;
+            var arrayLength =   property.GetValue(obj, null) != null ? Buffer.ByteLength((Array)property.GetValue(obj, null)):0;
             if (arrayLength <= 0) return 0;
             // When the block holds fewer bytes than the array needs, only what is left is copied.
             // The full arrayLength is still returned, so the offset can move past the end of the
@@ -388,18 +390,20 @@ namespace WiFi.Core.Api.Serialization.Imp
             var bytesLength = 0;
             var array = (Array)property.GetValue(obj, null);
             if (array!=null)
-                bytesLength = (array.Length - index) * Marshal.SizeOf(Enum.GetUnderlyingType(elementType));
+                bytesLength = array.Length * Marshal.SizeOf(Enum.GetUnderlyingType(elementType));
 
             if (bytesLength <= 0) return 0;
             var size = Marshal.SizeOf(Enum.GetUnderlyingType(elementType));
             var ar = Enum.GetValues(elementType);
-            for (int i = index; i < array.Length; i++)
+            for (int i = 0; i < array.Length; i++)
             {
-                // Each element is read as 4 bytes, whatever size the enum's underlying type has.
-                var enumValue = BitConverter.ToUInt32(bytes, i * size);
+                // Each element is read at the width of the enum's underlying type, as SerializeEnum
+                // writes a single value.
+                var at = index + i * size;
+                var enumValue = size == sizeof(byte) ? bytes[at] : size == sizeof(ushort) ? BitConverter.ToUInt16(bytes, at) : size == sizeof(uint) ? BitConverter.ToUInt32(bytes, at) : BitConverter.ToUInt64(bytes, at);
                 foreach (var dt in ar.Cast<object>().Select(value => new { value, test = (Enum.Parse(elementType, value.ToString()) as Enum) }).
-                    Select(pair => new { entry = pair, uint32 = Convert.ToUInt32(pair.test) }).
-                    Where(pair => pair.uint32 == enumValue).
+                    Select(pair => new { entry = pair, uint64 = Convert.ToUInt64(pair.test) }).
+                    Where(pair => pair.uint64 == enumValue).
                     Select(pair => pair.entry.value))
                 {
                     array.SetValue(dt, i);
@@ -554,26 +558,28 @@ namespace WiFi.Core.Api.Serialization.Imp
 
 
         /// <summary>
-        /// Reads 4 bytes as a uint and assigns the enum member whose numeric value matches. If no
-        /// member matches, the property keeps its current value, but 4 bytes are still consumed.
+        /// Reads the width SerializeEnum writes for the enum's underlying type and assigns the
+        /// member whose numeric value matches. If no member matches, the property keeps its current
+        /// value, but the bytes are still consumed.
         /// </summary>
         protected virtual int DeSerializeEnumType(PropertyInfo property, T obj, byte[] bytes, int index)
         {
             var type = property.PropertyType;
             var enumValue = property.GetValue(obj, null);
             var ar = Enum.GetValues(type);
-            var value = BitConverter.ToUInt32(bytes, index);
+            var size = Marshal.SizeOf(Enum.GetUnderlyingType(type));
+            var value = size == sizeof(byte) ? bytes[index] : size == sizeof(ushort) ? BitConverter.ToUInt16(bytes, index) : size == sizeof(uint) ? BitConverter.ToUInt32(bytes, index) : BitConverter.ToUInt64(bytes, index);
             foreach (var member in ar)
             {
                 var parsed = Enum.Parse(type, (member.ToString())) as Enum;
-                var convert = Convert.ToUInt32(parsed);
+                var convert = Convert.ToUInt64(parsed);
                 if (convert == value)
                 {
                     property.SetValue(obj, member, null);
                     break;
                 }
             }
-            return sizeof(uint);
+            return size;
             
         }
         protected virtual int DeserializePropertyValue(PropertyInfo property,T obj, byte[] arrayBytes,int index)
