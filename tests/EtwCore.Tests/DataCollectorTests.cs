@@ -111,6 +111,35 @@ namespace EtwCore.Tests
         }
 
         [Fact]
+        public void FileCollector_WithASizeLimit_RenamesOnlyItsPiecesAndKeepsACircularBuffersFile()
+        {
+            var directory = NewDirectory();
+            var feed = Path.Combine(directory, "session-events.jsonl");
+            File.WriteAllLines(feed, new[] { Line(ProviderA, 1, data: "01") });
+            // The folder bears the file's name; an unrelated file and an earlier renamed piece lie in it.
+            var record = Directory.CreateDirectory(Path.Combine(directory, "trace")).FullName;
+            File.WriteAllText(Path.Combine(record, "other.etl"), "");
+            File.WriteAllText(Path.Combine(record, "trace(_9).etl"), "");
+            List<string> Collect(int circularBufferMB)
+            {
+                var collector = DataCollectorFactory.CreateNew().GetEtlFileCollector(new FileDataConfiguration
+                {
+                    FilePath = Path.Combine(record, "trace.etl"), FileMaxSizeMegaBytes = 1,
+                    ProvidersConfiguration = new[] { new ManifestProviderConfiguration { ProviderId = ProviderA } },
+                    SessionConfiguration = { SessionName = feed, CircularBufferMB = circularBufferMB },
+                });
+                collector.StartCollecting();
+                return collector.StopCollecting().Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal).ToList();
+            }
+
+            Assert.Equal(new[] { "other.etl", "trace(_1).etl", "trace(_9).etl" }, Collect(0));
+            // A circular buffer writes the one base file, which stays.
+            Assert.Contains("trace.etl", Collect(1));
+            var recorded = DataCollectorFactory.CreateNew().GetEtlFileCollector((EtlFileData)null).GatherBuffer(Path.Combine(record, "trace.etl"), ProviderA);
+            Assert.Equal(new[] { 1 }, recorded.Select(b => b.Id));
+        }
+
+        [Fact]
         public void RealTimeCollector_DeliversLiveEventsOfEachKindOfProvider()
         {
             var directory = NewDirectory();

@@ -49,7 +49,8 @@ namespace Etw.Core.DataCollector.EtwApiImp.EtwFile
             }
 
             var filesList = Directory.GetFiles(directoryName, $"*{s_dataCollectorEtlFileExtension}");
-            if (m_FileDataConfiguration.FileMaxSizeMegaBytes == 0)
+            // A circular buffer writes the base file alone, even with a size limit set.
+            if (m_FileDataConfiguration.FileMaxSizeMegaBytes == 0 || GenericDataConfiguration.SessionConfiguration.CircularBufferMB > 0)
             {
                 return filesList;
             }
@@ -122,11 +123,18 @@ namespace Etw.Core.DataCollector.EtwApiImp.EtwFile
             try
             {
                 var captureFileName = Path.GetFileNameWithoutExtension(m_FileDataConfiguration.FilePath);
+                var capturesFileName = Path.GetFileName(capturesFile);
+                // Only this session's pieces, named "<base>_<n>.etl", are renamed; any other .etl
+                // file, an earlier renamed piece too, is returned as it is.
+                if (!capturesFileName.StartsWith(captureFileName + "_", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    return capturesFile;
+                }
                 // Takes the text between the base name and the last ".etl". For example,
                 // "trace_3.etl" with base "trace" becomes "trace(_3).etl".
-                var startIndex = capturesFile.IndexOf(captureFileName, StringComparison.InvariantCultureIgnoreCase) + captureFileName.Length;
-                var endIndex = capturesFile.LastIndexOf(s_dataCollectorEtlFileExtension, StringComparison.InvariantCultureIgnoreCase);
-                var dateTime = capturesFile.Substring(startIndex, endIndex - startIndex);
+                var startIndex = captureFileName.Length;
+                var endIndex = capturesFileName.LastIndexOf(s_dataCollectorEtlFileExtension, StringComparison.InvariantCultureIgnoreCase);
+                var dateTime = capturesFileName.Substring(startIndex, endIndex - startIndex);
                 var destination = Path.Combine(Path.GetDirectoryName(m_FileDataConfiguration.FilePath), $"{captureFileName}({dateTime}){s_dataCollectorEtlFileExtension}");
                 File.Move(capturesFile, destination);
                 return destination;
