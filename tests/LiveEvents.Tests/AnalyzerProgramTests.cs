@@ -16,6 +16,7 @@ namespace LiveEvents.Tests
     public sealed class AnalyzerProgramTests : IDisposable
     {
         private readonly string m_Folder = Directory.CreateTempSubdirectory("btanalyzer").FullName;
+        private string m_Program = AppContext.BaseDirectory;
 
         private static JObject Event(string name, int ms, JObject data = null) => new JObject
         {
@@ -50,7 +51,7 @@ namespace LiveEvents.Tests
                 WorkingDirectory = m_Folder, RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false
             };
             startInfo.Environment["TRACEEVENT_SESSION_FILE"] = Path.Combine(m_Folder, "events.jsonl");
-            startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "BTAnalyzer.dll"));
+            startInfo.ArgumentList.Add(Path.Combine(m_Program, "BTAnalyzer.dll"));
             foreach (var arg in args) startInfo.ArgumentList.Add(arg);
             using (var process = Process.Start(startInfo))
             {
@@ -168,6 +169,27 @@ namespace LiveEvents.Tests
 
             Assert.Contains("elapsedMilliseconds:400, From:100 to:10000 -> Trigger PRINEREL", log);
             Assert.Equal(1, Count(log, "Trigger PRINEREL"));
+        }
+
+        [Fact]
+        public void StepTimeoutCountsFromTheStepNotFromADiscardedEvent()
+        {
+            // A copy of the program whose flow allows Encryption_Change out of order, so it is discarded.
+            foreach (var file in new[] { "BTAnalyzer.dll", "BTAnalyzer.deps.json", "BTAnalyzer.runtimeconfig.json", "Newtonsoft.Json.dll",
+                         "RestSharp.dll", "Microsoft.Diagnostics.Tracing.TraceEvent.dll", "Windows.Devices.dll", "filter_override.json", "BTEventConfig.json" })
+                File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(m_Folder, file));
+            var flow = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "BT_Analyzer.json")));
+            flow["Analyzers"]["AnalyzersGroup"][0]["AnalyzerEvents"] = JArray.Parse(
+                "[{Event:'Create_Connection',NextEventTimeout:5000},{Event:'Connection_Complete'},{Event:'Encryption_Change',NotInOrderAllowed:'true'}]");
+            WriteFile("BT_Analyzer.json", flow.ToString());
+            m_Program = m_Folder;
+
+            // The discarded event 4 s into the 5 s step does not restart the step's timeout.
+            var log = Run("-json", WriteFile("events.json", new JArray(
+                Event("Create_Connection", 0), Event("Encryption_Change", 4000), Event("Connection_Complete", 6500)).ToString()));
+
+            Assert.Contains("Out of Order Event, Allow Event Defined - Discard it", log);
+            Assert.Contains("elapsedMilliseconds:6500, From:100 to:10000 -> Trigger PRINEREL", log);
         }
 
         [Fact]

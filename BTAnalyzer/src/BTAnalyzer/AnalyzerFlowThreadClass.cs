@@ -54,8 +54,8 @@ namespace BTAnalyzer
         /// </summary>
         long eventTicksMsec = 0;
         /// <summary>
-        /// Set by the worker loop after each event, so HandleNextEventTimeout measures the gap
-        /// between consecutive events; 0 means no previous event since reset.
+        /// Set by the worker loop after each event to the current step's time, so
+        /// HandleNextEventTimeout measures the gap since the last step; 0 means no step since reset.
         /// </summary>
         long eventPreviusTicksMsec = 0;
         int prevSequenceID = 0;
@@ -359,7 +359,7 @@ namespace BTAnalyzer
                             m_ServiceContext.Logger.Debug("AnalyzerFlowThread: Exception caught during HandleFlow " + e);
                             m_ServiceContext.Logger.Debug("AnalyzerFlowThread: Exception Line :" + analyzerQueueInfo.eventJsonData);
                         }
-                        eventPreviusTicksMsec = eventTicksMsec;
+                        eventPreviusTicksMsec = CurrentState.GetEventTime();
                     }
                 }
 
