@@ -112,6 +112,22 @@ namespace LdbgParser.Tests
         }
 
         [Fact]
+        public void AuxiliaryRPeriphReportNamesTheCrfSideOfBothAcceptedSignatures()
+        {
+            File.WriteAllText(Path.Combine(m_DevTrace, "usniffer_aux_r.h"), AuxiliaryHeader.Replace("periph_data", "secondData").Replace("0x20", "0xE0"));
+            // Headers 0xEEC and 0xEEB with initiator 9 and event 0xE0; the wrapped word's initiator 13 marks a periph packet.
+            var config = Config(LdbgParserCores.Auxiliary, "EEC9E002\n100D0010\n0000002A\nEEB9E002\n300D0014\n0000002B\n");
+
+            var result = new LdbgParserImp().Run(config);
+
+            Assert.True(result.IsSuccessful, result.Message + result.Exception);
+            Assert.Equal(2, result.PacketTypeCountDict["AUX R PERIPH"]);
+            var report = File.ReadAllText(config.OutputFile);
+            Assert.Contains("UMAC_WR   [0xa30010]     CRFMASTER", report);
+            Assert.Contains("LMAC1_WR   [0xa30014]     CRFSLAVE", report);
+        }
+
+        [Fact]
         public void JsonReportIsWrittenBesideTheOutputFile()
         {
             var wifi = Config(LdbgParserCores.Wifi, WifiInput);

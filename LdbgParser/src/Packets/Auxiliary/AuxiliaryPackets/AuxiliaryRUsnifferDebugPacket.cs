@@ -29,9 +29,10 @@ namespace LdbgParser.Packets.Auxiliary.AuxiliaryPackets
             debugPacketInfo.Parser.GetUSnifferParser("AuxRDebugParser").MapEventIdToStructure.TryGetValue(EventId, out eventIdToStructure);
             if (eventIdToStructure != null)
             {
-                // Signatures 3820 and 3821 map to CrfMaster and CrfSlave; any other signature
-                // leaves CrfSource null. Must run before the signature is overwritten below.
-                var source = Signature - 3820;
+                // Signatures 3820 (0xEEC) and 3819 (0xEEB), the two the list generator accepts, map
+                // to CrfMaster and CrfSlave; any other signature leaves CrfSource null. Must run
+                // before the signature is overwritten below.
+                var source = 3820 - Signature;
                 if (Enum.IsDefined(typeof(AuxCrfSource), source))
                 {
                     CrfSource = Enum.GetName(typeof(AuxCrfSource), source)!.ToUpper();
