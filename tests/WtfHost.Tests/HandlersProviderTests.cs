@@ -28,6 +28,8 @@ namespace WtfHost.Tests
         [InlineData("sum", "[1,2,3]", true, "6")]
         [InlineData("sum", "", false, "Invalid Data")]
         [InlineData("sum", "not json", false, "JsonReaderException")]
+        [InlineData("twice", "21", true, "42")]
+        [InlineData("negate", "True", true, "False")]
         public void ParsesTheBodyByParameterType(string endPoint, string body, bool passed, string answer)
         {
             var result = Call(endPoint, body);
@@ -41,6 +43,7 @@ namespace WtfHost.Tests
         [InlineData("task_pair", "ab", "{\"Name\":\"ab\",\"Length\":2}")]
         [InlineData("plain_task", "", "")]
         [InlineData("nothing", "", "null")]
+        [InlineData("task_nothing", "x", "null")]
         public void AnswersByResultKind(string endPoint, string body, string answer)
         {
             Assert.Equal((true, answer), Call(endPoint, body));
@@ -62,7 +65,8 @@ namespace WtfHost.Tests
                 .Concat(m_ActorData.InvokeVoidReturnCallBacks.Select(t => t.Item1))
                 .Concat(m_ActorData.InvokeVoidParamCallBacks.Select(t => t.Item1))
                 .Concat(m_ActorData.InvokeVoidReturnAndVoidParamCallBacks.Select(t => t.Item1));
-            Assert.Equal(new[] { "echo", "fail", "nothing", "pair", "plain_task", "store", "sum", "task_pair", "touch" },
+            Assert.Equal(new[] { "echo", "fail", "negate", "nothing", "pair", "plain_task", "store", "sum", "task_nothing",
+                    "task_pair", "touch", "twice" },
                 endPoints.OrderBy(name => name));
             Assert.Equal("chan", Assert.Single(m_ActorData.EventsInvokeVoidReturnCallBacks).Item1);
         }
@@ -97,6 +101,12 @@ namespace WtfHost.Tests
             [ServiceEndPointUrl("sum")]
             private int Sum(int[] values) => values.Sum();
 
+            [ServiceEndPointUrl("twice")]
+            private int Twice(int value) => value * 2;
+
+            [ServiceEndPointUrl("negate")]
+            private bool Negate(bool value) => !value;
+
             [ServiceEndPointUrl("store")]
             private void Store(JObject data)
             {
@@ -116,6 +126,9 @@ namespace WtfHost.Tests
                 await Task.Delay(10);
                 return GetPair(name);
             }
+
+            [ServiceEndPointUrl("task_nothing")]
+            private Task<Pair> GetNothingAsync(string name) => Task.FromResult<Pair>(null);
 
             [ServiceEndPointUrl("plain_task")]
             private Task PlainTask() => Task.Delay(10);

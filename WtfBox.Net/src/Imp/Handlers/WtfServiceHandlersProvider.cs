@@ -430,9 +430,9 @@ namespace Wtf.Net.Imp.Handlers
                         System.Globalization.CultureInfo.InvariantCulture);
                     // The type is taken from the actual result rather than the declared T, so a
                     // string or primitive result inside a Task<object> is still sent back as plain
-                    // text.
-                    retValObjType = dataObject.GetType();
-                    retData = ReturnRetData();
+                    // text. A null result is sent as ErrorHandleImp.NullMessageStr.
+                    retValObjType = dataObject?.GetType();
+                    retData = dataObject == null ? ErrorHandleImp.NullMessageStr : ReturnRetData();
                 }
                 else
                 {
@@ -461,9 +461,9 @@ namespace Wtf.Net.Imp.Handlers
 
         /// <summary>
         /// Returns (false, null) for null or empty input unless the target type is string. A string
-        /// target accepts empty input. Primitive and string targets get the raw text unchanged, and
-        /// every other type is deserialized from JSON, which may throw and is then caught by the
-        /// caller's ExecuteSafe.
+        /// target accepts empty input. A string target gets the raw text unchanged, a primitive one
+        /// the text converted as WtfDataConverter reads it, and every other type is deserialized
+        /// from JSON; both may throw and are then caught by the caller's ExecuteSafe.
         /// </summary>
         private static (bool, object) ParseData(string data, Type returnType)
         {
@@ -471,7 +471,9 @@ namespace Wtf.Net.Imp.Handlers
                 return (false, null);
 
             if (returnType.IsPrimitive || returnType == typeof(string))
-                return (true, data);
+                return (true, returnType.IsPrimitive
+                    ? Convert.ChangeType(data, returnType, System.Globalization.CultureInfo.InvariantCulture)
+                    : data);
             return (true, JsonConvert.DeserializeObject(data, returnType));
         }
 
