@@ -99,6 +99,11 @@ namespace PRINEREL.PcwService.Net.Service
                             default:
                                 continue;
                         }
+                        // System.Timers.Timer rejects zero or less, so such a counter fails the
+                        // start here, before the session is stored and any of its timers started.
+                        if (counterConfig.SamplingInterval <= 0)
+                            throw new ArgumentException(string.Format("Invalid sampling interval {0} for counter {1}.",
+                                counterConfig.SamplingInterval, counterConfig.Counter));
                         counterData.SamplingInterval = counterConfig.SamplingInterval;
                         counterData.CounterData = new CounterData()
                         {
@@ -277,10 +282,11 @@ namespace PRINEREL.PcwService.Net.Service
                 int counterId = 0;
                 foreach (var counter in session.Counters)
                 {
-                    // The interval is in milliseconds. System.Timers.Timer rejects zero or less,
-                    // which lands in the catch below.
+                    // The interval is in milliseconds; StartRTSession refuses zero or less.
                     System.Timers.Timer timer = new System.Timers.Timer(counter.SamplingInterval);
-                    timer.Elapsed += (object sender, ElapsedEventArgs e) => OnTick(sender, e, sessionId, counterId);
+                    // Each timer keeps its own counter's index, as counterId moves on.
+                    var timerCounterId = counterId;
+                    timer.Elapsed += (object sender, ElapsedEventArgs e) => OnTick(sender, e, sessionId, timerCounterId);
                     // Elapsed fires repeatedly on thread-pool threads until StopPollingTask stops
                     // the timer.
                     timer.AutoReset = true;
@@ -316,37 +322,34 @@ namespace PRINEREL.PcwService.Net.Service
                         return;
                     }
 
-                    // Every tick samples all counters of the session, not just the counter this
-                    // timer was created for.
-                    foreach (var counter in session.Counters)
+                    // Each tick samples only the counter this timer was created for, at its own
+                    // interval.
+                    var counter = session.Counters[counterId];
+                    // Stores the raw value and its timestamp, not a calculated rate. Any
+                    // conversion is left to the reader.
+                    CounterSample sample = counter.Counter.NextSample();
+                    var sampleData = new CounterValue
                     {
-                        // Stores the raw value and its timestamp, not a calculated rate. Any
-                        // conversion is left to the reader.
-                        CounterSample sample = counter.Counter.NextSample();
-                        var sampleData = new CounterValue
-                        {
-                            Counter = {
-                                Category = counter.CounterData.Category,
-                                Counter = counter.CounterData.Counter,
-                                Instance = counter.CounterData.Instance,
-                            },
-                            Timestamp = sample.TimeStamp,
-                            RawValue = sample.RawValue
-                        };
+                        Counter = {
+                            Category = counter.CounterData.Category,
+                            Counter = counter.CounterData.Counter,
+                            Instance = counter.CounterData.Instance,
+                        },
+                        Timestamp = sample.TimeStamp,
+                        RawValue = sample.RawValue
+                    };
 
-                        // The buffer stays capped at 10. When it already holds 10 readings, the
-                        // oldest is removed before the new one is added.
-                        if (counter.CyclicSamplesList.ToArray().Length == CyclicSamplesListSize)
-                        {
-                            counter.CyclicSamplesList.RemoveAt(0);
-                        }
-                        counter.CyclicSamplesList.Add(sampleData);
+                    // The buffer stays capped at 10. When it already holds 10 readings, the
+                    // oldest is removed before the new one is added.
+                    if (counter.CyclicSamplesList.ToArray().Length == CyclicSamplesListSize)
+                    {
+                        counter.CyclicSamplesList.RemoveAt(0);
                     }
+                    counter.CyclicSamplesList.Add(sampleData);
                 }
                 catch (Exception exception)
                 {
-                    // A failing counter ends this tick for the counters after it, and the timer
-                    // keeps firing.
+                    // A failing counter ends this tick, and the timer keeps firing.
                     _mServiceContext?.Logger.Error(exception);
                 }
             }
