@@ -579,14 +579,17 @@ namespace PRINEREL.PcwService.Net.Service
                 var tsStamp = dateTimeOffset.ToUnixTimeMilliseconds();
                 foreach (var counterData in m_Config.Counters)
                 {
-                    var sample = m_Counters[counterData.ToString()].Counter.NextSample();
+                    // A counter that StartWriteTask could not create or skipped has no entry.
+                    if (!m_Counters.TryGetValue(counterData.ToString(), out var pcwCounter))
+                        continue;
+                    var sample = pcwCounter.Counter.NextSample();
                     var counterValue = new CounterValue
                     {
                         Counter = {Category = counterData.Category, Counter = counterData.Counter, Instance = counterData.Instance},
                         Timestamp = sample.TimeStamp,
                         RawValue = sample.RawValue
                     };
-                    m_Counters[counterData.ToString()].Sample = counterValue;
+                    pcwCounter.Sample = counterValue;
 
                     lock (this)
                     {

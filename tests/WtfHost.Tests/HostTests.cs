@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -65,6 +66,18 @@ namespace WtfHost.Tests
             Assert.Equal(3, files.Length);
             Assert.All(files, file => Assert.StartsWith("Name, Timestamp", File.ReadAllText(file)));
             Assert.True((bool)JObject.Parse(m_Host.Call("pcwrtservice/stop_all_rt_sessions"))["Result"]);
+        }
+
+        [Fact]
+        public void PcwSessionTicksSkipTheCountersThatCouldNotBeCreated()
+        {
+            // Performance counters only throw here, so the session's counter is never created.
+            using var host = new HostProcess();
+            host.Call("pcwservice/start_session",
+                "{\"counters\":[{\"Category\":\"C\",\"Counter\":\"N\"}],\"samplingInterval\":500,\"is_enabled\":true}");
+            Thread.Sleep(1500);
+            host.Call("pcwservice/stop_session");
+            Assert.DoesNotContain("KeyNotFoundException", host.OutputText);
         }
 
         /// <summary>
