@@ -42,8 +42,9 @@ static int (*other_handler)(Display *, XErrorEvent *);
    the embedding API that call it from the listening thread. */
 static void *post_message, *domain;
 static void *(*thread_attach)(void *);
-static void (*thread_detach)(void *);
 static void *(*runtime_invoke)(void *, void *, void **, void **);
+static void *(*enter_gc_safe)(void **);
+static void (*exit_gc_safe)(void *, void **);
 
 /* Milliseconds since boot on the coarse clock that Mono's Environment.TickCount reads (the precise
    one runs a few ms ahead of it, which would put the last input after the code's "now"). */
@@ -71,10 +72,11 @@ static int find_post_message(void)
     void *(*domain_get)(void) = dlsym(RTLD_DEFAULT, "mono_domain_get");
     void *type;
     thread_attach = dlsym(RTLD_DEFAULT, "mono_thread_attach");
-    thread_detach = dlsym(RTLD_DEFAULT, "mono_thread_detach");
     runtime_invoke = dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
+    enter_gc_safe = dlsym(RTLD_DEFAULT, "mono_threads_enter_gc_safe_region");
+    exit_gc_safe = dlsym(RTLD_DEFAULT, "mono_threads_exit_gc_safe_region");
     if (!type_from_name || !class_from_type || !method_from_name || !domain_get || !thread_attach ||
-        !thread_detach || !runtime_invoke || !(type = type_from_name(name, NULL)))
+        !runtime_invoke || !enter_gc_safe || !exit_gc_safe || !(type = type_from_name(name, NULL)))
         return 0;
     domain = domain_get();
     return (post_message = method_from_name(class_from_type(type), "PostMessage", 4)) != NULL;
@@ -85,9 +87,7 @@ static void post_hot_key(const hot_key *key)
     intptr_t hwnd = (intptr_t)key->hwnd, wparam = key->id, lparam = key->modifiers | (key->vk << 16);
     int msg = WM_HOTKEY;
     void *args[] = { &hwnd, &msg, &wparam, &lparam }, *exception = NULL;
-    void *thread = thread_attach(domain);
     runtime_invoke(post_message, NULL, args, &exception);
-    thread_detach(thread);
 }
 
 /* Reads the key presses that the grabs bring to this connection, until the X server goes away
@@ -95,6 +95,10 @@ static void post_hot_key(const hot_key *key)
 static void *listen(void *unused)
 {
     struct pollfd fd = { ConnectionNumber(display), POLLIN, 0 };
+    /* Attached to the runtime at the first post and from then on in a GC-safe region outside it, so
+       that a collection never waits on this thread (a detached one still counted as running). */
+    void *stackdata, *cookie = NULL;
+    int attached = 0;
     (void)unused;
     for (;;) {
         XEvent event;
@@ -108,7 +112,12 @@ static void *listen(void *unused)
                 hot_keys[i].mask == (event.xkey.state & MODIFIER_MASKS))
                 pressed = hot_keys[i];
         pthread_mutex_unlock(&lock);
-        if (pressed.used) post_hot_key(&pressed);
+        if (pressed.used) {
+            if (attached) exit_gc_safe(cookie, &stackdata);
+            else attached = (thread_attach(domain), 1);
+            post_hot_key(&pressed);
+            cookie = enter_gc_safe(&stackdata);
+        }
         /* Events that another call's XSync read in wait here for the next round at most. */
         else if (!got) poll(&fd, 1, 100);
     }
