@@ -400,7 +400,7 @@ namespace WiFi.Core.Api.Serialization.Imp
                 // Each element is read at the width of the enum's underlying type, as SerializeEnum
                 // writes a single value.
                 var at = index + i * size;
-                var enumValue = size == sizeof(byte) ? bytes[at] : size == sizeof(ushort) ? BitConverter.ToUInt16(bytes, at) : size == sizeof(uint) ? BitConverter.ToUInt32(bytes, at) : BitConverter.ToUInt64(bytes, at);
+                var enumValue = ReadEnumValue(bytes, at, size);
                 foreach (var dt in ar.Cast<object>().Select(value => new { value, test = (Enum.Parse(elementType, value.ToString()) as Enum) }).
                     Select(pair => new { entry = pair, uint64 = Convert.ToUInt64(pair.test) }).
                     Where(pair => pair.uint64 == enumValue).
@@ -558,6 +558,14 @@ namespace WiFi.Core.Api.Serialization.Imp
 
 
         /// <summary>
+        /// Reads an enum's numeric value at the width of its underlying type: 1, 2, 4 or 8 bytes.
+        /// </summary>
+        private static ulong ReadEnumValue(byte[] bytes, int index, int size)
+        {
+            return size == sizeof(byte) ? bytes[index] : size == sizeof(ushort) ? BitConverter.ToUInt16(bytes, index) : size == sizeof(uint) ? BitConverter.ToUInt32(bytes, index) : BitConverter.ToUInt64(bytes, index);
+        }
+
+        /// <summary>
         /// Reads the width SerializeEnum writes for the enum's underlying type and assigns the
         /// member whose numeric value matches. If no member matches, the property keeps its current
         /// value, but the bytes are still consumed.
@@ -568,7 +576,7 @@ namespace WiFi.Core.Api.Serialization.Imp
             var enumValue = property.GetValue(obj, null);
             var ar = Enum.GetValues(type);
             var size = Marshal.SizeOf(Enum.GetUnderlyingType(type));
-            var value = size == sizeof(byte) ? bytes[index] : size == sizeof(ushort) ? BitConverter.ToUInt16(bytes, index) : size == sizeof(uint) ? BitConverter.ToUInt32(bytes, index) : BitConverter.ToUInt64(bytes, index);
+            var value = ReadEnumValue(bytes, index, size);
             foreach (var member in ar)
             {
                 var parsed = Enum.Parse(type, (member.ToString())) as Enum;
